@@ -9,6 +9,9 @@ namespace CaveIn
     /// </summary>
     public class Behavior
 	{
+        /// <summary>The height of a rock's centre on the floor, and the size of a blast.</summary>
+        public const float FullSize = 36.0f;
+
         Entity entity;
         public Entity Entity
         {

@@ -18,7 +18,7 @@ namespace CaveIn
       : base(e)
     {
       // Snapping to the largest axis keeps the kick on the tile grid.
-      moveDir = moveDir.LargestComponentXZ();
+      moveDir = Utils.LargestComponentXZ(moveDir);
       e.MoveDir = moveDir;
       e.FaceDir = moveDir;
       e.DestFaceDir = moveDir;

@@ -450,7 +450,7 @@ namespace CaveIn
 		
 		void OnRockBlastTouched(Event ev)
 		{
-			Behavior_Rock rock_behavior;
+			Behavior rock_behavior;
 			BasicEvent ev_BasicEvent = (BasicEvent)ev;
 			
 			Vector3 vDir;

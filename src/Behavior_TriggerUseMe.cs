@@ -26,7 +26,7 @@ namespace CaveIn
             // the matching billboard is removed.
             CaveInGame.GameData.Event(new BasicEventInt("AddBillboard",
                                                         Entity.Transform.Position + new Vector3(0, 100, 0),
-                                                        (int)BillboardType.ClickTrigger));
+                                                        (int)Billboards.BillboardType.UseMe));
             base.Start(lastBehavior);
         }
 
@@ -34,7 +34,7 @@ namespace CaveIn
         {
             CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard",
                                                         Entity.Transform.Position + new Vector3(0, 100, 0),
-                                                        (int)BillboardType.ClickTrigger));
+                                                        (int)Billboards.BillboardType.UseMe));
             base.End(nextBehavior);
         }
 

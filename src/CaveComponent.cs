@@ -46,6 +46,11 @@ namespace CaveIn
         /// A tile with either NoDrop or Occupied set rejects a drop.
         /// </summary>
         FlagMask_CanDrop = Flag_NoDrop | Flag_Occupied,
+
+        // The cave has walls but no floor or slope tiles of their own: a flat tile is empty.
+        WALLTILE = Wall,
+        FLOORTILE = 0,
+        SLOPETILE = 0,
     }
 
 
@@ -59,6 +64,14 @@ namespace CaveIn
         Orange,
         Teal,
         Gray,
+    }
+
+    /// <summary>
+    /// Rock colour indices from 8 on are the special rocks, which are not kicked.
+    /// </summary>
+    public enum RockType
+    {
+        Mineral = 8,
     }
 
 

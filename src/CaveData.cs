@@ -1,4 +1,3 @@
-using WELRONEX;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -160,7 +159,7 @@ namespace CaveIn
                     CaveTile ret = t;
 
                     // Old corner bits are cleared first so they never build up from earlier calls.
-                    t.flags &= ~CaveTiles.OuterCornerMask;
+                    t.flags &= ~CaveTiles.SubTypeMask;
                     // Only the low four bits are compared. A tile that differs from the one at z-1
                     // gets Corner_S, one that differs from z+1 gets Corner_N, and x-1 and x+1 give
                     // Corner_W and Corner_E.

@@ -69,8 +69,8 @@ namespace CaveIn
                         segmentsPer >>= 1;                          // Cut down segments to save CPU
 
                     // Each tile is split into segmentsPer x segmentsPer quads, so a non-steam tile
-                    // of 4 segments gives quads CaveTile.tileSize / 4 wide.
-                    float tilesize = CaveTile.tileSize / segmentsPer;
+                    // of 4 segments gives quads CaveData.sizeTile / 4 wide.
+                    float tilesize = CaveData.sizeTile / segmentsPer;
 
                     for (int sx = 0; sx < segmentsPer + 1; sx++)
                     {
@@ -205,7 +205,7 @@ namespace CaveIn
                             // Tile cxi is centred on cxi * tileSize, so its points span from (cxi
                             // - 0.5) * tileSize to (cxi + 0.5) * tileSize; X and Z get up to
                             // +-littlenoise/2 of jitter and Y is random between miny and maxy.
-                            posList[cxi, czi, sx, sz] = new Vector3((CaveTile.tileSize * (cxi - 0.5f)) + ((tilesize) * flX) + (((float)rng.NextDouble() - 0.5f) * littlenoise), ((float)rng.NextDouble() * (maxy - miny)) + miny, (CaveTile.tileSize * (czi - 0.5f)) + ((tilesize) * flZ) + (((float)rng.NextDouble() - 0.5f) * littlenoise));
+                            posList[cxi, czi, sx, sz] = new Vector3((CaveData.sizeTile * (cxi - 0.5f)) + ((tilesize) * flX) + (((float)rng.NextDouble() - 0.5f) * littlenoise), ((float)rng.NextDouble() * (maxy - miny)) + miny, (CaveData.sizeTile * (czi - 0.5f)) + ((tilesize) * flZ) + (((float)rng.NextDouble() - 0.5f) * littlenoise));
 
                         }   // End of 'sz' loop
                     }   // End of 'sx' loop
@@ -271,9 +271,8 @@ namespace CaveIn
                             float v = (float)j / (float)segmentsPer;
                             float nextv = (float)nextj / (float)segmentsPer;
 
-                            int iMixType = caveData.CaveColor;
                             // Points at or near floor height get the base cave colour and higher
-                            // ones the per-cave colour; iMixType is read but not used here.
+                            // ones the per-cave colour.
                             Color c1 = v1.Y <= 0.01f ? DefaultColorRandomMix() : caveData.CaveColorInt;
                             Color c2 = v2.Y <= 0.01f ? DefaultColorRandomMix() : caveData.CaveColorInt;
                             Color c3 = v3.Y <= 0.01f ? DefaultColorRandomMix() : caveData.CaveColorInt;

@@ -465,7 +465,7 @@ namespace CaveIn
                                     m_CaveData.GetTile(TileX, TileY).flags = template.tile;
                                 else
                                 {
-                                    m_CaveData.GetTile(TileX, TileY).flags &= ~CaveTiles.WallTypeA;
+                                    m_CaveData.GetTile(TileX, TileY).flags &= ~CaveTiles.TypeMask;
                                     m_CaveData.GetTile(TileX, TileY).flags |= template.tile;
                                 }
                             }
@@ -810,7 +810,7 @@ namespace CaveIn
 
             // Templates flagged IgnoreTile may be placed outside the cave bounds, including the
             // border cell at -1.
-            if ((template.flags & (uint)EntityTemplateFlags.IgnoreTile) == 0)
+            if ((template.flags & (uint)EntityTemplateFlag.IgnoreTile) == 0)
             {
                 if (TileX < 0 || TileX >= m_CaveData.CaveSizeX || TileY < 0 || TileY >= m_CaveData.CaveSizeZ)
                     return false;
@@ -822,7 +822,7 @@ namespace CaveIn
             {
                 // An AffectsNeighbors template may exist only once in the whole map. Any existing
                 // instance of the current template blocks placement anywhere.
-                if ((m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlags.AffectsNeighbors) != 0 && instance.Template == m_CurrentTemplate)
+                if ((m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlag.AffectsNeighbors) != 0 && instance.Template == m_CurrentTemplate)
                     return false;
 
                 if (instance.X == TileX && instance.Z == TileY)
@@ -834,8 +834,8 @@ namespace CaveIn
                     uint checkFlags = m_Templates.TemplateList[instance.Template].flags;
 
                     // Two IsNeighbor templates cannot share a tile.
-                    if ((thisFlags & (uint)EntityTemplateFlags.IsNeighbor) != 0 &&
-                         (checkFlags & (uint)EntityTemplateFlags.IsNeighbor) !=0 )
+                    if ((thisFlags & (uint)EntityTemplateFlag.IsNeighbor) != 0 &&
+                         (checkFlags & (uint)EntityTemplateFlag.IsNeighbor) !=0 )
                         return false;
 
                     // Placement is refused once the tile already holds 4 instances.
@@ -860,7 +860,7 @@ namespace CaveIn
                 // AllowOutSide. Surviving instances re-stamp their tile bits onto the grid,
                 // because WallupMap resets tiles.
                 if ((instance.X >= m_CaveData.CaveSizeX || instance.Z >= m_CaveData.CaveSizeZ) &&
-                     (m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlags.AllowOutSide) == 0)
+                     (m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlag.AllowOutSide) == 0)
                 {
                     removeList.Add(instance);
 
@@ -888,7 +888,7 @@ namespace CaveIn
                             m_CaveData.GetTile(instance.X, instance.Z).flags = m_Templates.TemplateList[instance.Template].tile;
                         else
                         {
-                            m_CaveData.GetTile(instance.X, instance.Z).flags &= ~CaveTiles.WallTypeA;
+                            m_CaveData.GetTile(instance.X, instance.Z).flags &= ~CaveTiles.TypeMask;
                             m_CaveData.GetTile(instance.X, instance.Z).flags |= m_Templates.TemplateList[instance.Template].tile;
                         }
                     }

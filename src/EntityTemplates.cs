@@ -5,6 +5,10 @@ namespace CaveIn
         Solid = 1<<0,
         Singleton = 1<<1,
         PlacementAnywhere = 1<<2,
+        IgnoreTile = 1<<3,
+        AffectsNeighbors = 1<<4,
+        IsNeighbor = 1<<5,
+        AllowOutSide = 1<<6,
 
         User_Param1 = 1<<16,
         User_Param2 = 1<<17,

@@ -53,6 +53,7 @@ namespace CaveIn
         Trigger_PushMe,
         Trigger_UseMe,
         Trigger_Crumbler,
+        Tile,
     }
 
     public enum RenderTypes

@@ -307,13 +307,13 @@ namespace CaveIn
                 else if (token == "Stalagtite") tile = CaveTiles.Stalagtite;
                 else if (token == "NoDrop") tile = CaveTiles.Flag_NoDrop;
                 else if (token == "Steam") tileAdj = CaveTiles.Flag_Steam;
-                else if (token == "Solid") flag |= (UInt32)EntityFlags.Solid;
-                else if (token == "Singleton") flag |= (UInt32)EntityFlags.Singleton;
-                else if (token == "PlacementAnywhere") flag |= (UInt32)EntityFlags.PlacementAnywhere;
-                else if (token == "UserParam1") { flag |= (UInt32)EntityFlags.UserParam1; e.param1Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
-                else if (token == "UserParam2") { flag |= (UInt32)EntityFlags.UserParam2; e.param2Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
-                else if (token == "UserParam3") { flag |= (UInt32)EntityFlags.UserParam3; e.param3Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
-                else if (token == "UserParam4") { flag |= (UInt32)EntityFlags.UserParam4; e.param4Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
+                else if (token == "Solid") flag |= (UInt32)EntityTemplateFlag.Solid;
+                else if (token == "Singleton") flag |= (UInt32)EntityTemplateFlag.Singleton;
+                else if (token == "PlacementAnywhere") flag |= (UInt32)EntityTemplateFlag.PlacementAnywhere;
+                else if (token == "UserParam1") { flag |= (UInt32)EntityTemplateFlag.User_Param1; e.param1Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
+                else if (token == "UserParam2") { flag |= (UInt32)EntityTemplateFlag.User_Param2; e.param2Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
+                else if (token == "UserParam3") { flag |= (UInt32)EntityTemplateFlag.User_Param3; e.param3Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
+                else if (token == "UserParam4") { flag |= (UInt32)EntityTemplateFlag.User_Param4; e.param4Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
                 else { bLoop = true; continue; }
 
                 entityTokens.RemoveAt(0);

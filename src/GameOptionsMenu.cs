@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using GameStateManagement;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace CaveIn

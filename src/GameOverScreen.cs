@@ -185,8 +185,8 @@ namespace CaveIn
             Rectangle backRect = new Rectangle();
             backRect.X = 0;
             backRect.Y = 0;
-            backRect.Width = CaveInGame.Settings.BackBufferWidth;
-            backRect.Height = CaveInGame.Settings.BackBufferHeight;
+            backRect.Width = CaveInGame.FixedDrawingWidth;
+            backRect.Height = CaveInGame.FixedDrawingHeight;
 
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
@@ -248,7 +248,7 @@ namespace CaveIn
          player.Update(new TimeSpan(0L), true, m_miner);
          Matrix[] bones = player.GetSkinTransforms();
       
-         m_entityRenderer.AddRenderTask((CaveInGame.GameData.PlayerSelected==0)?RenderTypes.Miner1:RenderTypes.Miner2, ed_miner, bones);
+         m_entityRenderer.AddRenderTask((CaveInGame.GameData.PlayerSelected==0)?RenderTypes.Player1:RenderTypes.Player2, ed_miner, bones);
 
 
          // The depth buffer can be disposed on device loss, so the shadow targets are recreated
@@ -276,8 +276,8 @@ namespace CaveIn
 
                vp.X = 0;
                vp.Y = 0;
-               vp.Width = CaveInGame.Settings.ShadowMapSize;
-               vp.Height = CaveInGame.Settings.ShadowMapSize;
+               vp.Width = CaveInGame.shadowMapSize;
+               vp.Height = CaveInGame.shadowMapSize;
                g.Viewport = vp;
 
                // A 90° field of view with aspect 1 makes each face cover exactly one cube side;
@@ -352,8 +352,8 @@ namespace CaveIn
 
                      vp.X = 0;
                      vp.Y = 0;
-                     vp.Width = CaveInGame.Settings.ShadowMapSize;
-                     vp.Height = CaveInGame.Settings.ShadowMapSize;
+                     vp.Width = CaveInGame.shadowMapSize;
+                     vp.Height = CaveInGame.shadowMapSize;
                      g.Viewport = vp;
 
                      m_caveShape.RenderShadow(view, proj, Light.Lights[0].Radius);
@@ -368,8 +368,8 @@ namespace CaveIn
             // set viewport to screen
             vp.X = 0;
             vp.Y = 0;
-            vp.Width = CaveInGame.Settings.BackBufferWidth;
-            vp.Height = CaveInGame.Settings.BackBufferHeight;
+            vp.Width = CaveInGame.FixedDrawingWidth;
+            vp.Height = CaveInGame.FixedDrawingHeight;
             g.Viewport = vp;
 
             g.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
@@ -382,11 +382,11 @@ namespace CaveIn
             g.RenderState.AlphaBlendEnable = false;
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             Font.Begin();
-            Font.Draw(FontStyle.CaveDefault64, CaveInGame.Settings.BackBufferWidth / 2, 130, s_strMenu[0], FontFlags.Center);
-            Font.Draw(FontStyle.CaveDefault64, CaveInGame.Settings.BackBufferWidth / 2, 250, String.Format("{0:D2}", (int)timeLeft), FontFlags.Center);
-            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.Settings.BackBufferWidth / 2, 400, s_strMenu[1], FontFlags.Center);
-            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.Settings.BackBufferWidth / 2, 460, s_strMenu[2], FontFlags.Center);
-            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.Settings.BackBufferWidth / 2, 520, s_strMenu[3], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault64, CaveInGame.FixedDrawingWidth / 2, 130, s_strMenu[0], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault64, CaveInGame.FixedDrawingWidth / 2, 250, String.Format("{0:D2}", (int)timeLeft), FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2, 400, s_strMenu[1], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2, 460, s_strMenu[2], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2, 520, s_strMenu[3], FontFlags.Center);
 
             // determine cursor pos
             Rectangle r = new Rectangle();
@@ -396,8 +396,8 @@ namespace CaveIn
             // Cursor size pulses between 28 and 44 pixels, one cycle per second from m_fParam.
             int cs = (int)(Math.Cos(m_fParam) * 8 + 36);
             int hc = cs / 2;
-            Rectangle leftCursor = new Rectangle(CaveInGame.Settings.BackBufferWidth / 2 - r.Width / 2 - 15 - cs, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
-            Rectangle rightCursor = new Rectangle(CaveInGame.Settings.BackBufferWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
+            Rectangle leftCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 - r.Width / 2 - 15 - cs, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
+            Rectangle rightCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
 
             SpriteBatch.Draw(m_texRock, leftCursor, Color.White);
             SpriteBatch.Draw(m_texRock, rightCursor, Color.White);

@@ -830,7 +830,7 @@ namespace CaveIn
 			SpriteBatch.Draw(textureWalkie, new Rectangle(SafeArea.X + 60 + delta, sy, 1024, 256), new Color(fBlendColor));
 			SpriteBatch.Draw(texMinerDialogTexture, new Rectangle(SafeArea.X + delta - 60, sy - 36, 360, 360), new Color(fBlendColor));
 
-			Font.DrawWrap(FontStyle.CaveDefaultGrey24, 255 + SafeArea.X + delta, sy + 70, 600, 100, strMinerDialogString, fBlendColor, FontFlags.Left | FontFlags.CenterVertical);
+			Font.DrawWrap(FontStyle.CaveDefaultGrey24, 255 + SafeArea.X + delta, sy + 70, 600, 100, strMinerDialogString, fBlendColor, FontFlags.Left | FontFlags.VCenter);
 		}
 
 		internal void RenderTimer(float fAlpha)

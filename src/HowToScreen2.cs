@@ -165,7 +165,7 @@ namespace CaveIn
 				Rectangle rc = new Rectangle();
 				rc.Width = 512;
 				rc.Height = 512;
-				rc.X = (CaveInGame.SCREEN_WIDTH>>1)-(rc.Width>>1);
+				rc.X = (CaveInGame.FixedDrawingWidth>>1)-(rc.Width>>1);
 				rc.Y = -30+yOffset;
 
 				SpriteBatch.Draw(m_texCtrl, rc, null, Color.White);

@@ -173,18 +173,18 @@ namespace CaveIn
                     // redirect in Update.
                     if (i == 1 || i == 3)
                     {
-                        Font.Draw(FontStyle.CaveDefaultGrey24, GameDefs.WindowWidth / 2,
+                        Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2,
                                   fMenuStartY + fMenuSpacing * i, s_strMenu[i], new Vector4(0.25f, 0.25f, 0.25f, 1.0f), FontFlags.Center);
                     }
                     else
                     {
-                        Font.Draw(FontStyle.CaveDefaultGrey24, GameDefs.WindowWidth / 2,
+                        Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2,
                                   fMenuStartY + fMenuSpacing * i, s_strMenu[i], FontFlags.Center);
                     }
                 }
                 else
                 {
-                    Font.Draw(FontStyle.CaveDefaultGrey24, GameDefs.WindowWidth / 2,
+                    Font.Draw(FontStyle.CaveDefaultGrey24, CaveInGame.FixedDrawingWidth / 2,
                               fMenuStartY + fMenuSpacing * i, s_strMenu[i], FontFlags.Center);
                 }
                 
@@ -200,11 +200,11 @@ namespace CaveIn
 
             // Rocks sit 15 pixels outside the selected text on each side and are centered on its
             // line.
-            Rectangle rcLRock = new Rectangle((GameDefs.WindowWidth / 2) - (rcText.Width / 2) - 15 - iRockBounce,
+            Rectangle rcLRock = new Rectangle((CaveInGame.FixedDrawingWidth / 2) - (rcText.Width / 2) - 15 - iRockBounce,
                                               fMenuStartY + (fMenuSpacing * m_iChoice) + (rcText.Height / 2) - iHalfRockBounce,
                                               iRockBounce, iRockBounce);
             
-            Rectangle rcRRock = new Rectangle((GameDefs.WindowWidth / 2) + (rcText.Width / 2) + 15,
+            Rectangle rcRRock = new Rectangle((CaveInGame.FixedDrawingWidth / 2) + (rcText.Width / 2) + 15,
                                               fMenuStartY + (fMenuSpacing * m_iChoice) + (rcText.Height / 2) - iHalfRockBounce,
                                               iRockBounce, iRockBounce);
 

@@ -84,8 +84,8 @@ namespace CaveIn
                 Rectangle rc = new Rectangle();
                 rc.Width = 512;
                 rc.Height = 512;
-                rc.X = (GameDefs.WindowWidth/2) - (rc.Width/2);
-                rc.Y = (GameDefs.WindowHeight/2) - (rc.Height/2);
+                rc.X = (CaveInGame.FixedDrawingWidth/2) - (rc.Width/2);
+                rc.Y = (CaveInGame.FixedDrawingHeight/2) - (rc.Height/2);
 
                 device.RenderState.DepthBufferWriteEnable = false;
                 
@@ -100,7 +100,7 @@ namespace CaveIn
 
                 // The logo is stretched over the whole window, so the centered 512x512 rectangle
                 // is not used.
-                SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, GameDefs.WindowWidth, GameDefs.WindowHeight), iColor);
+                SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), iColor);
 
             SpriteBatch.End();
         }
