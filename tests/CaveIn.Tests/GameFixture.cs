@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CaveIn.Tests
+{
+    /// <summary>The game as Program starts it, with its storage in a temporary folder; one per test run.</summary>
+    public class GameFixture : IDisposable
+    {
+        internal CaveInGame Game { get; private set; }
+
+        public GameFixture()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "CaveInTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            Game = new CaveInGame();
+            Game.RunOneFrame();
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>Drives a screen as CaveInGame.Update does, with the keys held (none for an empty list).</summary>
+    internal static class Drive
+    {
+        static TimeSpan total = TimeSpan.Zero;
+
+        public static Screen Step(Game game, Screen screen, float seconds, params Keys[] keys)
+        {
+            TimeSpan elapsed = TimeSpan.FromSeconds(seconds);
+            total += elapsed;
+            XInputHelper.Update(game, new KeyboardState(keys));
+            Screen next = screen.Update(total, elapsed);
+            if (next == null || next == screen)
+                return screen;
+            screen.OnExitScreen(next);
+            next.OnEnterScreen(screen);
+            return next;
+        }
+    }
+}
