@@ -10,6 +10,9 @@ namespace CaveIn
    /// </summary>
    public class StringTable
    {
+      public const int MENU_BACK = 9;
+      public const int MENU_OK = 10;
+
       public enum eLocale
       {
          English,
