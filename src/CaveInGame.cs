@@ -434,6 +434,7 @@ namespace CaveIn
             float fTime = (float)elapsed.TotalSeconds;
 			
 #region KeyboardInput
+			keyState = Keyboard.GetState();
 			XInputHelper.Update(this, keyState);
 #endregion
 

@@ -60,12 +60,12 @@ namespace CaveIn
         {
             switch (eTex)
             {
-                case CaveInTexture.Player1:         eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player1 : CaveInTexture.Player2; break;
-                case CaveInTexture.Player2:         eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player2 : CaveInTexture.Player1; break;
-                case CaveInTexture.Player1Anim:     eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player1Anim : CaveInTexture.Player2Anim; break;
-                case CaveInTexture.Player2Anim:     eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player2Anim : CaveInTexture.Player1Anim; break;
-                case CaveInTexture.Player1Big:      eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player1Big : CaveInTexture.Player2Big; break;
-                case CaveInTexture.Player2Big:      eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.Player2Big : CaveInTexture.Player1Big; break;
+                case CaveInTexture.Player1:         eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerRed : CaveInTexture.PlayerBlue; break;
+                case CaveInTexture.Player2:         eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerBlue : CaveInTexture.PlayerRed; break;
+                case CaveInTexture.Player1Anim:     eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerRedAnim : CaveInTexture.PlayerBlueAnim; break;
+                case CaveInTexture.Player2Anim:     eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerBlueAnim : CaveInTexture.PlayerRedAnim; break;
+                case CaveInTexture.Player1Big:      eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerRedBig : CaveInTexture.PlayerBlueBig; break;
+                case CaveInTexture.Player2Big:      eTex = (CaveInGame.GameData.PlayerSelected == 0) ? CaveInTexture.PlayerBlueBig : CaveInTexture.PlayerRedBig; break;
                 default:                            break;
             }
             return textureNames[(int)eTex];

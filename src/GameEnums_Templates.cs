@@ -329,7 +329,7 @@ namespace CaveIn
             e.tile = tile | tileAdj;
 
             // save hash
-            e.hash = e.name.GetHashCode();
+            e.hash = e.name.Aggregate(0, (h, c) => h * 31 + c);
 
             // return entity
             return e;

@@ -1,0 +1,54 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace CaveIn.Tests
+{
+    [Collection("Game")]
+    public class InputTests
+    {
+        readonly Game game;
+
+        public InputTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+        }
+
+        Screen Press(Screen screen, Keys key)
+        {
+            return Drive.Step(game, Drive.Step(game, screen, 0.05f, key), 0.05f);
+        }
+
+        [Theory]
+        [InlineData(Keys.V, Keys.S, Keys.G)]
+        [InlineData(Keys.Home, Keys.Down, Keys.End)]
+        public void BoundKeysDriveTheMenus(Keys a, Keys down, Keys b)
+        {
+            Screen screen = new TitleScreen(game);
+            screen.OnEnterScreen(null);
+            screen = Press(screen, a);
+            Assert.IsType<MainMenuScreen>(screen);
+            screen = Press(Press(Press(screen, down), down), a);
+            Assert.IsType<HelpOptionsScreen>(screen);
+            screen = Press(screen, b);
+            Assert.IsType<MainMenuScreen>(screen);
+            Assert.IsType<TitleScreen>(Press(screen, b));
+        }
+
+        [Fact]
+        public void PressedOnTheUpdateItWentDownHeldWhileDown()
+        {
+            GamePadHelper pad = new GamePadHelper(PlayerIndex.One);
+            pad.Update(game, new KeyboardState(Keys.V, Keys.W));
+            Assert.True(pad.APressed && pad.AHeld && pad.UpPressed && pad.UpHeld);
+            Assert.Equal(1.0f, pad.ThumbStickLeftY);
+            pad.Update(game, new KeyboardState(Keys.V, Keys.W));
+            Assert.False(pad.APressed || pad.UpPressed);
+            Assert.True(pad.AHeld && pad.UpHeld);
+            pad.Update(game, new KeyboardState(Keys.A));
+            Assert.False(pad.AHeld || pad.UpHeld);
+            Assert.Equal(-1.0f, pad.ThumbStickLeftX);
+            Assert.True(pad.LeftPressed);
+        }
+    }
+}
