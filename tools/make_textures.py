@@ -9,11 +9,10 @@ from PIL import Image, ImageDraw, ImageFont
 ROOT = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'src')
 CONTENT = os.path.join(ROOT, 'Content')
 TTF = '/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf'
-COLOURS = ['black', 'white', 'red', 'blue', 'green', 'yellow', 'orange', 'purple', 'cyan']
 RGB = {'black': (0, 0, 0), 'white': (255, 255, 255), 'red': (200, 40, 40), 'blue': (40, 80, 220),
        'green': (40, 170, 60), 'yellow': (230, 210, 40), 'orange': (240, 140, 30),
-       'purple': (140, 60, 190), 'cyan': (40, 200, 210)}
-ROCKS = ' '.join(COLOURS[2:] + ['grey'])
+       'purple': (140, 60, 190), 'cyan': (40, 200, 210), 'teal': (40, 200, 210)}
+ROCKS = 'red blue green yellow orange purple cyan grey'
 
 
 def names(prefix, words):
@@ -75,7 +74,7 @@ SIZES = [(r'Bkg|TitleBkg|Back2Back|FinalScreen|HowToPlay|QuavaRen', (1280, 720))
 def texture(name):
     low = os.path.basename(name).lower()
     size = next((s for pat, s in SIZES if re.search(pat, name)), (16, 16))
-    colour = next((RGB[c] for c in COLOURS if c in low), (128, 128, 128))
+    colour = next((RGB[c] for c in RGB if c in low), (128, 128, 128))
     if low.endswith('-normal'):
         colour = (128, 128, 255)  # a flat normal map points straight out
     return Image.new('RGBA', size, colour + (255,))
