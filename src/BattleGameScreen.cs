@@ -98,7 +98,7 @@ namespace CaveIn
           IGraphicsDeviceService graphicsService = (IGraphicsDeviceService)GameInstance.Services.GetService( typeof( IGraphicsDeviceService ) );
           GraphicsDevice graphicsDevice = graphicsService.GraphicsDevice;
 
-          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, 256, 1, SurfaceFormat.Single, RenderTargetUsage.PlatformContents );
+          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
           shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, 256, 256, DepthFormat.Depth24Stencil8 );
         }
 

@@ -78,7 +78,7 @@ namespace CaveIn
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice device = graphicsDeviceService.GraphicsDevice;
             //initialize the depth render target
-            shadowRenderTarget = new RenderTargetCube(device, 256, 1, SurfaceFormat.Single, RenderTargetUsage.DiscardContents);
+            shadowRenderTarget = new RenderTargetCube(device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
             shadowDepthStencilBuffer = new DepthStencilBuffer(device, 256, 256, DepthFormat.Depth24Stencil8);
         }
 

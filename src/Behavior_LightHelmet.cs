@@ -48,8 +48,8 @@ namespace CaveIn
         {
             m_AttachedPlayer = player;
             Light light = (Light)e;
-            light.AmbientColor = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 0);
-            light.Color = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 255);
+            light.AmbientColor = new Microsoft.Xna.Framework.Color(0, 0, 0, 0);
+            light.Color = new Microsoft.Xna.Framework.Color(255, 255, 255, 255);
             light.Radius = 0.0f;     // this is overridden anyway
         }
 		
@@ -125,7 +125,7 @@ namespace CaveIn
             if (m_fEnabledCur < 0.0f) m_fEnabledCur = 0.0f;
 
             // update our light based on these percents
-            _light.AmbientColor = new Microsoft.Xna.Framework.Graphics.Color(Vector4.Lerp(Vector4.Zero, Vector4.One, m_fEnabledCur));
+            _light.AmbientColor = new Microsoft.Xna.Framework.Color(Vector4.Lerp(Vector4.Zero, Vector4.One, m_fEnabledCur));
             float _radius = k_fNormalLightRadius;
             if (m_bRockThrower) _radius *= k_fRockThrowerLightScale;
             float _lR = MathHelper.Lerp(_radius, k_fBlackOutLightRadius, m_fBlackOutCur);

@@ -116,7 +116,7 @@ namespace CaveIn
                 //some particles!
                 BasicEventColor e = new BasicEventColor("RockCrumble",
                                                         collider.Entity.Transform.Position,
-                                                        Microsoft.Xna.Framework.Graphics.Color.White);
+                                                        Microsoft.Xna.Framework.Color.White);
                 CaveInGame.GameData.Event(e);
             }
 

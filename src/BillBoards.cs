@@ -127,8 +127,8 @@ namespace CaveIn
                     m_VertexArray[idxVertex + 5].Color = Color.White;
                 }
 
-                m_VB = new VertexBuffer(graphicsDeviceService.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * 6 * k_iMaxSprites, BufferUsage.None);
-                m_VertexDeclaration = new VertexDeclaration(graphicsDeviceService.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+                m_VB = new VertexBuffer(graphicsDeviceService.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, 6 * k_iMaxSprites, BufferUsage.None);
+                m_VertexDeclaration = new VertexDeclaration(VertexPositionColorTexture.VertexElements);
 
                 // Order must follow BillboardType: PushMe, KickMe, UseMe.
                 m_Billboards.Add(new Billboard("Textures\\Sprites\\PushMe", 50.0f, 2));

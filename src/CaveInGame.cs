@@ -519,13 +519,30 @@ namespace CaveIn
 		}
 
 		/// <summary>
+		/// MonoGame calls no LoadGraphicsContent; this loads all content through it, as XNA did.
+		/// </summary>
+		protected override void LoadContent()
+		{
+			base.LoadContent();
+			LoadGraphicsContent(true);
+		}
+
+		/// <summary>
+		/// MonoGame calls no UnloadGraphicsContent; this unloads all content through it, as XNA did.
+		/// </summary>
+		protected override void UnloadContent()
+		{
+			UnloadGraphicsContent(true);
+			base.UnloadContent();
+		}
+
+		/// <summary>
 		/// Load the data
 		/// </summary>
 		/// <param name="loadAllContent">Load all content</param>
 		[Obsolete()]
-		protected override void LoadGraphicsContent (bool loadAllContent)
+		protected void LoadGraphicsContent (bool loadAllContent)
 		{
-            base.LoadGraphicsContent(loadAllContent);
 
             if (loadAllContent)
             {
@@ -545,8 +562,8 @@ namespace CaveIn
 			{
 				PresentationParameters p = graphics.GraphicsDevice.PresentationParameters;
 				drawBuffer = new RenderTarget2D(graphics.GraphicsDevice,
-					FixedDrawingWidth, FixedDrawingHeight, 1, SurfaceFormat.Color,
-					p.MultiSampleType, p.MultiSampleQuality);
+					FixedDrawingWidth, FixedDrawingHeight, false, SurfaceFormat.Color,
+					DepthFormat.Depth24Stencil8, p.MultiSampleCount, RenderTargetUsage.DiscardContents);
 				drawDepthBuffer = new DepthStencilBuffer(graphics.GraphicsDevice,
 					FixedDrawingWidth, FixedDrawingHeight, p.AutoDepthStencilFormat,
 					p.MultiSampleType, p.MultiSampleQuality);
@@ -570,9 +587,8 @@ namespace CaveIn
 		/// </summary>
 		/// <param name="unloadAllContent">Unload all content</param>
 		[Obsolete()]
-		protected override void UnloadGraphicsContent(bool unloadAllContent)
+		protected void UnloadGraphicsContent(bool unloadAllContent)
 		{
-            base.UnloadGraphicsContent(unloadAllContent);
 
             if (unloadAllContent)
             {

@@ -41,7 +41,7 @@ namespace CaveIn
             Random rng = new Random();
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
 
-            vertexDeclaration = new VertexDeclaration(graphicsDeviceService.GraphicsDevice, CaveVertex.VertexElements);
+            vertexDeclaration = new VertexDeclaration(CaveVertex.VertexElements);
             // Create all the vertexes
             // create indexes for all the tiles 
             Vector3[, , ,] posList = new Vector3[cSizeX, cSizeZ, maxSegmentsPerTile + 1, maxSegmentsPerTile + 1];
@@ -393,7 +393,7 @@ namespace CaveIn
                 }
             }
 
-            vertexBuffer = new VertexBuffer(graphicsDeviceService.GraphicsDevice, CaveVertex.SizeInBytes * allVertexes.Length, BufferUsage.None);
+            vertexBuffer = new VertexBuffer(graphicsDeviceService.GraphicsDevice, vertexDeclaration, allVertexes.Length, BufferUsage.None);
             // Counts triangles over the whole array, including any default slots beyond
             // currentVertex.
             numPrims = allVertexes.Length / 3;

@@ -57,8 +57,8 @@ namespace CaveIn
       {
          IGraphicsDeviceService graphicsService = GameInstance.Services.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService;
          GraphicsDevice g = graphicsService.GraphicsDevice;
-         shadowRenderTarget = new RenderTargetCube(g, 256, 1, SurfaceFormat.Single,
-           RenderTargetUsage.PlatformContents);
+         shadowRenderTarget = new RenderTargetCube(g, 256, false, SurfaceFormat.Single,
+           DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents);
          shadowDepthStencilBuffer = new DepthStencilBuffer(g, 256, 256,
             DepthFormat.Depth24Stencil8);
       }

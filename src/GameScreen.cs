@@ -99,7 +99,7 @@ namespace CaveIn
 			IGraphicsDeviceService graphicsService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
 			GraphicsDevice device = graphicsService.GraphicsDevice;
 
-			shadowRenderTarget = new RenderTargetCube( device, 256, 1, SurfaceFormat.Single, RenderTargetUsage.PlatformContents );
+			shadowRenderTarget = new RenderTargetCube( device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
 			shadowDepthStencilBuffer = new DepthStencilBuffer( device, 256, 256, DepthFormat.Depth24Stencil8 );
 		}
 

@@ -144,7 +144,7 @@ namespace CaveIn
             rect.Width  = (SafeArea.X + SafeArea.Width)  - (kMargin * 2);
             rect.Height = (SafeArea.Y + SafeArea.Height) - (kMargin * 2);
 
-            SpriteBatch.Draw(m_texHTP, rect, null, Microsoft.Xna.Framework.Graphics.Color.White);
+            SpriteBatch.Draw(m_texHTP, rect, null, Microsoft.Xna.Framework.Color.White);
 
             // Drawn after the image, so the translucent boxes darken every pane except the current
             // one.
@@ -154,7 +154,7 @@ namespace CaveIn
             Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y + 4, s_strMenu[1], FontFlags.Center);
 
             // Caption for the current pane: panes 0 to 5 map to s_strMenu[2] to s_strMenu[7].
-            Font.DrawWrap(FontStyle.Adventure16, 640, SafeArea.Y + SafeArea.Height - 100, SafeArea.Width, 100, s_strMenu[2 + m_iCurrentPane], Microsoft.Xna.Framework.Graphics.Color.White.ToVector4(), FontFlags.Center);
+            Font.DrawWrap(FontStyle.Adventure16, 640, SafeArea.Y + SafeArea.Height - 100, SafeArea.Width, 100, s_strMenu[2 + m_iCurrentPane], Microsoft.Xna.Framework.Color.White.ToVector4(), FontFlags.Center);
 
             int iControllerOffset = 0;
             // The first three panes are the top row of the grid, so the controller and its labels
@@ -169,7 +169,7 @@ namespace CaveIn
             rect3.Height = 512;
             rect3.X      = 384;
             rect3.Y      = -30 + iControllerOffset;
-            SpriteBatch.Draw(m_texCtrl, rect3, null, Microsoft.Xna.Framework.Graphics.Color.White);
+            SpriteBatch.Draw(m_texCtrl, rect3, null, Microsoft.Xna.Framework.Color.White);
 
             // The label positions are fixed to the 512x512 controller image drawn at x=384, so
             // they must move together with it.
@@ -246,7 +246,7 @@ namespace CaveIn
                         rectText.Height = 196;
                         rectText.X = kMargin + (rectText.Width * x);
                         rectText.Y = kMargin + (rectText.Height * y);
-                        SpriteBatch.Draw(m_texBlack, rectText, null, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 240));
+                        SpriteBatch.Draw(m_texBlack, rectText, null, new Microsoft.Xna.Framework.Color(0, 0, 0, 240));
                     }
                 }
             }

@@ -55,8 +55,8 @@ namespace CaveIn
 					m_VertexArray[index + 5].TextureCoordinate = new Vector2( 1, 1 );
 				}
 
-				m_VB = new VertexBuffer( pGraphics.GraphicsDevice, VertexPositionColorTexture.SizeInBytes * m_iMaxSprites * 6, BufferUsage.None );
-				m_VertexDeclaration = new VertexDeclaration( pGraphics.GraphicsDevice, VertexPositionColorTexture.VertexElements );
+				m_VB = new VertexBuffer( pGraphics.GraphicsDevice, VertexPositionColorTexture.VertexDeclaration, m_iMaxSprites * 6, BufferUsage.None );
+				m_VertexDeclaration = new VertexDeclaration( VertexPositionColorTexture.VertexElements );
 
 				m_Sprites = new List<Texture2D>();
                 // The order must match IndicatorType, because Render(type, position) indexes these

@@ -175,8 +175,8 @@ namespace CaveIn
                 Microsoft.Xna.Framework.Rectangle rect1 = new Microsoft.Xna.Framework.Rectangle(640 - (m_rText.Width / 2) - 15 - iSize, 360 + k_MenuSpacingY * m_iChoice + (m_rText.Height / 2) - iSizeHalf, iSize, iSize);
                 Microsoft.Xna.Framework.Rectangle rect2 = new Microsoft.Xna.Framework.Rectangle(640 + (m_rText.Width / 2) + 15, 360 + k_MenuSpacingY * m_iChoice + (m_rText.Height / 2) - iSizeHalf, iSize, iSize);
 
-                SpriteBatch.Draw(m_texRock, rect1, Microsoft.Xna.Framework.Graphics.Color.White);
-                SpriteBatch.Draw(m_texRock, rect2, Microsoft.Xna.Framework.Graphics.Color.White);
+                SpriteBatch.Draw(m_texRock, rect1, Microsoft.Xna.Framework.Color.White);
+                SpriteBatch.Draw(m_texRock, rect2, Microsoft.Xna.Framework.Color.White);
             }
 
             // back button

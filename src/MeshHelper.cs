@@ -194,7 +194,7 @@ namespace CaveIn
 
             // The returned buffer is new and keeps the old buffer's usage flags. The old buffer is
             // not changed or disposed here.
-            VertexBuffer ret = new VertexBuffer(vb.GraphicsDevice, vertexCount * toDecl.GetVertexStrideSize(toStreamIndex), vb.BufferUsage);
+            VertexBuffer ret = new VertexBuffer(vb.GraphicsDevice, toDecl, vertexCount, vb.BufferUsage);
             ret.SetData(newVertexData);
             return ret;
         }
@@ -266,24 +266,22 @@ namespace CaveIn
                 if (calcTangent)
                 {
                     newElements[oldElements.Length] =
-                        new VertexElement((short)iStream,
+                        new VertexElement(
                             (short)fromDecl.GetVertexStrideSize(iStream),
                             VertexElementFormat.Vector3,
-                            VertexElementMethod.Default,
                             VertexElementUsage.Tangent, 0);
                 }
                 if (calcBinormal)
                 {
                     newElements[oldElements.Length + (calcTangent ? 1 : 0)] =
-                        new VertexElement((short)iStream,
+                        new VertexElement(
                             (short)(fromDecl.GetVertexStrideSize(iStream) + (calcTangent ? 12 : 0)),
                             VertexElementFormat.Vector3,
-                            VertexElementMethod.Default,
                             VertexElementUsage.Binormal, 0);
                 }
 
 
-                VertexDeclaration newDecl = new VertexDeclaration(fromDecl.GraphicsDevice, newElements);
+                VertexDeclaration newDecl = new VertexDeclaration(newElements);
                 // Conversion must happen before fromDecl is replaced, because ConvertVB needs the
                 // old layout to find the source bytes.
                 fromVB = ConvertVB(fromVB, fromDecl, iStream, newDecl, iStream);

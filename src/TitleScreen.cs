@@ -379,11 +379,11 @@ namespace CaveIn
 
                     // Alpha follows remaining lifetime, so a particle fades from opaque to clear
                     // over one second.
-                    SpriteBatch.Draw(m_texCrumble, src, null, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, (byte)(255 * m_Particles[i].a)));
+                    SpriteBatch.Draw(m_texCrumble, src, null, new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(byte)(255 * m_Particles[i].a)));
                 }
             }
 
-            SpriteBatch.Draw(m_texTitle, rect, null, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255));
+            SpriteBatch.Draw(m_texTitle, rect, null, new Microsoft.Xna.Framework.Color(255, 255, 255));
 
             if (m_bMuted == false)
             {

@@ -69,7 +69,7 @@ namespace CaveIn
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice graphics = graphicsDeviceService.GraphicsDevice;
 
-            shadowRenderTarget = new RenderTargetCube(graphics, 256, 1, SurfaceFormat.Single, RenderTargetUsage.PreserveContents);
+            shadowRenderTarget = new RenderTargetCube(graphics, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
             shadowDepthStencilBuffer = new DepthStencilBuffer(graphics, 256, 256, DepthFormat.Depth24Stencil8);
         }
 
