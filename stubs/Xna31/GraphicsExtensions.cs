@@ -90,10 +90,15 @@ public static class EffectExtensions
     // the device.
     static EffectPass currentPass;
 
+    // The effect begun last: as in XNA 3.1, a pass begins as the pass of the same index in that
+    // effect's current technique.
+    static Effect currentEffect;
+
     extension(Effect effect)
     {
         public void Begin()
         {
+            currentEffect = effect;
         }
 
         public void End()
@@ -114,7 +119,15 @@ public static class EffectExtensions
         public void Begin()
         {
             currentPass = pass;
-            pass.Apply();
+            foreach (EffectTechnique technique in currentEffect.Techniques)
+            {
+                for (int i = 0; i < technique.Passes.Count; i++)
+                {
+                    if (technique.Passes[i] == pass)
+                        currentPass = currentEffect.CurrentTechnique.Passes[i];
+                }
+            }
+            currentPass.Apply();
         }
 
         public void End()
