@@ -472,7 +472,7 @@ namespace CaveIn
             // size.
             sizeX = sizeZ = 0;
 
-            string strCaveFileName = Path.Combine(path, filename);
+            string strCaveFileName = Path.Combine(path, filename).Replace('\\', '/');
             // The media folder is searched first, then the storage container. If neither has the
             // file, only ClearData runs: tiles, text and templates keep their old values.
             if (!File.Exists(strCaveFileName))
@@ -482,7 +482,7 @@ namespace CaveIn
                 {
                     //file doesn't exist in media folder
                     StorageContainer container = CaveInGame.StorageContainer;
-                    strCaveFileName = Path.Combine(container.Path, filename);
+                    strCaveFileName = Path.Combine(container.Path, filename).Replace('\\', '/');
                     if (!File.Exists(strCaveFileName))
                     {
                         ClearData();
@@ -602,7 +602,7 @@ namespace CaveIn
         /// </summary>
         public void Save(string path, string filename)
         {
-            string strCaveFileName = Path.Combine(path, filename);
+            string strCaveFileName = Path.Combine(path, filename).Replace('\\', '/');
 
             if (!Directory.Exists(Path.GetDirectoryName(strCaveFileName)))
             {

@@ -49,6 +49,7 @@ namespace CaveIn
         /// </summary>
         public void Load(string filename) 
 	    {
+            filename = filename.Replace('\\', '/');
             if (System.IO.File.Exists(filename) == false)
             {
                 ClearData();

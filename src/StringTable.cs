@@ -33,7 +33,7 @@ namespace CaveIn
 
          //  filename will be <path> + <language> + ".csv"
          string szLocale = GetLocaleString(locale);
-         string szFilename = path + szLocale + ".csv";
+         string szFilename = (path + szLocale + ".csv").Replace('\\', '/');
 
          // A missing file leaves the table empty, so every lookup then returns an empty string.
          if (!File.Exists(szFilename))
