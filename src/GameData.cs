@@ -461,13 +461,15 @@ namespace CaveIn
 
             float fSeconds = (float)elapsedTime.TotalSeconds;
 
-            // Entities create and remove others as they go: the new ones start next frame, the
-            // removed ones stop now.
-            foreach (Entity e in EntityList.ToArray())
+            // Newest first: an entity updates before those it created (a miner before its helmet
+            // light and camera, which follow its bones and position). Entities create and remove
+            // others as they go: the new ones start next frame, the removed ones stop now.
+            Entity[] entities = EntityList.ToArray();
+            for (int i = entities.Length - 1; i >= 0; i--)
             {
-                if (e.InWorld)
+                if (entities[i].InWorld)
                 {
-                    e.Update(time, elapsedTime);
+                    entities[i].Update(time, elapsedTime);
                 }
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -31,10 +32,10 @@ namespace CaveIn.Tests
             return Drive.Step(game, screen, 0.05f);
         }
 
-        Screen Wait(Screen screen, float seconds, Func<bool> until = null)
+        Screen Wait(Screen screen, float seconds, Func<bool> until = null, params Keys[] held)
         {
             for (float t = 0; t < seconds && (until == null || !until()); t += 0.05f)
-                screen = Drive.Step(game, screen, 0.05f);
+                screen = Drive.Step(game, screen, 0.05f, held);
             return screen;
         }
 
@@ -59,7 +60,7 @@ namespace CaveIn.Tests
             Screen screen = Press(Enter(new CharacterSelectScreen(game, -1)), Keys.V);
             Assert.IsType<GameScreen>(screen);
             Assert.True(Data.IsSurvivalModeSinglePlayer());
-            Assert.Equal(1, Data.EntityList.OfType<Miner>().Count());   // the map's second player stays out
+            Assert.Single(Data.EntityList.OfType<Miner>());   // the map's second player stays out
 
             screen = Wait(screen, 4);
             Assert.IsType<GameState_Survival>(Data.GameState);
@@ -87,7 +88,8 @@ namespace CaveIn.Tests
 
             screen = Wait(screen, 6, () => Data.EntityList.OfType<Miner>().Any(m => m.Behavior is Behavior_MinerUserInput));
             Entity exit = Data.EntityList.First(e => e.Desc.type == EntityType.Trigger_ExitLevel);
-            Player(0).Transform.Position = exit.Transform.Position;
+            Player(0).Transform.Position = exit.Transform.Position - new Vector3(72, 0, 0);
+            screen = Wait(screen, 2, () => Data.GameState is GameState_ExitLevel, Keys.D);   // walk right, out
             screen = Wait(screen, 4, () => Data.GameState is GameState_StartLevel);
             Assert.Equal(2, Data.Level);
             Assert.Equal(12, Data.CaveData.CaveSizeX);
