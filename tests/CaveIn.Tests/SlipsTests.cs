@@ -32,7 +32,7 @@ VERSION 1
         [InlineData(1)]
         public void PlayerTexturesLoadForEitherCharacter(int character)
         {
-            CaveInGame.GameData.PlayerSelected = character;
+            CaveInGame.GameData.SurvivalGame(character);
             foreach (CaveInTexture texture in new[] { CaveInTexture.Player1, CaveInTexture.Player2, CaveInTexture.Player1Anim,
                                                       CaveInTexture.Player2Anim, CaveInTexture.Player1Big, CaveInTexture.Player2Big })
                 Assert.NotNull(CaveInTextureSet.LoadTexture(texture));
