@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -96,7 +97,8 @@ namespace CaveIn.Tests
             Assert.Contains(Enumerable.Range(209, 40), i => CaveInGame.StringTable[i] == "*****");
             Assert.Equal("Yes", CaveInGame.StringTable[18]);
 
-            // Options > Language: Down to ESPAÑOL, then Select.
+            // Options > Language: Down to ESPAÑOL, then Select, on player one's keys.
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
             Screen screen = new LocaleScreen(fixture.Game, false);
             screen.OnEnterScreen(null);
             screen = Drive.Step(fixture.Game, screen, 0.1f, Keys.S);
