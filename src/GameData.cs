@@ -28,7 +28,7 @@ namespace CaveIn
         /// <summary>
         /// Survival, single and co-op, is played on this map; battle picks 985-995 itself.
         /// </summary>
-        public const int SURVIVAL_LEVEL = 998;
+        private const int SURVIVAL_LEVEL = 998;
 
         private GameMode mode = GameMode.Story;
         private SaveData saveData = new SaveData();

@@ -57,9 +57,10 @@ namespace CaveIn.Tests
         [Fact]
         public void SurvivalRunsRocksFallTimeAndScoreMove()
         {
+            Data.Paused = true;   // as the options screens leave it
             Screen screen = Press(Enter(new CharacterSelectScreen(game, -1)), Keys.V);
             Assert.IsType<GameScreen>(screen);
-            Assert.True(Data.IsSurvivalModeSinglePlayer());
+            Assert.True(Data.IsSurvivalModeSinglePlayer() && !Data.Paused);
             Assert.Single(Data.EntityList.OfType<Miner>());   // the map's second player stays out
 
             screen = Wait(screen, 4);
@@ -76,6 +77,27 @@ namespace CaveIn.Tests
             Data.CheckMatches(last);
             Assert.True(Data.Score >= 300);
             Assert.IsType<Behavior_RockCrumble>(last.Behavior);
+        }
+
+        [Fact]
+        public void CoopStartsFromTheMultiplayerMenu()
+        {
+            Guide.SetTrialModeForTest(false);
+            try
+            {
+                Screen screen = Press(Press(Enter(new MainMenuScreen(game)), Keys.S), Keys.V);
+                Assert.IsType<MPMenuScreen>(screen);
+                screen = Press(Press(Press(screen, Keys.RightControl), Keys.V), Keys.V);   // two joins; co-op; red
+                Assert.IsType<GameScreen>(screen);
+                Assert.True(Data.IsSurvivalModeMultiplayer() && Data.TwoPlayers);
+                Assert.Equal(2, Data.EntityList.OfType<Miner>().Count());
+                screen = Wait(screen, 4);
+                Assert.IsType<GameState_Survival>(Data.GameState);
+            }
+            finally
+            {
+                Guide.SetTrialModeForTest(true);
+            }
         }
 
         [Fact]
