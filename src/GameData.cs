@@ -106,6 +106,7 @@ namespace CaveIn
         public int PlayerSelected
         {
             get { return saveData.iPlayerSelected; }
+            set { saveData.iPlayerSelected = value; }
         }
         public bool TwoPlayers
         {

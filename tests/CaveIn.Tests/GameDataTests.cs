@@ -16,6 +16,9 @@ namespace CaveIn.Tests
         public GameDataTests(GameFixture fixture)
         {
             game = fixture.Game;
+            // Player one's keys drive the menus, as after pressing A on the title.
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            Screen.SetActivePlayer2Index(PlayerIndex.Two);
         }
 
         static GameData Data { get { return CaveInGame.GameData; } }
