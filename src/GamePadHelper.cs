@@ -6,7 +6,7 @@ namespace CaveIn
     /// <summary>
     /// One pad's input merged with the keys bound to it in Settings (Player1* for pad One,
     /// Player2* for pad Two; Three and Four have no keys). A button counts as down when the pad
-    /// button or its key is down; Pressed means it went down this update.
+    /// button or its key is down; Pressed means it went down this update, and answers true once.
     /// </summary>
     public class GamePadHelper
     {
@@ -16,6 +16,7 @@ namespace CaveIn
         private KeyboardState keyState;
         private KeyboardState lastKeyState;
         private GamePadState lastState;
+        private bool aPressed, bPressed, xPressed, yPressed, startPressed, upPressed, downPressed, leftPressed, rightPressed, leftTriggerPressed, rightTriggerPressed;
 
         public GamePadHelper(PlayerIndex player)
         {
@@ -25,17 +26,17 @@ namespace CaveIn
         public GamePadState State { get; private set; }
         public float ThumbStickLeftX { get; private set; }
         public float ThumbStickLeftY { get; private set; }
-        public bool APressed { get; private set; }
-        public bool BPressed { get; private set; }
-        public bool XPressed { get; private set; }
-        public bool YPressed { get; private set; }
-        public bool StartPressed { get; private set; }
-        public bool UpPressed { get; private set; }
-        public bool DownPressed { get; private set; }
-        public bool LeftPressed { get; private set; }
-        public bool RightPressed { get; private set; }
-        public bool LeftTriggerPressed { get; private set; }
-        public bool RightTriggerPressed { get; private set; }
+        public bool APressed { get { return Take(ref aPressed); } }
+        public bool BPressed { get { return Take(ref bPressed); } }
+        public bool XPressed { get { return Take(ref xPressed); } }
+        public bool YPressed { get { return Take(ref yPressed); } }
+        public bool StartPressed { get { return Take(ref startPressed); } }
+        public bool UpPressed { get { return Take(ref upPressed); } }
+        public bool DownPressed { get { return Take(ref downPressed); } }
+        public bool LeftPressed { get { return Take(ref leftPressed); } }
+        public bool RightPressed { get { return Take(ref rightPressed); } }
+        public bool LeftTriggerPressed { get { return Take(ref leftTriggerPressed); } }
+        public bool RightTriggerPressed { get { return Take(ref rightTriggerPressed); } }
         public bool AHeld { get; private set; }
         public bool BHeld { get; private set; }
         public bool UpHeld { get; private set; }
@@ -89,17 +90,17 @@ namespace CaveIn
             ThumbStickLeftX = Stick(State.ThumbSticks.Left.X, GamePadKeys.ThumbstickLeftXMin, GamePadKeys.ThumbstickLeftXMax);
             ThumbStickLeftY = Stick(State.ThumbSticks.Left.Y, GamePadKeys.ThumbstickLeftYMin, GamePadKeys.ThumbstickLeftYMax);
 
-            APressed = Pressed(Buttons.A, GamePadKeys.A);
-            BPressed = Pressed(Buttons.B, GamePadKeys.B);
-            XPressed = Pressed(Buttons.X, GamePadKeys.X);
-            YPressed = Pressed(Buttons.Y, GamePadKeys.Y);
-            StartPressed = Pressed(Buttons.Start, GamePadKeys.Start);
-            UpPressed = Pressed(Buttons.DPadUp, GamePadKeys.Up);
-            DownPressed = Pressed(Buttons.DPadDown, GamePadKeys.Down);
-            LeftPressed = Pressed(Buttons.DPadLeft, GamePadKeys.Left);
-            RightPressed = Pressed(Buttons.DPadRight, GamePadKeys.Right);
-            LeftTriggerPressed = Pressed(Buttons.LeftTrigger, GamePadKeys.LeftTrigger);
-            RightTriggerPressed = Pressed(Buttons.RightTrigger, GamePadKeys.RightTrigger);
+            aPressed = Pressed(Buttons.A, GamePadKeys.A);
+            bPressed = Pressed(Buttons.B, GamePadKeys.B);
+            xPressed = Pressed(Buttons.X, GamePadKeys.X);
+            yPressed = Pressed(Buttons.Y, GamePadKeys.Y);
+            startPressed = Pressed(Buttons.Start, GamePadKeys.Start);
+            upPressed = Pressed(Buttons.DPadUp, GamePadKeys.Up);
+            downPressed = Pressed(Buttons.DPadDown, GamePadKeys.Down);
+            leftPressed = Pressed(Buttons.DPadLeft, GamePadKeys.Left);
+            rightPressed = Pressed(Buttons.DPadRight, GamePadKeys.Right);
+            leftTriggerPressed = Pressed(Buttons.LeftTrigger, GamePadKeys.LeftTrigger);
+            rightTriggerPressed = Pressed(Buttons.RightTrigger, GamePadKeys.RightTrigger);
 
             AHeld = Down(State, this.keyState, Buttons.A, GamePadKeys.A);
             BHeld = Down(State, this.keyState, Buttons.B, GamePadKeys.B);
@@ -107,6 +108,17 @@ namespace CaveIn
             DownHeld = Down(State, this.keyState, Buttons.DPadDown, GamePadKeys.Down);
             LeftHeld = Down(State, this.keyState, Buttons.DPadLeft, GamePadKeys.Left);
             RightHeld = Down(State, this.keyState, Buttons.DPadRight, GamePadKeys.Right);
+        }
+
+        /// <summary>
+        /// A press is given to its first reader only, so an overlay opened by a press (the pause
+        /// menu on Start, the quit question on B) does not take the same press in that update.
+        /// </summary>
+        private static bool Take(ref bool pressed)
+        {
+            bool b = pressed;
+            pressed = false;
+            return b;
         }
 
         private bool Down(GamePadState state, KeyboardState keys, Buttons button, GamePadKeys gk)

@@ -32,7 +32,12 @@ namespace CaveIn.Tests
             Assert.IsType<HelpOptionsScreen>(screen);
             screen = Press(screen, b);
             Assert.IsType<MainMenuScreen>(screen);
-            Assert.IsType<TitleScreen>(Press(screen, b));
+            screen = Press(screen, b);
+            Assert.IsType<TitleScreen>(screen);
+            // B asks whether to quit; the same press does not answer it, A answers the default No.
+            screen = Press(Press(screen, b), a);
+            Assert.IsType<TitleScreen>(screen);
+            Assert.IsType<MainMenuScreen>(Press(screen, a));
         }
 
         [Fact]
@@ -41,6 +46,7 @@ namespace CaveIn.Tests
             GamePadHelper pad = new GamePadHelper(PlayerIndex.One);
             pad.Update(game, new KeyboardState(Keys.V, Keys.W));
             Assert.True(pad.APressed && pad.AHeld && pad.UpPressed && pad.UpHeld);
+            Assert.False(pad.APressed);
             Assert.Equal(1.0f, pad.ThumbStickLeftY);
             pad.Update(game, new KeyboardState(Keys.V, Keys.W));
             Assert.False(pad.APressed || pad.UpPressed);
