@@ -5,13 +5,20 @@ using Xunit;
 namespace CaveIn.Tests
 {
     [Collection("Game")]
-    public class InputTests
+    public class InputTests : System.IDisposable
     {
         readonly Game game;
 
         public InputTests(GameFixture fixture)
         {
             game = fixture.Game;
+        }
+
+        // Player two's A at the title makes pad Two the active one; the other tests play as pad One.
+        public void Dispose()
+        {
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            Screen.SetActivePlayer2Index(PlayerIndex.One);
         }
 
         Screen Press(Screen screen, Keys key)
