@@ -274,7 +274,7 @@ def effect_blob(params, shaders, techniques):
     for p in params:
         p.write(w)
     w.i32(len(techniques))
-    for name, vs, ps in techniques:
+    for name, vs, ps, *cull_none in techniques:
         w.string(name)
         w.i32(0)          # annotations
         w.i32(1)          # passes
@@ -284,7 +284,14 @@ def effect_blob(params, shaders, techniques):
         w.i32(ps)
         w.boolean(False)  # blend state
         w.boolean(False)  # depth-stencil state
-        w.boolean(False)  # rasterizer state
+        w.boolean(bool(cull_none))  # rasterizer state: only sprites set one, drawing both faces
+        if cull_none:
+            w.u8(0)           # CullMode.None
+            w.f32(0.0)        # DepthBias
+            w.u8(0)           # FillMode.Solid
+            w.boolean(True)   # MultiSampleAntiAlias
+            w.boolean(False)  # ScissorTestEnable
+            w.f32(0.0)        # SlopeScaleDepthBias
     body = bytes(w.b)
     key = struct.unpack('<i', struct.pack('<I', zlib.crc32(body)))[0]
     return b'MGFX' + bytes([10, 0]) + struct.pack('<i', key) + body + b'MGFX'
@@ -385,14 +392,14 @@ def billboard_effect():
     # The sprite sheet's frames are stacked vertically: frame intFrame, each floatFrameV high.
     shaders = sprite_shaders(p, ['matrixL2S', 'intFrame', 'floatFrameV'],
                              'vec2(a_texcoord.x, (a_texcoord.y + U[{intFrame}].x) * U[{floatFrameV}].x)')
-    return effect_xnb(params, shaders, [('Default', 0, 1)])
+    return effect_xnb(params, shaders, [('Default', 0, 1, True)])
 
 
 def particle_effect():
     params = [mat('matrixL2S'), tex2d('textureDiffuse'), vec4('colorAmbient')]
     p = {x.name: x for x in params}
     shaders = sprite_shaders(p, ['matrixL2S'], 'a_texcoord.xy')
-    return effect_xnb(params, shaders, [('Default', 0, 1), ('DefaultWithFiltering', 0, 1)])
+    return effect_xnb(params, shaders, [('Default', 0, 1, True), ('DefaultWithFiltering', 0, 1, True)])
 
 
 # ----------------------------------------------------------------------------------------------
