@@ -15,11 +15,6 @@ namespace CaveIn.Tests
         public DataFilesTests(GameFixture fixture)
         {
             this.fixture = fixture;
-            // Boot as the game does: the storage screen picks storage, loads settings and strings, then goes to the title.
-            Screen screen = new StorageScreen(fixture.Game);
-            screen.OnEnterScreen(null);
-            for (int i = 0; i < 30 && screen.GetType() != typeof(TitleScreen); i++)
-                screen = Drive.Step(fixture.Game, screen, 0.1f);
             CaveInGame.GameData.LoadStrings();
         }
 

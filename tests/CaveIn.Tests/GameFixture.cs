@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CaveIn.Tests
 {
-    /// <summary>The game as Program starts it, with its storage in a temporary folder; one per test run.</summary>
+    /// <summary>The game as Program starts it, booted to the title, with its storage in a temporary folder; one per test run.</summary>
     public class GameFixture : IDisposable
     {
         internal CaveInGame Game { get; private set; }
@@ -20,6 +20,11 @@ namespace CaveIn.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
             Game = new CaveInGame();
             Game.RunOneFrame();
+            // Boot as the game does: the storage screen picks storage, loads settings, scores and strings.
+            Screen screen = new StorageScreen(Game);
+            screen.OnEnterScreen(null);
+            for (int i = 0; i < 30 && screen.GetType() != typeof(TitleScreen); i++)
+                screen = Drive.Step(Game, screen, 0.1f);
         }
 
         public void Dispose()
