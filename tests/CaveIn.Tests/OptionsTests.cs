@@ -1,0 +1,72 @@
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace CaveIn.Tests
+{
+    [Collection("Game")]
+    public class OptionsTests
+    {
+        readonly Game game;
+
+        public OptionsTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+        }
+
+        Screen Press(Screen screen, Keys key)
+        {
+            return Drive.Step(game, Drive.Step(game, screen, 0.05f, key), 0.05f);
+        }
+
+        // The volume the XACT category plays at (MonoGame keeps it in the category's _volume).
+        static float CategoryVolume(string name)
+        {
+            AudioEngine engine = (AudioEngine)typeof(Sound).GetField("engine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object category = engine.GetCategory(name);
+            return ((float[])category.GetType().GetField("_volume", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(category))[0];
+        }
+
+        [Fact]
+        public void VolumeChangesReachTheSoundCategoriesAndSettingsFile()
+        {
+            // Boot as the game does, so the settings live in the storage container.
+            Screen screen = new StorageScreen(game);
+            screen.OnEnterScreen(null);
+            for (int i = 0; i < 30 && screen.GetType() != typeof(TitleScreen); i++)
+                screen = Drive.Step(game, screen, 0.1f);
+            bool paused = CaveInGame.GameData.Paused;
+            float sfx = Sound.SFXVolume, music = Sound.MusicVolume;
+            Sound.SFXVolume = CaveInGame.Settings.SFXVolume = 1.0f;
+            Sound.MusicVolume = CaveInGame.Settings.MusicVolume = 1.0f;
+            try
+            {
+                screen = new GameOptionsScreen(game);
+                screen.OnEnterScreen(null);
+                screen = Press(screen, Keys.A);                                    // sound effects down
+                screen = Press(Press(Press(screen, Keys.S), Keys.A), Keys.A);      // music down twice
+                Assert.Equal(0.9f, Sound.SFXVolume, 3);
+                Assert.Equal(0.8f, Sound.MusicVolume, 3);
+                Assert.Equal(0.9f, CategoryVolume("Default"), 3);
+                Assert.Equal(0.8f, CategoryVolume("Music"), 3);
+
+                screen = Press(screen, Keys.G);                                    // back saves
+                Assert.IsType<HelpOptionsScreen>(screen);
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(CaveInGame.StorageContainer.Path, CaveInGame.SettingsFiles)));
+                Settings saved = Settings.Load(CaveInGame.SettingsFiles);
+                Assert.Equal(0.9f, saved.SFXVolume, 3);
+                Assert.Equal(0.8f, saved.MusicVolume, 3);
+            }
+            finally
+            {
+                Sound.SFXVolume = CaveInGame.Settings.SFXVolume = sfx;
+                Sound.MusicVolume = CaveInGame.Settings.MusicVolume = music;
+                ((CaveInGame)game).SaveSettings();
+                CaveInGame.GameData.Paused = paused;
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace CaveIn.Tests
+{
+    [Collection("Game")]
+    public class ScreensTests
+    {
+        readonly Game game;
+
+        public ScreensTests(GameFixture fixture)
+        {
+            game = fixture.Game;
+        }
+
+        // Each key pressed for a frame and released for one; every frame also drawn, as Game.Draw would.
+        Screen Press(Screen screen, params Keys[] keys)
+        {
+            foreach (Keys key in keys)
+            {
+                screen = Drive.Step(game, screen, 0.05f, key);
+                screen.Render();
+                screen = Drive.Step(game, screen, 0.05f);
+                screen.Render();
+            }
+            return screen;
+        }
+
+        Screen Frames(Screen screen, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                screen = Drive.Step(game, screen, 0.05f);
+                screen.Render();
+            }
+            return screen;
+        }
+
+        static Screen Enter(Screen screen)
+        {
+            screen.OnEnterScreen(null);
+            return screen;
+        }
+
+        [Fact]
+        public void UnlockedMultiplayerAndEditorScreensOpenAndDraw()
+        {
+            bool paused = CaveInGame.GameData.Paused;
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            Guide.SetTrialModeForTest(false);
+            try
+            {
+                // Boot as the game does: the logo, storage, settings and strings, then the title.
+                Screen screen = Frames(Press(Enter(new XNAScreen(game)), Keys.V), 40);
+                Assert.IsType<TitleScreen>(screen);
+                screen = Press(screen, Keys.V, Keys.S, Keys.V);
+                Assert.IsType<MPMenuScreen>(screen);
+                screen = Press(screen, Keys.RightControl, Keys.S, Keys.S, Keys.V);   // player two joins; battle scores
+                Assert.IsType<BattleScoreScreen>(Frames(screen, 5));
+                screen = Press(screen, Keys.G);
+                Assert.IsType<MPMenuScreen>(screen);
+                screen = Press(screen, Keys.RightControl, Keys.S, Keys.V, Keys.V);    // battle; red miner
+                Assert.IsType<BattleGameScreen>(screen);
+                screen = Frames(screen, 40);
+                Assert.IsType<BattleGameScreen>(screen);
+                screen = Press(screen, Keys.LeftControl, Keys.S, Keys.S, Keys.S, Keys.V, Keys.W, Keys.V);   // pause, Quit, Yes
+                Assert.IsType<MPMenuScreen>(screen);
+
+                screen = Press(screen, Keys.G, Keys.S, Keys.S, Keys.S, Keys.V);
+                Assert.IsType<PlayerStorageScreen>(screen);
+                screen = Frames(screen, 20);
+                Assert.IsType<EditorScreen>(screen);
+                screen = Press(screen, Keys.V);
+                Assert.IsType<EditMapScreen>(Frames(screen, 5));
+            }
+            finally
+            {
+                Guide.SetTrialModeForTest(true);
+                Screen.SetActivePlayerIndex(PlayerIndex.One);
+                Screen.SetActivePlayer2Index(PlayerIndex.One);
+                CaveInGame.GameData.Paused = paused;
+            }
+        }
+    }
+}
