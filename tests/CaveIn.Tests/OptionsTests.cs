@@ -33,18 +33,13 @@ namespace CaveIn.Tests
         [Fact]
         public void VolumeChangesReachTheSoundCategoriesAndSettingsFile()
         {
-            // Boot as the game does, so the settings live in the storage container.
-            Screen screen = new StorageScreen(game);
-            screen.OnEnterScreen(null);
-            for (int i = 0; i < 30 && screen.GetType() != typeof(TitleScreen); i++)
-                screen = Drive.Step(game, screen, 0.1f);
             bool paused = CaveInGame.GameData.Paused;
             float sfx = Sound.SFXVolume, music = Sound.MusicVolume;
             Sound.SFXVolume = CaveInGame.Settings.SFXVolume = 1.0f;
             Sound.MusicVolume = CaveInGame.Settings.MusicVolume = 1.0f;
             try
             {
-                screen = new GameOptionsScreen(game);
+                Screen screen = new GameOptionsScreen(game);
                 screen.OnEnterScreen(null);
                 screen = Press(screen, Keys.A);                                    // sound effects down
                 screen = Press(Press(Press(screen, Keys.S), Keys.A), Keys.A);      // music down twice

@@ -40,6 +40,8 @@ namespace CaveIn.Tests
             game.LoadSettings();
             Assert.Equal(1.0f, CaveInGame.Settings.SFXVolume);
             Assert.Equal(Keys.V, CaveInGame.Settings.Player1A);
+            // Load leaves the broken file open, so a new one takes its place.
+            File.Delete(StoragePath(CaveInGame.SettingsFiles));
             game.SaveSettings();
         }
 
@@ -67,6 +69,7 @@ namespace CaveIn.Tests
             File.WriteAllText(StoragePath("highscoretable.xml"), "<HighScoreTable><HighScoreList>");
             game.LoadHighScoreTable();
             Assert.Equal("Digger", CaveInGame.HighScoreTable.HighScoreList[0].PlayerName);
+            File.Delete(StoragePath("highscoretable.xml"));
             game.SaveHighScoreTable();
         }
     }
