@@ -29,12 +29,6 @@ namespace CaveIn.Tests
             return screen;
         }
 
-        Screen Press(Screen screen, Keys key)
-        {
-            screen = Drive.Step(game, screen, 0.05f, key);
-            return Drive.Step(game, screen, 0.05f);
-        }
-
         Screen Wait(Screen screen, float seconds, Func<bool> until = null, params Keys[] held)
         {
             for (float t = 0; t < seconds && (until == null || !until()); t += 0.05f)
@@ -61,7 +55,7 @@ namespace CaveIn.Tests
         public void SurvivalRunsRocksFallTimeAndScoreMove()
         {
             Data.Paused = true;   // as the options screens leave it
-            Screen screen = Press(Enter(new CharacterSelectScreen(game, -1)), Keys.V);
+            Screen screen = Drive.Press(game, Enter(new CharacterSelectScreen(game, -1)), Keys.V);
             Assert.IsType<GameScreen>(screen);
             Assert.True(Data.IsSurvivalModeSinglePlayer() && !Data.Paused);
             Assert.Single(Data.EntityList.OfType<Miner>());   // the map's second player stays out
@@ -88,9 +82,9 @@ namespace CaveIn.Tests
             Guide.SetTrialModeForTest(false);
             try
             {
-                Screen screen = Press(Press(Enter(new MainMenuScreen(game)), Keys.S), Keys.V);
+                Screen screen = Drive.Press(game, Drive.Press(game, Enter(new MainMenuScreen(game)), Keys.S), Keys.V);
                 Assert.IsType<MPMenuScreen>(screen);
-                screen = Press(Press(Press(screen, Keys.RightControl), Keys.V), Keys.V);   // two joins; co-op; red
+                screen = Drive.Press(game, Drive.Press(game, Drive.Press(game, screen, Keys.RightControl), Keys.V), Keys.V);   // two joins; co-op; red
                 Assert.IsType<GameScreen>(screen);
                 Assert.True(Data.IsSurvivalModeMultiplayer() && Data.TwoPlayers);
                 Assert.Equal(2, Data.EntityList.OfType<Miner>().Count());
@@ -106,7 +100,7 @@ namespace CaveIn.Tests
         [Fact]
         public void StoryLevelExitsToTheNextThenLivesRunOutAndContinueGoesOn()
         {
-            Screen screen = Press(Press(SlotScreen(), Keys.V), Keys.V);   // empty slot 0, red miner
+            Screen screen = Drive.Press(game, Drive.Press(game, SlotScreen(), Keys.V), Keys.V);   // empty slot 0, red miner
             Assert.IsType<GameScreen>(screen);
             Assert.Equal(1, Data.Level);
             Assert.NotNull(GameData.LoadSaveData("Game0.xml"));
@@ -126,7 +120,7 @@ namespace CaveIn.Tests
             screen = Drive.Step(game, screen, 0.05f);
             Assert.IsType<GameOverScreen>(screen);
 
-            screen = Press(screen, Keys.V);   // Continue
+            screen = Drive.Press(game, screen, Keys.V);   // Continue
             Assert.IsType<GameScreen>(screen);
             Assert.Equal(SaveData.NUM_LIVES, Data.NumLives);
             Assert.Equal(2, Data.Level);
@@ -136,7 +130,7 @@ namespace CaveIn.Tests
         [Fact]
         public void BattleDeathCreditsTheOtherPlayer()
         {
-            Screen screen = Press(Enter(new CharacterSelectScreen(game, -3)), Keys.V);
+            Screen screen = Drive.Press(game, Enter(new CharacterSelectScreen(game, -3)), Keys.V);
             Assert.IsType<BattleGameScreen>(screen);
             Assert.InRange(Data.Level, 985, 995);
             screen = Wait(screen, 6, () => Data.GameState is GameState_Battle);
@@ -156,9 +150,9 @@ namespace CaveIn.Tests
         public void SaveSlotIsWrittenReadBackAndDeleted()
         {
             Screen screen = SlotScreen();
-            screen = Press(Press(screen, Keys.D), Keys.D);   // slot 2
-            screen = Press(Press(screen, Keys.V), Keys.D);   // blue miner
-            screen = Press(screen, Keys.V);
+            screen = Drive.Press(game, Drive.Press(game, screen, Keys.D), Keys.D);   // slot 2
+            screen = Drive.Press(game, Drive.Press(game, screen, Keys.V), Keys.D);   // blue miner
+            screen = Drive.Press(game, screen, Keys.V);
             Assert.IsType<GameScreen>(screen);
             Assert.Equal(1, GameData.LoadSaveData("Game2.xml").iPlayerSelected);
 
@@ -170,8 +164,8 @@ namespace CaveIn.Tests
             Assert.Equal(1, Data.PlayerSelected);
 
             screen = SlotScreen();
-            screen = Press(Press(screen, Keys.D), Keys.D);
-            screen = Press(Press(Press(screen, Keys.F), Keys.W), Keys.V);   // delete, Yes
+            screen = Drive.Press(game, Drive.Press(game, screen, Keys.D), Keys.D);
+            screen = Drive.Press(game, Drive.Press(game, Drive.Press(game, screen, Keys.F), Keys.W), Keys.V);   // delete, Yes
             Assert.Null(GameData.LoadSaveData("Game2.xml"));
         }
 

@@ -55,5 +55,11 @@ namespace CaveIn.Tests
             next.OnEnterScreen(screen);
             return next;
         }
+
+        /// <summary>A key pressed for one frame and released for the next.</summary>
+        public static Screen Press(Game game, Screen screen, Keys key)
+        {
+            return Step(game, Step(game, screen, 0.05f, key), 0.05f);
+        }
     }
 }

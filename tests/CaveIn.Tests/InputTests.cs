@@ -21,11 +21,6 @@ namespace CaveIn.Tests
             Screen.SetActivePlayer2Index(PlayerIndex.One);
         }
 
-        Screen Press(Screen screen, Keys key)
-        {
-            return Drive.Step(game, Drive.Step(game, screen, 0.05f, key), 0.05f);
-        }
-
         [Theory]
         [InlineData(Keys.V, Keys.S, Keys.G)]
         [InlineData(Keys.Home, Keys.Down, Keys.End)]
@@ -33,18 +28,18 @@ namespace CaveIn.Tests
         {
             Screen screen = new TitleScreen(game);
             screen.OnEnterScreen(null);
-            screen = Press(screen, a);
+            screen = Drive.Press(game, screen, a);
             Assert.IsType<MainMenuScreen>(screen);
-            screen = Press(Press(Press(screen, down), down), a);
+            screen = Drive.Press(game, Drive.Press(game, Drive.Press(game, screen, down), down), a);
             Assert.IsType<HelpOptionsScreen>(screen);
-            screen = Press(screen, b);
+            screen = Drive.Press(game, screen, b);
             Assert.IsType<MainMenuScreen>(screen);
-            screen = Press(screen, b);
+            screen = Drive.Press(game, screen, b);
             Assert.IsType<TitleScreen>(screen);
             // B asks whether to quit; the same press does not answer it, A answers the default No.
-            screen = Press(Press(screen, b), a);
+            screen = Drive.Press(game, Drive.Press(game, screen, b), a);
             Assert.IsType<TitleScreen>(screen);
-            Assert.IsType<MainMenuScreen>(Press(screen, a));
+            Assert.IsType<MainMenuScreen>(Drive.Press(game, screen, a));
         }
 
         [Fact]

@@ -17,11 +17,6 @@ namespace CaveIn.Tests
             Screen.SetActivePlayerIndex(PlayerIndex.One);
         }
 
-        Screen Press(Screen screen, Keys key)
-        {
-            return Drive.Step(game, Drive.Step(game, screen, 0.05f, key), 0.05f);
-        }
-
         // The volume the XACT category plays at (MonoGame keeps it in the category's _volume).
         static float CategoryVolume(string name)
         {
@@ -41,14 +36,14 @@ namespace CaveIn.Tests
             {
                 Screen screen = new GameOptionsScreen(game);
                 screen.OnEnterScreen(null);
-                screen = Press(screen, Keys.A);                                    // sound effects down
-                screen = Press(Press(Press(screen, Keys.S), Keys.A), Keys.A);      // music down twice
+                screen = Drive.Press(game, screen, Keys.A);                                    // sound effects down
+                screen = Drive.Press(game, Drive.Press(game, Drive.Press(game, screen, Keys.S), Keys.A), Keys.A);      // music down twice
                 Assert.Equal(0.9f, Sound.SFXVolume, 3);
                 Assert.Equal(0.8f, Sound.MusicVolume, 3);
                 Assert.Equal(0.9f, CategoryVolume("Default"), 3);
                 Assert.Equal(0.8f, CategoryVolume("Music"), 3);
 
-                screen = Press(screen, Keys.G);                                    // back saves
+                screen = Drive.Press(game, screen, Keys.G);                                    // back saves
                 Assert.IsType<HelpOptionsScreen>(screen);
                 Assert.True(System.IO.File.Exists(System.IO.Path.Combine(CaveInGame.StorageContainer.Path, CaveInGame.SettingsFiles)));
                 Settings saved = Settings.Load(CaveInGame.SettingsFiles);
