@@ -79,12 +79,12 @@ namespace CaveIn
         public Color CaveColorInt
         {
             // Alpha is dropped on read, so the result comes back with whatever alpha the
-            // three-byte Color constructor supplies. The setter stores the full packed value.
+            // three-byte Color constructor supplies. The setter stores the full value as A R G B.
             get
             {
                 return new Color((byte)(color >> 16), (byte)(color >> 8), (byte)(color));
             }
-            set { color = value.PackedValue; }
+            set { color = (uint)value.A << 24 | (uint)value.R << 16 | (uint)value.G << 8 | value.B; }
         }
         public String CaveTitle { get { return stringTitle; } }
         public String CaveSubtitle { get { return stringSubtitle; } }
@@ -107,7 +107,7 @@ namespace CaveIn
         {
             this.sizeX = 20;
             this.sizeZ = 20;
-            this.color = Color.Brown.PackedValue;
+            this.CaveColorInt = Color.Brown;
             this.Reset();
         }
 
@@ -619,9 +619,9 @@ namespace CaveIn
             stream.WriteLine("[MAP]");
             stream.WriteLine(this.CaveSizeX);
             stream.WriteLine(this.CaveSizeZ);
-            // This writes the full packed value in hex, which ProcessMapTokens reads back with
+            // This writes the opaque colour in hex as A R G B, which ProcessMapTokens reads back with
             // Convert.ToUInt32(..., 16).
-            stream.WriteLine(Convert.ToString((long)this.CaveColorInt.PackedValue, 16));
+            stream.WriteLine(Convert.ToString(0xff000000 | this.color & 0xffffff, 16));
             stream.WriteLine();
 
             for (int y = 0; y < this.CaveSizeZ; y++)

@@ -1,4 +1,5 @@
 using System.IO;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace CaveIn.Tests
@@ -6,6 +7,10 @@ namespace CaveIn.Tests
     [Collection("Game")]
     public class SlipsTests
     {
+        readonly GameFixture fixture;
+
+        public SlipsTests(GameFixture fixture) { this.fixture = fixture; }
+
         // A custom map saved by the editor in an earlier run: a Player and an Exit placed.
         const string CustomMap = @"[HEADER]
 326 326 327 Music_Puzzle
@@ -53,6 +58,24 @@ VERSION 1
             Assert.Equal(2, cave.TemplateInstances.Count);
             foreach (TemplateInstance instance in cave.TemplateInstances)
                 Assert.Equal(templates.TemplateList[instance.Template].hash, instance.TemplateHash);
+        }
+
+        [Fact]
+        public void EditorSavesKeepTheCaveColourAndANewCaveIsBrown()
+        {
+            // The editor's copy of its template map (world 9, level 10), saved twice from the editor.
+            EditMapScreen.SaveCaveData(EditMapScreen.LoadCaveData(99, 5, false), 9, 9);
+            for (int i = 0; i < 2; i++)
+            {
+                EditMapScreen editor = new EditMapScreen(fixture.Game, 9, 9, EditMapScreen.LoadCaveData(9, 9, true));
+                editor.OnEnterScreen(null);
+                editor.OnClickSave(null);
+            }
+            Assert.Equal(new Color(0x8b, 0x6f, 0x4e), EditMapScreen.LoadCaveData(9, 9, true).CaveColorInt);
+
+            CaveData cave = new CaveData();
+            cave.New();
+            Assert.Equal(Color.Brown, cave.CaveColorInt);
         }
     }
 }
