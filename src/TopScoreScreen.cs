@@ -91,7 +91,7 @@ namespace CaveIn
 
         /// <summary>
         /// Runs as the keyboard guide's callback once input ends; it adds the entry under the typed
-        /// text and rebuilds the strings so the new row can blink.
+        /// text, saves the table and rebuilds the strings so the new row can blink.
         /// </summary>
         private void GetText(IAsyncResult result)
         {
@@ -101,6 +101,7 @@ namespace CaveIn
             SaveData save = CaveInGame.GameData.SaveData;
 
             m_iHighScoreEntry = CaveInGame.HighScoreTable.AddScoreEntry(EnteredText, (CaveInGame.GameData.TwoPlayers ? 2 : save.iPlayerSelected), save.iScore, (int)save.fTotalPlaytime);
+            (GameInstance as CaveInGame).SaveHighScoreTable();
 
             BuildHighScoreStrings();
         }

@@ -1,4 +1,9 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -71,6 +76,44 @@ namespace CaveIn.Tests
             Assert.Equal("Digger", CaveInGame.HighScoreTable.HighScoreList[0].PlayerName);
             File.Delete(StoragePath("highscoretable.xml"));
             game.SaveHighScoreTable();
+        }
+
+        [Fact]
+        public void RankedSurvivalScoreIsSavedUnderTheTypedName()
+        {
+            TextReader stdin = Console.In;
+            Console.SetIn(new StringReader("Alice\n"));
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            try
+            {
+                Screen screen = new CharacterSelectScreen(game, -1);
+                screen.OnEnterScreen(null);
+                screen = Drive.Press(game, screen, Keys.V);
+                for (int i = 0; i < 100 && !(CaveInGame.GameData.GameState is GameState_Survival); i++)
+                    screen = Drive.Step(game, screen, 0.05f);
+                CaveInGame.GameData.GainPoints(90000);
+                Miner player = CaveInGame.GameData.EntityList.OfType<Miner>().First();
+                player.SetBehavior(new Behavior_MinerDeath(player));
+                for (int i = 0; i < 200 && !(screen is TopScoreScreen); i++)
+                    screen = Drive.Step(game, screen, 0.05f);
+                Assert.IsType<TopScoreScreen>(screen);
+
+                // The name arrives through the Guide's component, as in a frame of the game.
+                GamerServicesComponent guide = game.Components.OfType<GamerServicesComponent>().Single();
+                for (int i = 0; i < 100 && !File.ReadAllText(StoragePath("highscoretable.xml")).Contains("Alice"); i++)
+                {
+                    Thread.Sleep(20);
+                    guide.Update(new GameTime());
+                }
+                game.LoadHighScoreTable();
+                Assert.Equal("Alice", CaveInGame.HighScoreTable.HighScoreList[0].PlayerName);
+            }
+            finally
+            {
+                Console.SetIn(stdin);
+                File.Delete(StoragePath("highscoretable.xml"));
+                game.LoadHighScoreTable();
+            }
         }
     }
 }
