@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -33,19 +34,20 @@ namespace CaveIn.Tests
         [Fact]
         public void MapsHoldWhatTheirJobsNeed()
         {
-            // Story: the player, a miner to rescue and an exit; the chains 1-2 and 11-12 end where no map follows.
-            foreach (int level in new[] { 1, 2, 11, 12 })
+            List<string> titles = new List<string>();
+            // Story: every level the level select offers has its own title, the player, a miner to rescue and an
+            // exit to the next level; the campaign ends after level 80.
+            for (int level = 1; level <= 80; level++)
             {
                 CaveData cave = Load(string.Format("Map{0:D3}.txt", level));
                 Assert.NotEqual("", cave.CaveTitle);
                 Assert.Contains(cave.EntityDesc, e => e.type == EntityType.Miner && e.iParam1 == 0 && e.iParam4 == -1);
                 Assert.Contains(cave.EntityDesc, e => e.type == EntityType.Miner && e.iParam2 == 10);
-                Assert.Equal(1, Count(cave, EntityType.Trigger_ExitLevel));
+                Assert.Equal(-1, cave.EntityDesc.Single(e => e.type == EntityType.Trigger_ExitLevel).iParam3);
+                Assert.DoesNotContain(cave.CaveTitle, titles);
+                titles.Add(cave.CaveTitle);
             }
-            Assert.Equal(-1, Load("Map011.txt").EntityDesc.Single(e => e.type == EntityType.Trigger_ExitLevel).iParam3);
-            Assert.Equal(21, Load("Map012.txt").EntityDesc.Single(e => e.type == EntityType.Trigger_ExitLevel).iParam3);
-            Assert.Equal(0, Load("Map003.txt").CaveSizeX);
-            Assert.Equal(0, Load("Map013.txt").CaveSizeX);
+            Assert.Equal(0, Load("Map081.txt").CaveSizeX);
             Assert.Equal(0, Count(Load("Map997.txt"), EntityType.Trigger_ExitLevel));
 
             for (int level = 985; level <= 995; level++)

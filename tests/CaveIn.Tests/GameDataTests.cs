@@ -207,7 +207,7 @@ namespace CaveIn.Tests
         }
 
         [Fact]
-        public void TrialEndsTheCampaignAfterLevelTwenty()
+        public void TrialEndsTheCampaignAfterLevelTwentyAndTheFullGameAfterEighty()
         {
             bool noMore = false;
             EventHandler onNoMore = e => noMore = true;
@@ -216,7 +216,7 @@ namespace CaveIn.Tests
             {
                 Assert.Equal(997, ExitTo(21));
                 Guide.SetTrialModeForTest(false);
-                Assert.Equal(21, ExitTo(21));
+                Assert.Equal(81, ExitTo(81));
                 Data.LoadMap();
                 Assert.True(noMore);
             }

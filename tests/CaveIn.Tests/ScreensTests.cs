@@ -83,5 +83,29 @@ namespace CaveIn.Tests
                 CaveInGame.GameData.Paused = paused;
             }
         }
+
+        [Fact]
+        public void LevelSelectFromTheTitlesComboPlaysTheChosenCave()
+        {
+            Guide.SetTrialModeForTest(false);
+            try
+            {
+                Screen screen = Press(Enter(new TitleScreen(game)), Keys.LeftControl, Keys.Q, Keys.E, Keys.Q, Keys.E, Keys.Q, Keys.E, Keys.Q, Keys.E);
+                Assert.IsType<PlayerStorageScreen>(screen);
+                screen = Frames(screen, 20);
+                Assert.IsType<WorldViewScreen>(screen);
+                screen = Press(screen, Keys.D, Keys.D, Keys.V);   // world 1, level 3
+                Assert.IsType<GameScreen>(screen);
+                screen = Frames(screen, 80);
+                Assert.IsType<GameState_Level>(CaveInGame.GameData.GameState);
+                Assert.Equal(3, CaveInGame.GameData.Level);
+                Assert.Equal("Cave 1-3", CaveInGame.GameData.CaveData.CaveTitle);
+            }
+            finally
+            {
+                Guide.SetTrialModeForTest(true);
+                CaveInGame.ReleasePlayerStorageContainer();   // the next player picks storage anew
+            }
+        }
     }
 }
