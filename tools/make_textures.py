@@ -13,6 +13,9 @@ RGB = {'black': (0, 0, 0), 'white': (255, 255, 255), 'red': (200, 40, 40), 'blue
        'green': (40, 170, 60), 'yellow': (230, 210, 40), 'orange': (240, 140, 30),
        'purple': (140, 60, 190), 'cyan': (40, 200, 210), 'teal': (40, 200, 210)}
 ROCKS = 'red blue green yellow orange purple cyan grey'
+# The grey rock is light so that the menus' selection rocks (UI/rock_grey) stand out from the mid-grey
+# panels behind them; it stays grey, apart from white, and the HUD's 32x32 grey rock matches it.
+LIGHT_GREY = (210, 210, 210)
 
 
 def names(prefix, words):
@@ -75,6 +78,8 @@ def texture(name):
     low = os.path.basename(name).lower()
     size = next((s for pat, s in SIZES if re.search(pat, name)), (16, 16))
     colour = next((RGB[c] for c in RGB if c in low), (128, 128, 128))
+    if low.startswith('rock_grey'):
+        colour = LIGHT_GREY
     if low.endswith('-normal'):
         colour = (128, 128, 255)  # a flat normal map points straight out
     return Image.new('RGBA', size, colour + (255,))
