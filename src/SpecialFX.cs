@@ -49,6 +49,9 @@ namespace CaveIn
             m_Handlers.Add("DiamondDie", OnDiamondDie);
             m_Handlers.Add("DiamondPickup", OnDiamondPickup);
             m_Handlers.Add("DiamondSpark", OnDiamondSpark);
+            m_Handlers.Add("Dynamite Explode", OnDynamiteExplode);
+            m_Handlers.Add("Dynamite Pickup", OnDynamitePickup);
+            m_Handlers.Add("Dynamite Placement", OnDynamitePlacement);
             m_Handlers.Add("DynamiteStickLit", OnDynamiteStickLit);
             m_Handlers.Add("DynamiteStickTouched", OnDynamiteStickTouched);
             m_Handlers.Add("Explosion", OnExplosion);
@@ -201,6 +204,32 @@ namespace CaveIn
         {
             Sound.PlayCue("Diamond_Spark");
             Burst(ParticleType.BlueShard, Pos(e) + Vector3.Up * 36.0f, 6, 4.0f, 6.0f, 0.3f, k_White, Vector3.Zero, 80.0f);
+        }
+
+        /// <summary>
+        /// The blast's shock wave and smoke come from the "Explosion" pulses of the trigger the
+        /// dynamite leaves, so this plays only the cue.
+        /// </summary>
+        void OnDynamiteExplode(Event e)
+        {
+            Sound.PlayCue("Dynamite_Explode");
+        }
+
+        void OnDynamitePickup(Event e)
+        {
+            Sound.PlayCue("Dynamite_Pickup");
+            Burst(ParticleType.Stars, Pos(e), 16, 8.0f, 8.0f, 0.5f, new Vector4(1.0f, 0.5f, 0.1f, 1.0f), Vector3.Up * 80.0f, 100.0f);
+        }
+
+        /// <summary>
+        /// The placed stick stands at its tile and its countdown starts: sparks from the fuse and
+        /// dust where it was set down.
+        /// </summary>
+        void OnDynamitePlacement(Event e)
+        {
+            Sound.PlayCue("Dynamite_Placement");
+            Burst(ParticleType.Fuzz, Pos(e) + Vector3.Up * 18.0f, 12, 4.0f, 6.0f, 0.4f, new Vector4(1.0f, 0.8f, 0.2f, 1.0f), Vector3.Up * 40.0f, 60.0f);
+            Burst(ParticleType.Smoke, new Vector3(Pos(e).X, 0.0f, Pos(e).Z), 4, 16.0f, 15.0f, 0.5f, k_Dust, Vector3.Up * 20.0f, 20.0f);
         }
 
         void OnDynamiteStickLit(Event e)

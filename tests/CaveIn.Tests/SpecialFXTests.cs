@@ -41,6 +41,7 @@ namespace CaveIn.Tests
             Assert.NotEmpty(groups[(int)ParticleType.Ring].m_Particles);
             CaveInGame.GameData.Event(new SpecialFXEvent("RemoveEmitter", pe));
             Assert.DoesNotContain(pe, Field<List<ParticleEmitter>>(typeof(Particles), particles, "m_Emitters"));
+            Assert.All(new[] { "Dynamite Pickup", "Dynamite Placement", "Dynamite Explode" }, name => CaveInGame.GameData.Event(new BasicEvent(name, pos, "")));
 
             fx.StopFX();
             Dictionary<string, Delegate> table = Field<Dictionary<string, Delegate>>(typeof(EventClass), CaveInGame.GameData, "eventTable");
