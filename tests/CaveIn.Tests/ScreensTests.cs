@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -81,6 +82,49 @@ namespace CaveIn.Tests
                 Screen.SetActivePlayerIndex(PlayerIndex.One);
                 Screen.SetActivePlayer2Index(PlayerIndex.One);
                 CaveInGame.GameData.Paused = paused;
+            }
+        }
+
+        [Fact]
+        public void BuyScreenReturnsWhereItCameFromAndBuysNothing()
+        {
+            FieldInfo overlay = typeof(Screen).GetField("overlay", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(Guide.IsTrialMode);
+            // The one profile may be signed in on pad One by an earlier test: signing it in on pad
+            // Two signs pad One out.
+            Screen.SetActivePlayerIndex(PlayerIndex.Two);
+            Guide.ShowSignIn(1, true);
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            try
+            {
+                Screen screen = Press(Enter(new TitleScreen(game)), Keys.F);   // X
+                Assert.IsType<BuyMeScreen>(screen);
+                Assert.IsType<TitleScreen>(screen = Press(screen, Keys.G));
+                Assert.IsType<MainMenuScreen>(screen = Press(screen, Keys.V));
+                Assert.IsType<BuyMeScreen>(screen = Press(screen, Keys.S, Keys.V));             // Multiplayer
+                Assert.IsType<MainMenuScreen>(screen = Press(screen, Keys.G));
+                Assert.IsType<BuyMeScreen>(screen = Press(screen, Keys.S, Keys.S, Keys.S, Keys.V));   // Level Editor
+
+                // Not signed in: A shows the sign-in message; dismissing it signs in, and the retried
+                // purchase buys nothing.
+                screen = Press(screen, Keys.V);
+                Assert.IsType<MessageOverlay>(overlay.GetValue(screen));
+                Assert.Null(Gamer.SignedInGamers[PlayerIndex.One]);
+                screen = Frames(Press(screen, Keys.V), 2);
+                Assert.IsType<BuyMeScreen>(screen);
+                Assert.Null(overlay.GetValue(screen));
+                Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
+                Assert.IsType<MainMenuScreen>(screen = Press(screen, Keys.G));
+
+                // Signed in: A opens the marketplace, which buys nothing, and goes to the title.
+                Assert.IsType<BuyMeScreen>(screen = Press(screen, Keys.S, Keys.V));
+                Assert.IsType<TitleScreen>(screen = Press(screen, Keys.V));
+                Assert.True(Guide.IsTrialMode);
+                Assert.IsType<BuyMeScreen>(Press(screen, Keys.V, Keys.S, Keys.V));            // still greyed
+            }
+            finally
+            {
+                Screen.SetActivePlayerIndex(PlayerIndex.One);
             }
         }
     }
