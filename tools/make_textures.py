@@ -1,6 +1,6 @@
 #!/usr/bin/python3
-"""Writes the placeholder 2D content under src/Content/: one flat-colour PNG for every texture the
-game loads (MonoGame's ContentManager loads a .png when there is no .xnb), and the bitmap-font
+"""Writes the placeholder 2D content under src/Content/: one flat-colour PNG (or frame, FRAMES) for every
+texture the game loads (MonoGame's ContentManager loads a .png when there is no .xnb), and the bitmap-font
 sheets that Font.cs reads, drawn from DejaVu Sans Bold. Needs Debian's python3-pil and
 fonts-dejavu-core. Output is deterministic; run it again after Maps/EntityTemplates.txt changes."""
 import os, re
@@ -16,6 +16,10 @@ ROCKS = 'red blue green yellow orange purple cyan grey'
 # The grey rock is light so that the menus' selection rocks (UI/rock_grey) stand out from the mid-grey
 # panels behind them; it stays grey, apart from white, and the HUD's 32x32 grey rock matches it.
 LIGHT_GREY = (210, 210, 210)
+# Frames drawn over what they mark (the HUD's next rock, the editor's hovered tile, button and chosen
+# template) have a transparent middle; the editor's cursor is a frame in a colour no tile or button has.
+FRAMES = {'Textures/UI/bracket': ((80, 60), (255, 255, 255)), 'Textures/Editor/tileselect': ((32, 32), (255, 255, 255)),
+          'Textures/Editor/wideframe': ((400, 24), (255, 255, 255)), 'Textures/UI/cursor': ((32, 32), (255, 0, 255))}
 
 
 def names(prefix, words):
@@ -75,6 +79,11 @@ SIZES = [(r'Bkg|TitleBkg|Back2Back|FinalScreen|HowToPlay|QuavaRen', (1280, 720))
 
 
 def texture(name):
+    if name in FRAMES:
+        size, colour = FRAMES[name]
+        image = Image.new('RGBA', size, colour + (0,))
+        ImageDraw.Draw(image).rectangle((0, 0, size[0] - 1, size[1] - 1), outline=colour + (255,), width=3)
+        return image
     low = os.path.basename(name).lower()
     size = next((s for pat, s in SIZES if re.search(pat, name)), (16, 16))
     colour = next((RGB[c] for c in RGB if c in low), (128, 128, 128))
