@@ -259,23 +259,24 @@ namespace CaveIn
                         XInputHelper.GamePads[PlayerIndex.Three].BPressed == true ||
                         XInputHelper.GamePads[PlayerIndex.Four].BPressed == true)
                 {
-                    // Pressing B sets the active index directly, without releasing storage, before
-                    // asking to exit.
-                    if (XInputHelper.GamePads[PlayerIndex.One].BPressed == true)
+                    // Pressing B makes that pad the active player, releasing the previous player's
+                    // storage, before asking to exit. The press was taken above, so the pad is told
+                    // by its held button.
+                    if (XInputHelper.GamePads[PlayerIndex.One].BHeld == true)
                     {
-                        CaveIn.Screen.SetActivePlayerIndex(PlayerIndex.One);
+                        this.SetActivePlayerIndex(PlayerIndex.One);
                     }
-                    else if (XInputHelper.GamePads[PlayerIndex.Two].BPressed == true)
+                    else if (XInputHelper.GamePads[PlayerIndex.Two].BHeld == true)
                     {
-                        CaveIn.Screen.SetActivePlayerIndex(PlayerIndex.Two);
+                        this.SetActivePlayerIndex(PlayerIndex.Two);
                     }
-                    else if (XInputHelper.GamePads[PlayerIndex.Three].BPressed == true)
+                    else if (XInputHelper.GamePads[PlayerIndex.Three].BHeld == true)
                     {
-                        CaveIn.Screen.SetActivePlayerIndex(PlayerIndex.Three);
+                        this.SetActivePlayerIndex(PlayerIndex.Three);
                     }
-                    else if (XInputHelper.GamePads[PlayerIndex.Four].BPressed == true)
+                    else if (XInputHelper.GamePads[PlayerIndex.Four].BHeld == true)
                     {
-                        CaveIn.Screen.SetActivePlayerIndex(PlayerIndex.Four);
+                        this.SetActivePlayerIndex(PlayerIndex.Four);
                     }
 
                     // The handler is unregistered inside OnExitGameConfirm, so it stays registered

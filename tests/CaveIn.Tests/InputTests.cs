@@ -43,6 +43,27 @@ namespace CaveIn.Tests
         }
 
         [Fact]
+        public void AnotherPadsBAtTheTitleReleasesThePreviousPlayersStorage()
+        {
+            // Player one signs in and picks storage, as the story menu does.
+            Screen.SetActivePlayerIndex(PlayerIndex.One);
+            Screen screen = new PlayerStorageScreen(game);
+            screen.OnEnterScreen(null);
+            for (int i = 0; i < 20 && !(screen is GameSelectScreen); i++)
+                screen = Drive.Step(game, screen, 0.05f);
+            Assert.NotNull(CaveInGame.PlayerStorageContainer);
+
+            // Player two asks to quit, answers No, then takes the game with A.
+            screen = new TitleScreen(game);
+            screen.OnEnterScreen(null);
+            screen = Drive.Press(game, Drive.Press(game, screen, Keys.End), Keys.Home);
+            Assert.IsType<TitleScreen>(screen);
+            Assert.IsType<MainMenuScreen>(Drive.Press(game, screen, Keys.Home));
+            Assert.Equal(PlayerIndex.Two, Screen.GetActivePlayerIndex());
+            Assert.Null(CaveInGame.PlayerStorageDevice);
+        }
+
+        [Fact]
         public void PressedOnTheUpdateItWentDownHeldWhileDown()
         {
             GamePadHelper pad = new GamePadHelper(PlayerIndex.One);
