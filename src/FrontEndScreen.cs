@@ -86,9 +86,9 @@ public class FrontEndScreen : Screen
             m_fCurZ = m_fDestZ;
         }
 
-        // Only starts the track when no cue was inherited, so the music plays once across the
-        // menus.
-        if ( null == m_Music )
+        // Only starts the track when no live cue was inherited, so the music plays once across the
+        // menus; a cue disposed since the front end was left is not live.
+        if ( null == m_Music || m_Music.IsDisposed )
         {
             m_Music = Sound.Play( "Music_Opium" );
         }
