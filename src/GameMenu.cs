@@ -162,6 +162,7 @@ namespace CaveIn
             {
                 CaveInGame.GameData.Event(new Event("ExitGame"));
                 m_Parent.SetOverlay(null);
+                CaveInGame.GameData.Paused = false;
             }
         }
 
