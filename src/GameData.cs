@@ -693,7 +693,7 @@ namespace CaveIn
                     return null;
                 }
 
-                Stream stream = File.OpenRead(path);
+                using Stream stream = File.OpenRead(path);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                 SaveData data = (SaveData)serializer.Deserialize(stream);
@@ -725,7 +725,7 @@ namespace CaveIn
 
             try
             {
-                Stream stream = File.Create(path);
+                using Stream stream = File.Create(path);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
                 serializer.Serialize(stream, data);

@@ -91,7 +91,7 @@ namespace CaveIn
             string path = Path.Combine(storageContainer.Path, filename);
             try
             {
-                Stream stream = File.Create(path);
+                using Stream stream = File.Create(path);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(HighScoreTable));
                 serializer.Serialize(stream, this);
@@ -137,7 +137,7 @@ namespace CaveIn
 
             try
             {
-                Stream stream = File.OpenRead(path);
+                using Stream stream = File.OpenRead(path);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(HighScoreTable));
                 HighScoreTable table = (HighScoreTable)serializer.Deserialize(stream);

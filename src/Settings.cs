@@ -74,7 +74,7 @@ namespace CaveIn
             string path = Path.Combine(storageContainer.Path, filename);
             try
             {
-                Stream stream = File.Create(path);
+                using Stream stream = File.Create(path);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(Settings));
                 serializer.Serialize(stream, this);
@@ -112,7 +112,7 @@ namespace CaveIn
                         // Open a storage container again.
                         storageContainer = CaveInGame.StorageContainer;
                     }
-                    Stream stream = File.OpenRead(path);
+                    using Stream stream = File.OpenRead(path);
 
                     XmlSerializer serializer = new XmlSerializer(typeof(Settings));
                     settings = (Settings)serializer.Deserialize(stream);

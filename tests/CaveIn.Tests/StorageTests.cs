@@ -45,7 +45,7 @@ namespace CaveIn.Tests
             game.LoadSettings();
             Assert.Equal(1.0f, CaveInGame.Settings.SFXVolume);
             Assert.Equal(Keys.V, CaveInGame.Settings.Player1A);
-            // Load leaves the broken file open, so a new one takes its place.
+            // A good file takes the broken one's place for the other tests.
             File.Delete(StoragePath(CaveInGame.SettingsFiles));
             game.SaveSettings();
         }
