@@ -85,8 +85,8 @@ namespace CaveIn
             if (m_fBlend > 0)
             {
                 // The blend is decreased before it is used, so the first blended frame already
-                // sits slightly off the start pose.
-                m_fBlend -= elapsedSeconds * 0.5f;
+                // sits slightly off the start pose. It stops at 0, the orbit pose.
+                m_fBlend = Math.Max(0.0f, m_fBlend - elapsedSeconds * 0.5f);
                 c.LookAt = Vector3.Lerp(lookAt, m_vBlendLookAt, m_fBlend);
                 c.Transform.Position = Vector3.Lerp(camPos, m_vBlendPos, m_fBlend);
             }
