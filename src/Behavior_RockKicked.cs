@@ -131,7 +131,7 @@ namespace CaveIn
                     this.Entity.SetBehavior(new Behavior_RockSnapToGrid(this.Entity, x + Utils.RoundFloat(dir1.X), z + Utils.RoundFloat(dir1.Z)));
                 }
                 else
-                    if (Vector3.Dot(dir2, vDir) > 0.7f && !CaveInGame.GameData.CaveData.IsOccupied(this.Entity.Desc.x + Utils.RoundFloat(dir2.X), this.Entity.Desc.z + Utils.RoundFloat(dir2.Z)))
+                    if (Vector3.Dot(dir2, vDir) > 0.7f && !CaveInGame.GameData.CaveData.IsOccupied(x + Utils.RoundFloat(dir2.X), z + Utils.RoundFloat(dir2.Z)))
                     {
                         this.Entity.SetBehavior(new Behavior_RockSnapToGrid(this.Entity, x + Utils.RoundFloat(dir2.X), z + Utils.RoundFloat(dir2.Z)));
                     }
