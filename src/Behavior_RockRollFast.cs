@@ -28,6 +28,7 @@ namespace CaveIn
 			if (Entity.CheckPitFall())
 			{
 				Entity.SetBehavior(new Behavior_RockFalling(Entity, Entity.Transform.Position.Y));
+				return;
 			}
 			else if (bHitWall)
 			{
