@@ -105,8 +105,8 @@ namespace CaveIn
 
             if (Touched)
             {
-                // Rotate
-                Transform.Rotate(Quaternion.Identity);
+                // Rotate: half a turn per second about Y, as Item turns items that are not static
+                Transform.Rotate(Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.Pi * elapsed));
             }
         }
 
@@ -117,9 +117,8 @@ namespace CaveIn
             float l = (Life > 1.0f) ? (1.0f) : (Life);
             Vector3 v1 = Light.Lights[0].AmbientColor.ToVector3();
             v1.X = v1.X - 0.5f * v1.X * l;
-            // Green is reduced by the red value already computed above, not by its own value, e.g.
-            // red 0.4, green 0.8, l 1 gives green 0.6.
-            v1.Y = v1.Y - 0.5f * v1.X * l;
+            // Green is reduced the same way by its own value, e.g. green 0.8 with l 1 gives 0.4.
+            v1.Y = v1.Y - 0.5f * v1.Y * l;
             Light.Lights[0].AmbientColor = new Color(v1);
         }
 
