@@ -68,6 +68,10 @@ namespace CaveIn
       public override void End(Behavior nextBehavior)
       {
          CaveInGame.GameData.CaveData.SetNoDrop(this.Entity.Desc.x, this.Entity.Desc.z, false);
+         // The registry holds this behaviour until the handler goes, so the finalizer never runs
+         // while it is registered; End removes it, and the finalizer has nothing left to do.
+         CaveInGame.GameData.UnregisterEvent("PlayStarted", OnPlayStarted);
+         GC.SuppressFinalize(this);
          base.End(nextBehavior);
       }
 

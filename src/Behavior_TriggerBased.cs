@@ -74,6 +74,10 @@ namespace CaveIn
 		public override void End(Behavior nextBehavior)
 		{
 			Entity.Collider = null;
+			// The registry holds this behaviour until the handler goes, so the finalizer never
+			// runs while it is registered; End removes it, and the finalizer has nothing left to do.
+			CaveInGame.GameData.UnregisterEvent("PlayStarted", OnPlayStarted);
+			GC.SuppressFinalize(this);
 		}
 		public void ResetTimer()
 		{
