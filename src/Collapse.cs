@@ -50,9 +50,8 @@ namespace CaveIn
             }
 
 
-            // Next(0, 3) yields 0 to 2, so rotations are 0, 90 or 180 degrees; case 3 is never
-            // reached.
-            switch (CaveInGame.GameData.Random.Next(0, 3))
+            // Next(0, 4) yields 0 to 3, so rotations are 0, 90, 180 or 270 degrees.
+            switch (CaveInGame.GameData.Random.Next(0, 4))
             {
             case 1: this.Transform.PreRotate(0, MathHelper.Pi * 0.5f, 0); break;
             case 2: this.Transform.PreRotate(0, MathHelper.Pi * 1.0f, 0); break;
