@@ -375,8 +375,8 @@ namespace CaveIn
 				List<CaveTile> listCollapseTile = new List<CaveTile>(10);
 				for (int i = 0; i < 10; i++)
 				{
-					int x = CaveInGame.GameData.Random.Next(1,CaveInGame.GameData.CaveData.CaveSizeX - 2);
-					int z = CaveInGame.GameData.Random.Next(1,CaveInGame.GameData.CaveData.CaveSizeZ - 2);
+					int x = CaveInGame.GameData.Random.Next(1,CaveInGame.GameData.CaveData.CaveSizeX - 1);
+					int z = CaveInGame.GameData.Random.Next(1,CaveInGame.GameData.CaveData.CaveSizeZ - 1);
 					
 					// Only create if the tile holds no collapse yet
 					CaveTile tile = CaveInGame.GameData.CaveData.GetTile(x,z);
