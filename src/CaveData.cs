@@ -197,9 +197,8 @@ namespace CaveIn
 
         #region FreeTiles
         /// <summary>
-        /// With bAnyRand set, the index is drawn from [0, Count-2], so when only one tile is free,
-        /// index 0 is returned. Otherwise the list is sorted with CaveTileCompare, and the first
-        /// tile is returned after it is given a new rand value.
+        /// With bAnyRand set, the index is drawn from [0, Count-1]. Otherwise the list is sorted
+        /// with CaveTileCompare, and the first tile is returned after it is given a new rand value.
         /// </summary>
         public CaveTile GetFreeTile(bool bAnyRand)
         {
@@ -209,9 +208,8 @@ namespace CaveIn
             }
             if (bAnyRand)
             {
-                // Random.Next(n) returns values below n. With a count of 1, n is 0 and the result
-                // is 0.
-                int cnt = CaveInGame.GameData.Random.Next(freeTileList.Count - 1);
+                // Random.Next(n) returns values below n, so any tile in the list can be picked.
+                int cnt = CaveInGame.GameData.Random.Next(freeTileList.Count);
                 return freeTileList[cnt];
             }
             freeTileList.Sort(new CaveTileCompare());
