@@ -203,7 +203,7 @@ namespace CaveIn
         float aspectRatio;
         float nearPlane;
         float farPlane;
-        bool bDirty;
+        bool bDirty = true;
         bool bDirtyProj;
     }
 } // Namespace CaveIn
