@@ -93,6 +93,7 @@ namespace CaveIn
 
         int m_nBillboards = 0;  // Total number of currently added billboards to the scene
         Boolean m_bRebuildBillboards = false;  // Flag for if the billboards need to be rebuilt before render
+        Matrix m_BuiltView;  // View the billboards were last built facing
         VertexPositionColorTexture[] m_VertexArray;  // Array containing all the verticies for every billboard type
         VertexBuffer m_VB;  // Vertex buffer used by the renderer
         VertexDeclaration m_VertexDeclaration;  // Decleration used to build and reference the VertexBuffer
@@ -192,11 +193,12 @@ namespace CaveIn
 
             Vector3 vFocusPoint = CaveInGame.Camera.LookAt;
 
-            // Corners are oriented to the camera only when instances change, so a moving camera
-            // leaves the quads facing the old direction until the next add or remove.
-            if (m_bRebuildBillboards == true)
+            // Corners are oriented to the camera when instances change or the view has moved
+            // since the last build.
+            if (m_bRebuildBillboards == true || View != m_BuiltView)
             {
                 m_bRebuildBillboards = false;
+                m_BuiltView = View;
 
                 foreach (Billboard billboard in m_Billboards)
                 {
