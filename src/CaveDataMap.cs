@@ -50,8 +50,11 @@ namespace CaveIn
 
         public void OnCreateDevice()
         {
-            // Init appends and never clears, so each device recreation adds another set of
-            // textures after the old ones; fixed indexes keep pointing at the first set.
+            // Init appends, so the lists are emptied first and the fixed indexes point at the
+            // textures of the new device.
+            textureCaveMini.Clear();
+            textureRockMini.Clear();
+            texturePlayerMini.Clear();
             Init();
         }
 
