@@ -120,7 +120,7 @@ namespace CaveIn
             vb.GetData(oldVertexData);
 
             //Compute strides
-            int vertexCount = vb.SizeInBytes / fromDecl.GetVertexStrideSize(0);
+            int vertexCount = vb.SizeInBytes / fromDecl.GetVertexStrideSize(fromStreamIndex);
 
             List<int> fromIndexToToIndex = new List<int>();
             for (int i = 0; i < fromDecl.GetVertexElements().Length; i++)
@@ -258,8 +258,9 @@ namespace CaveIn
                 // buffer is then rebuilt to the wider stride, and both ref arguments are replaced
                 // so the caller gets the matching pair.
                 VertexElement[] oldElements = fromDecl.GetVertexElements();
-                // Adds a slot for every requested element, even one that already exists. When only
-                // one of the two is missing, the one already present is added a second time.
+                // Adds a slot only for a requested element that is missing.
+                calcTangent &= GetVertexElementByteOffset(fromDecl, VertexElementUsage.Tangent, 0, iStream) == -1;
+                calcBinormal &= GetVertexElementByteOffset(fromDecl, VertexElementUsage.Binormal, 0, iStream) == -1;
                 VertexElement[] newElements = new VertexElement[oldElements.Length + (calcTangent ? 1 : 0) + (calcBinormal ? 1 : 0)];
                 oldElements.CopyTo(newElements, 0);
 
@@ -316,8 +317,8 @@ namespace CaveIn
                 // Count of 16-bit indices, not bytes. Example: a 600-byte buffer holds 300
                 // indices, so 100 triangles.
                 cBytes = IB.SizeInBytes / 2;
-                short[] indexData = new short[cBytes];
-                IB.GetData<short>(indexData);
+                ushort[] indexData = new ushort[cBytes];
+                IB.GetData<ushort>(indexData);
 
                 int triangleCount = cBytes / 3;
 
