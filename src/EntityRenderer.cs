@@ -257,9 +257,7 @@ namespace CaveIn
 				effect.Begin();
 				for (int i = 0; i < effect.CurrentTechnique.Passes.Count; ++i)
 				{
-					// Passes come from technique 0 even though the loop count is taken from the
-					// current technique.
-					effect.Techniques[0].Passes[i].Begin();
+					effect.CurrentTechnique.Passes[i].Begin();
 					// Render Models
 					foreach (RenderTask renderTask in renderTasks[renderType])
 					{
@@ -296,7 +294,7 @@ namespace CaveIn
 							}
 						}
 					}
-					effect.Techniques[0].Passes[i].End();
+					effect.CurrentTechnique.Passes[i].End();
 				}
 				effect.End();
                 // Tasks are cleared after the main draw, so RenderShadows must run first in the
@@ -347,7 +345,7 @@ namespace CaveIn
 
                 shadoweffect.Begin();
                 // should only be one pass..doesn't matter if started multiple times
-                for (int i = 0; i < shadoweffect.Techniques[0].Passes.Count; ++i)
+                for (int i = 0; i < shadoweffect.CurrentTechnique.Passes.Count; ++i)
                 {
                     shadoweffect.CurrentTechnique.Passes[i].Begin();
                     // Render Models
