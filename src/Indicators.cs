@@ -74,8 +74,7 @@ namespace CaveIn
 					
 				effect = CaveInGame.ContentManager.Load<Effect>( CaveInGame.Settings.MediaPath + @"shaders\particle" );
 				parmaL2S = effect.Parameters["matrixL2S"];
-				// Unlike Particles, this sets the filtered technique. The passes loop below,
-				// however, reads Techniques[0].
+				// Unlike Particles, this sets the filtered technique.
 				effect.CurrentTechnique = effect.Techniques["DefaultWithFiltering"];
 
 				paramTexDiffuse = effect.Parameters["textureDiffuse"];
@@ -147,9 +146,9 @@ namespace CaveIn
 					// with the number of queued icons.
 					effect.Begin();
                     int nPasses;
-					for( nPasses = 0; nPasses < effect.Techniques[0].Passes.Count; nPasses++ )
+					for( nPasses = 0; nPasses < effect.CurrentTechnique.Passes.Count; nPasses++ )
 					{
-						effect.Techniques[0].Passes[nPasses].Begin();
+						effect.CurrentTechnique.Passes[nPasses].Begin();
 						
 						pDevice.RenderState.AlphaBlendEnable = true;
 						pDevice.RenderState.BlendFunction = BlendFunction.Add;
@@ -168,7 +167,7 @@ namespace CaveIn
 
 						pDevice.DrawUserPrimitives<VertexPositionColorTexture>( PrimitiveType.TriangleList, m_VertexArray, 0, 2 );
 
-						effect.Techniques[0].Passes[nPasses].End();
+						effect.CurrentTechnique.Passes[nPasses].End();
 					}
 					effect.End();
 
