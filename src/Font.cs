@@ -172,7 +172,7 @@ namespace CaveIn {
 
             for (int i = 0; i < stepCount; i++)
             {
-                if (digits[i] != ' ')
+                if (digits[i] != ' ' && digits[i] != '\n')
                 {
 
                     // A character missing from the set gives -1, which puts the source rectangle
@@ -227,11 +227,11 @@ namespace CaveIn {
                 }
 
 
-                // Commas and colons advance three quarters of a cell here but only half in
-                // CalcTextRect, so measured widths run short for such text.
+                // Commas and colons advance three quarters of a cell, as CalcTextRect measures
+                // them.
                 if ((digits[i] == ',') || (digits[i] == ':'))
                 {
-                    tx += info.CharacterSpacing * 0.75f;
+                    tx += info.CharacterSpacing * 3 / 4;
                 }
                 else if (digits[i] == '\n')
                 {
@@ -265,11 +265,11 @@ namespace CaveIn {
             {
                 if (digits[i] == '\n')
                 {
-                    rcOut.Height += info.CharacterSpacing;
+                    rcOut.Height += info.CharacterVSpacing;
                 }
                 else if ((digits[i] == ',') || (digits[i] == ':'))
                 {
-                    rcOut.Width += info.CharacterSpacing / 2;
+                    rcOut.Width += info.CharacterSpacing * 3 / 4;
                 }
                 else
                 {
