@@ -291,11 +291,10 @@ namespace CaveIn
               fpsTracker.RemoveAt( 0 );
             }
 
-            // The stored sample is capped at 1 second, but the total adds the uncapped value.
-            // After a long hitch, fpsTotal therefore stays larger than the sum of the samples, and
-            // the reading stays lowered even after that frame is removed from the window.
+            // The stored sample and the total both take the value capped at 1 second, so the
+            // total stays the sum of the samples.
             fpsTracker.Add( Math.Min( elapsedTimeF, 1.0f ) );
-            fpsTotal+=elapsedTimeF;
+            fpsTotal+=Math.Min( elapsedTimeF, 1.0f );
 
             if ( fpsTotal > 0 ) 
             {
