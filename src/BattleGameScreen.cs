@@ -98,6 +98,12 @@ namespace CaveIn
           IGraphicsDeviceService graphicsService = (IGraphicsDeviceService)GameInstance.Services.GetService( typeof( IGraphicsDeviceService ) );
           GraphicsDevice graphicsDevice = graphicsService.GraphicsDevice;
 
+          // The targets of an earlier call are released before new ones are made.
+          if ( shadowRenderTarget != null )
+          {
+            shadowRenderTarget.Dispose();
+            shadowDepthStencilBuffer.Dispose();
+          }
           shadowRenderTarget     = new RenderTargetCube( graphicsDevice, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
           shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, 256, 256, DepthFormat.Depth24Stencil8 );
         }

@@ -77,6 +77,12 @@ namespace CaveIn
 
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice device = graphicsDeviceService.GraphicsDevice;
+            // The targets of an earlier call are released before new ones are made.
+            if (shadowRenderTarget != null)
+            {
+                shadowRenderTarget.Dispose();
+                shadowDepthStencilBuffer.Dispose();
+            }
             //initialize the depth render target
             shadowRenderTarget = new RenderTargetCube(device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
             shadowDepthStencilBuffer = new DepthStencilBuffer(device, 256, 256, DepthFormat.Depth24Stencil8);

@@ -57,6 +57,12 @@ namespace CaveIn
       {
          IGraphicsDeviceService graphicsService = GameInstance.Services.GetService(typeof(IGraphicsDeviceService)) as IGraphicsDeviceService;
          GraphicsDevice g = graphicsService.GraphicsDevice;
+         // The targets of an earlier call are released before new ones are made.
+         if (shadowRenderTarget != null)
+         {
+            shadowRenderTarget.Dispose();
+            shadowDepthStencilBuffer.Dispose();
+         }
          shadowRenderTarget = new RenderTargetCube(g, 256, false, SurfaceFormat.Single,
            DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents);
          shadowDepthStencilBuffer = new DepthStencilBuffer(g, 256, 256,

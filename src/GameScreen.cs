@@ -99,6 +99,11 @@ namespace CaveIn
 			IGraphicsDeviceService graphicsService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
 			GraphicsDevice device = graphicsService.GraphicsDevice;
 
+			// The targets of an earlier call are released before new ones are made.
+			if (shadowRenderTarget != null) {
+				shadowRenderTarget.Dispose();
+				shadowDepthStencilBuffer.Dispose();
+			}
 			shadowRenderTarget = new RenderTargetCube( device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
 			shadowDepthStencilBuffer = new DepthStencilBuffer( device, 256, 256, DepthFormat.Depth24Stencil8 );
 		}

@@ -69,6 +69,12 @@ namespace CaveIn
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice graphics = graphicsDeviceService.GraphicsDevice;
 
+            // The targets of an earlier call are released before new ones are made.
+            if (shadowRenderTarget != null)
+            {
+                shadowRenderTarget.Dispose();
+                shadowDepthStencilBuffer.Dispose();
+            }
             shadowRenderTarget = new RenderTargetCube(graphics, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
             shadowDepthStencilBuffer = new DepthStencilBuffer(graphics, 256, 256, DepthFormat.Depth24Stencil8);
         }
