@@ -172,11 +172,13 @@ namespace CaveIn
         {
             if (m_caveShape != null)
             {
-                // Only the cave shape is released here; the other resources loaded on entry are
-                // not.
+                // The cave shape and the shadow targets are released here; the other resources
+                // loaded on entry are not.
                 m_caveShape.Dispose();
                 m_caveShape = null;
             }
+            shadowRenderTarget.Dispose();
+            shadowDepthStencilBuffer.Dispose();
 
             CaveInGame.GameData.UnregisterEvent("ResetScores", OnResetScores);
             

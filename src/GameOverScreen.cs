@@ -100,6 +100,9 @@ namespace CaveIn
             m_caveShape.Dispose();
             m_caveShape = null;
          }
+         // Entry makes the shadow targets again.
+         shadowRenderTarget.Dispose();
+         shadowDepthStencilBuffer.Dispose();
          base.OnExitScreen(nextScreen);
       }
 

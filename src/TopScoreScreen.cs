@@ -224,6 +224,9 @@ namespace CaveIn
                 m_caveShape.Dispose();
                 m_caveShape = null;
             }
+            // Entry makes the shadow targets again.
+            shadowRenderTarget.Dispose();
+            shadowDepthStencilBuffer.Dispose();
 
             // Unregisters with a new delegate for the same method, which compares equal to the one
             // registered on entry.
