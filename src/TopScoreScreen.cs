@@ -69,6 +69,12 @@ namespace CaveIn
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice graphics = graphicsDeviceService.GraphicsDevice;
 
+            // The targets of an earlier call are released before new ones are made.
+            if (shadowRenderTarget != null)
+            {
+                shadowRenderTarget.Dispose();
+                shadowDepthStencilBuffer.Dispose();
+            }
             shadowRenderTarget = new RenderTargetCube(graphics, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
             shadowDepthStencilBuffer = new DepthStencilBuffer(graphics, 256, 256, DepthFormat.Depth24Stencil8);
         }
@@ -218,6 +224,9 @@ namespace CaveIn
                 m_caveShape.Dispose();
                 m_caveShape = null;
             }
+            // Entry makes the shadow targets again.
+            shadowRenderTarget.Dispose();
+            shadowDepthStencilBuffer.Dispose();
 
             // Unregisters with a new delegate for the same method, which compares equal to the one
             // registered on entry.
