@@ -191,6 +191,7 @@ namespace CaveIn
             if (Entity.CheckPitFall())
             {
                 Entity.SetBehavior(new Behavior_MinerFalling(Entity));
+                return;
             }
 
             //
