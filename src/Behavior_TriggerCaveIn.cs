@@ -182,6 +182,11 @@ namespace CaveIn
             {
                 m_droptiles.Add(tile);
             }
+            // With no free tile there is nothing to queue; Update reads a queue only when it is not null.
+            if (m_droptiles.Count == 0)
+            {
+                m_droptiles = null;
+            }
         }
     }
 }
