@@ -237,6 +237,8 @@ namespace CaveIn
 				Air = Math.Max(Air - (float)elapsedTime.TotalSeconds, 0f);
 				if(Air <= 0f)
 				{
+					// The flag is cleared here too, so the death behavior is set once, not every frame.
+					bBadAir = false;
 					// Return at once so the animation and base update are skipped on the frame the
 					// death behavior takes over.
 					SetBehavior(new Behavior_MinerDeath(this));
