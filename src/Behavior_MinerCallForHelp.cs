@@ -122,11 +122,11 @@ namespace CaveIn
             }
             else
             {
-                // This divides by the squared length, not the length, so the vector is not unit
-                // length; at distance 100 it comes out at 0.01.
-                faceDir.X = faceDir.X / fSqrLen;
-                faceDir.Y = faceDir.Y / fSqrLen;
-                faceDir.Z = faceDir.Z / fSqrLen;
+                // Dividing by the length makes it unit length at any distance.
+                float fLen = (float)Math.Sqrt(fSqrLen);
+                faceDir.X = faceDir.X / fLen;
+                faceDir.Y = faceDir.Y / fLen;
+                faceDir.Z = faceDir.Z / fLen;
             }
 
             Entity.FaceDir = faceDir;
