@@ -159,7 +159,7 @@ namespace CaveIn
             {
                 m_PlayDir = new Vector3(0, 0, 1);
             }
-            else if (entityDesc.fParam4 == 90)
+            else if (entityDesc.fParam4 == 270)
             {
                 m_PlayDir = new Vector3(-1, 0, 0);
             }
