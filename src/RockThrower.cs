@@ -198,15 +198,15 @@ namespace CaveIn
         }
 
         /// <summary>
-        /// This runs on the garbage collector's finalizer thread, at an unspecified time after the
-        /// turret is dropped.
+        /// The tile is freed on the game thread as the turret leaves the world.
         /// </summary>
-        ~RockThrower()
+        public override void OnRemoveFromWorld()
         {
             if (CaveInGame.GameData.CaveData.AmIOccupying(Desc.x, Desc.z, this))
             {
                 CaveInGame.GameData.CaveData.SetOccupied(this, false);
             }
+            base.OnRemoveFromWorld();
         }
 
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
