@@ -105,12 +105,17 @@ namespace CaveIn
 			set
 			{
 				// Static decides which list a collider lives in. An added collider is therefore
-				// taken out and re-added so it moves to the matching list.
+				// taken out and re-added so it moves to the matching list; a world collider stays one.
 				if (Added)
 				{
+					bool bWorld = WorldCollider;
 					RemoveCollider();
 					bStatic = value;
 					AddCollider();
+					if (bWorld)
+					{
+						AddWorldCollider();
+					}
 				}
 				else
 				{
@@ -322,7 +327,8 @@ namespace CaveIn
 			{
 				return false;
 			}
-			pDirection /= (float)Math.Sqrt(dsp);
+			// Equal centres give no direction between them, so they are parted along X.
+			pDirection = (dsp > 0.0f) ? pDirection / (float)Math.Sqrt(dsp) : Vector3.UnitX;
 			pP0 = Position + (pDirection * Radius);
 			pP1 = xSphere.Position - (pDirection * xSphere.Radius);
 			return true;
