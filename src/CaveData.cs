@@ -619,9 +619,9 @@ namespace CaveIn
             stream.WriteLine("[MAP]");
             stream.WriteLine(this.CaveSizeX);
             stream.WriteLine(this.CaveSizeZ);
-            // This writes the opaque colour in hex as A R G B, which ProcessMapTokens reads back with
+            // This writes the colour in hex as A R G B, which ProcessMapTokens reads back with
             // Convert.ToUInt32(..., 16).
-            stream.WriteLine(Convert.ToString(0xff000000 | this.color & 0xffffff, 16));
+            stream.WriteLine(Convert.ToString(this.color, 16));
             stream.WriteLine();
 
             for (int y = 0; y < this.CaveSizeZ; y++)
@@ -685,23 +685,24 @@ namespace CaveIn
             stream.WriteLine("0");
             foreach (EntityDesc e in this.entitydesc)
             {
-                // Types with no file name are written as " ". Load then treats them as an
-                // unrecognised type.
-                stream.Write(GetEntityTypeString(e.type));
+                // Types with no file name are written as a quoted " ", so they still make a token.
+                // Load then treats them as an unrecognised type. Numbers are written as Load
+                // parses them, in the invariant culture.
+                stream.Write("\"" + GetEntityTypeString(e.type) + "\"");
                 stream.Write("  ");
-                stream.Write(e.x);
+                stream.Write(e.x.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.fY);
+                stream.Write(e.fY.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.z);
+                stream.Write(e.z.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.fParam1);
+                stream.Write(e.fParam1.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.fParam2);
+                stream.Write(e.fParam2.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.fParam3);
+                stream.Write(e.fParam3.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(e.fParam4);
+                stream.Write(e.fParam4.ToString(CultureInfo.InvariantCulture));
                 stream.WriteLine();
             }
             stream.WriteLine();
@@ -721,21 +722,21 @@ namespace CaveIn
 
             foreach (TemplateInstance inst in TemplateInstances)
             {
-                stream.Write(inst.Template);
+                stream.Write(inst.Template.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.TemplateHash);
+                stream.Write(inst.TemplateHash.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.X);
+                stream.Write(inst.X.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.Z);
+                stream.Write(inst.Z.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.P1);
+                stream.Write(inst.P1.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.P2);
+                stream.Write(inst.P2.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.P3);
+                stream.Write(inst.P3.ToString(CultureInfo.InvariantCulture));
                 stream.Write("  ");
-                stream.Write(inst.P4);
+                stream.Write(inst.P4.ToString(CultureInfo.InvariantCulture));
                 stream.WriteLine();
             }
             stream.WriteLine(" ");

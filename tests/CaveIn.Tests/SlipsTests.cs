@@ -1,4 +1,7 @@
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -10,6 +13,13 @@ namespace CaveIn.Tests
         readonly GameFixture fixture;
 
         public SlipsTests(GameFixture fixture) { this.fixture = fixture; }
+
+        // An instance of a toolkit template as the editor places it.
+        static TemplateInstance Placed(EntityTemplates templates, int template, int x, int z)
+        {
+            EntityDesc desc = templates.TemplateList[template].desc;
+            return new TemplateInstance(templates.TemplateList[template].hash, x, z, template, desc.param1, desc.param2, desc.param3, desc.param4);
+        }
 
         // A custom map saved by the editor in an earlier run: a Player and an Exit placed.
         const string CustomMap = @"[HEADER]
@@ -76,6 +86,32 @@ VERSION 1
             CaveData cave = new CaveData();
             cave.New();
             Assert.Equal(Color.Brown, cave.CaveColorInt);
+        }
+
+        [Fact]
+        public void EditorSaveReadsBackAsPlacedOnASwedishSystem()
+        {
+            // The custom map above in world 9, level 8's slot, its colour half see-through; a wall placed first
+            // (a template with no entity), the exit's first param set to 2.5; saved where numbers read "2,5" and "−1".
+            string maps = Path.Combine(CaveInGame.StorageContainer.Path, "Maps");
+            Directory.CreateDirectory(maps);
+            File.WriteAllText(Path.Combine(maps, "Map5099.txt"), CustomMap.Replace("ff8b6f4e", "808b6f4e"));
+            CaveData cave = EditMapScreen.LoadCaveData(9, 8, true);
+            EditMapScreen editor = new EditMapScreen(fixture.Game, 9, 8, cave);
+            editor.OnEnterScreen(null);
+            cave.TemplateInstances.Insert(0, Placed(editor.LoadTemplates(), 1, 2, 2));
+            cave.TemplateInstances[2].P1 = 2.5;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try { editor.OnClickSave(null); }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            CaveData saved = EditMapScreen.LoadCaveData(9, 8, true);
+            Assert.Equal(new[] { EntityType.Unknown, EntityType.Miner, EntityType.Trigger_ExitLevel }, saved.EntityDesc.Select(e => e.type));
+            Assert.Equal(new[] { 2, 1, 3 }, saved.EntityDesc.Select(e => e.x));
+            Assert.Equal(2.5, saved.EntityDesc[2].param1);
+            Assert.Equal(new[] { -1901885695, 2.5 }, new[] { saved.TemplateInstances[1].TemplateHash, saved.TemplateInstances[2].P1 });
+            Assert.Equal(0x80, (int)System.Math.Round(saved.CaveColor.W * 255));
         }
     }
 }
