@@ -882,9 +882,9 @@ namespace CaveIn
                 {
                     if (m_CaveData.GetTile(instance.X, instance.Z) != null)
                     {
-                        // The test here is the reverse of placement in Update: non-tile templates
-                        // overwrite the flags, and tile templates mask and OR.
-                        if (m_Templates.TemplateList[instance.Template].desc.type != EntityType.Tile)
+                        // The same test as placement in Update: tile templates overwrite the flags,
+                        // and other templates mask and OR.
+                        if (m_Templates.TemplateList[instance.Template].desc.type == EntityType.Tile)
                             m_CaveData.GetTile(instance.X, instance.Z).flags = m_Templates.TemplateList[instance.Template].tile;
                         else
                         {
@@ -1023,9 +1023,8 @@ namespace CaveIn
         // ========================================================================================
         public void OnClickDecreaseWidth(EditorButton button)
         {
-            // Width and height stay within 5..20. Width runs WallupMap before FixupMap so
-            // instances restamp tiles, while height runs them in the opposite order and its
-            // restamped tiles are then overwritten.
+            // Width and height stay within 5..20. Both run WallupMap before FixupMap so
+            // instances restamp tiles.
             m_CaveData.CaveSizeX = Utils.Clamp(m_CaveData.CaveSizeX - 1, 5, 20);
             WallupMap();
             FixupMap();
@@ -1035,8 +1034,8 @@ namespace CaveIn
         public void OnClickDecreaseHeight(EditorButton button)
         {
             m_CaveData.CaveSizeZ = Utils.Clamp(m_CaveData.CaveSizeZ - 1, 5, 20);
-            FixupMap();
             WallupMap();
+            FixupMap();
         }
         // ========================================================================================
         // ========================================================================================
@@ -1051,8 +1050,8 @@ namespace CaveIn
         public void OnClickIncreaseHeight(EditorButton button)
         {
             m_CaveData.CaveSizeZ = Utils.Clamp(m_CaveData.CaveSizeZ + 1, 5, 20);
-            FixupMap();
             WallupMap();
+            FixupMap();
         }
         // ========================================================================================
         // ========================================================================================

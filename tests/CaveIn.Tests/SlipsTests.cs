@@ -113,5 +113,26 @@ VERSION 1
             Assert.Equal(new[] { -1901885695, 2.5 }, new[] { saved.TemplateInstances[1].TemplateHash, saved.TemplateInstances[2].P1 });
             Assert.Equal(0x80, (int)System.Math.Round(saved.CaveColor.W * 255));
         }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EditorResizeKeepsTheTilesItsInstancesStamp(bool width)
+        {
+            // In the editor's template room: a pit, and a steam vent with a rock on it; then the room grows.
+            CaveData cave = EditMapScreen.LoadCaveData(99, 5, false);
+            EditMapScreen editor = new EditMapScreen(fixture.Game, 9, 7, cave);
+            editor.OnEnterScreen(null);
+            EntityTemplates templates = editor.LoadTemplates();
+            cave.TemplateInstances.Add(Placed(templates, 2, 2, 2));
+            cave.TemplateInstances.Add(Placed(templates, 4, 3, 2));
+            cave.TemplateInstances.Add(Placed(templates, 5, 3, 2));
+            if (width)
+                editor.OnClickIncreaseWidth(null);
+            else
+                editor.OnClickIncreaseHeight(null);
+            Assert.Equal(CaveTiles.Pit, cave.GetTile(2, 2).flags & CaveTiles.TypeMask);
+            Assert.Equal(CaveTiles.Flag_Steam, cave.GetTile(3, 2).flags & CaveTiles.Flag_Steam);
+        }
     }
 }
