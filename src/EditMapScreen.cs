@@ -264,10 +264,10 @@ namespace CaveIn
 
         // ========================================================================================
         // ========================================================================================
-        public static void SaveCaveData(CaveData caveData, int iWorld, int iLevel)
+        public static bool SaveCaveData(CaveData caveData, int iWorld, int iLevel)
         {
-            // Saves always go to the custom (+5000) slot in the storage container. Failures are
-            // swallowed, so the caller cannot tell whether the write happened.
+            // Saves always go to the custom (+5000) slot in the storage container. Returns false
+            // when storage or the container is unavailable or the write fails.
             if (CaveInGame.HasValidStorage && CaveInGame.HasValidContainer)
             {
                 StorageContainer container = CaveInGame.StorageContainer;
@@ -281,11 +281,13 @@ namespace CaveIn
                 try
                 {
                     caveData.Save("", fileSys);
+                    return true;
                 }
                 catch
                 {
                 }
             }
+            return false;
         }
         // ========================================================================================
         // ========================================================================================
@@ -1014,10 +1016,10 @@ namespace CaveIn
             }
 
             m_CaveData.TemplateVersion = m_Templates.Version;
-            EditMapScreen.SaveCaveData(m_CaveData, m_iWorld, m_iLevel);
+            bool bSaved = EditMapScreen.SaveCaveData(m_CaveData, m_iWorld, m_iLevel);
             m_CaveData.EntityDesc.Clear();
 
-            overlay = new MessageOverlay(GameInstance, this, CaveInGame.StringTable[152]);
+            overlay = new MessageOverlay(GameInstance, this, CaveInGame.StringTable[bSaved ? 152 : 78]);
         }
         // ========================================================================================
         // ========================================================================================

@@ -21,6 +21,13 @@ namespace CaveIn.Tests
             return new TemplateInstance(templates.TemplateList[template].hash, x, z, template, desc.param1, desc.param2, desc.param3, desc.param4);
         }
 
+        // The text of the message a screen shows.
+        static string Message(Screen screen)
+        {
+            object overlay = typeof(Screen).GetField("overlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+            return (string)typeof(MessageOverlay).GetField("m_message", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(overlay);
+        }
+
         // A custom map saved by the editor in an earlier run: a Player and an Exit placed.
         const string CustomMap = @"[HEADER]
 326 326 327 Music_Puzzle
@@ -133,6 +140,21 @@ VERSION 1
                 editor.OnClickIncreaseHeight(null);
             Assert.Equal(CaveTiles.Pit, cave.GetTile(2, 2).flags & CaveTiles.TypeMask);
             Assert.Equal(CaveTiles.Flag_Steam, cave.GetTile(3, 2).flags & CaveTiles.Flag_Steam);
+        }
+
+        [Fact]
+        public void EditorSaveThatFailsSaysSo()
+        {
+            // A folder stands where world 9, level 7's map goes, so the file can't be written; then it can.
+            string folder = Path.Combine(CaveInGame.StorageContainer.Path, "Maps", "Map5098.txt");
+            Directory.CreateDirectory(folder);
+            EditMapScreen editor = new EditMapScreen(fixture.Game, 9, 7, EditMapScreen.LoadCaveData(99, 5, false));
+            editor.OnEnterScreen(null);
+            editor.OnClickSave(null);
+            Directory.Delete(folder);
+            Assert.Equal(CaveInGame.StringTable[78], Message(editor));
+            editor.OnClickSave(null);
+            Assert.Equal(CaveInGame.StringTable[152], Message(editor));
         }
     }
 }
