@@ -344,8 +344,8 @@ namespace CaveIn
 
 
 									// In the editor, an unset miner colour of -1 is shown with the
-									// first player texture.
-									int n = d.iParam4 == -1 ? 0 : d.iParam4;
+									// first player texture, and the toggle -2 with the second.
+									int n = d.iParam4 == -1 ? 0 : d.iParam4 == -2 ? 1 : d.iParam4;
 									if (n > 2)
 									{
 										n = 2;

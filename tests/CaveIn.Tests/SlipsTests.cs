@@ -156,5 +156,16 @@ VERSION 1
             editor.OnClickSave(null);
             Assert.Equal(CaveInGame.StringTable[152], Message(editor));
         }
+
+        [Fact]
+        public void EditorListDrawsABattleCaveWhoseMinerTakesTheOtherPlayer()
+        {
+            // Battle arena Map985 (its Q: a miner that takes the other player, -2) copied to world 7's first slot.
+            EditMapScreen.SaveCaveData(EditMapScreen.LoadCaveData(98, 4, false), 7, 0);
+            EditorScreen screen = new EditorScreen(fixture.Game);
+            screen.OnEnterScreen(null);
+            screen.SetWorld(7);
+            screen.Render();
+        }
     }
 }
