@@ -199,15 +199,16 @@ namespace CaveIn
                         y += 8/*cellIconSize*/ * (yMax + 2);
                     }
                 }
-                // The "NEW MAP" label is drawn only when fewer than ten maps were loaded.
+                // The "NEW MAP" label is drawn only when fewer than ten maps were loaded, in the
+                // next free slot; like a map, it wraps the row after it.
                 if (i < 10)
                 {
+                    Font.Draw(FontStyle.Adventure16, x, y, "NEW MAP", FontFlags.Left);
                     if (++i == 5)
                     {
                         x = SafeArea.X;
                         y += 8/*cellIconSize*/ * (yMax + 2);
                     }
-                    Font.Draw(FontStyle.Adventure16, x, y, "NEW MAP", FontFlags.Left);
                 }
             }
 
