@@ -320,8 +320,9 @@ namespace CaveIn
                 entityTokens.RemoveAt(0);
             }
 
-            // save entity information
+            // save entity information; a template without a whole description is not one
             e.desc = ParseEntityDesc(ref entityTokens);
+            if (e.desc == null) return null;
 
             // save template flags
             e.flags = flag;
