@@ -209,6 +209,7 @@ namespace CaveIn
             m_Buttons.Clear();
             m_UserParams.Clear();
             m_KeyboardInputRequests.Clear();
+            m_OverlaySprites.Dispose();
 
             base.OnExitScreen(nextScreen);
         }
