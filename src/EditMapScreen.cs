@@ -400,12 +400,12 @@ namespace CaveIn
 
                 //////////////////////////////////////////////////////////////////////////
                 // see which tool is selected
-                m_CurrentTool = (int)Math.Max(0, (m_CursorPos.X - (SafeArea.X + k_ToolKitX)) / (k_ToolkitIconSize + k_ToolkitIconSpacing));
+                m_CurrentTool = (int)Math.Floor((m_CursorPos.X - (SafeArea.X + k_ToolKitX)) / (k_ToolkitIconSize + k_ToolkitIconSpacing));
 
-                // Reduces the column index, but the loop stops while the value still equals 12, so
-                // that column falls through to the invalid branch below.
-                while (m_CurrentTool > k_MaxToolkitIconsPerRow)
-                    m_CurrentTool -= k_MaxToolkitIconsPerRow;
+                // A column left of the toolkit is negative and one right of it is held at 12, so
+                // both fall through to the invalid branch below.
+                if (m_CurrentTool > k_MaxToolkitIconsPerRow)
+                    m_CurrentTool = k_MaxToolkitIconsPerRow;
 
                 if(m_CurrentTool >= 0 && m_CurrentTool < k_MaxToolkitIconsPerRow)
                     m_CurrentTool += (int)((m_CursorPos.Y - SafeArea.Y) / (k_ToolkitIconSize + k_ToolkitIconSpacing)) * k_MaxToolkitIconsPerRow;
