@@ -907,6 +907,14 @@ namespace CaveIn
             {
                 m_UserParams.Remove(button);
             }
+
+            // rearange the user param buttons, as a removal in Update does
+            int y = SafeArea.Y + k_MaxInstances + k_MapTileSize;
+            foreach (EditorButton button in m_UserParams)
+            {
+                button.Rect.Y = y;
+                y += k_MapTileSize;
+            }
         }
         // ========================================================================================
         // ========================================================================================
