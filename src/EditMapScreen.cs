@@ -209,6 +209,7 @@ namespace CaveIn
             m_Buttons.Clear();
             m_UserParams.Clear();
             m_KeyboardInputRequests.Clear();
+            m_OverlaySprites.Dispose();
 
             base.OnExitScreen(nextScreen);
         }
@@ -264,10 +265,10 @@ namespace CaveIn
 
         // ========================================================================================
         // ========================================================================================
-        public static void SaveCaveData(CaveData caveData, int iWorld, int iLevel)
+        public static bool SaveCaveData(CaveData caveData, int iWorld, int iLevel)
         {
-            // Saves always go to the custom (+5000) slot in the storage container. Failures are
-            // swallowed, so the caller cannot tell whether the write happened.
+            // Saves always go to the custom (+5000) slot in the storage container. Returns false
+            // when storage or the container is unavailable or the write fails.
             if (CaveInGame.HasValidStorage && CaveInGame.HasValidContainer)
             {
                 StorageContainer container = CaveInGame.StorageContainer;
@@ -281,11 +282,13 @@ namespace CaveIn
                 try
                 {
                     caveData.Save("", fileSys);
+                    return true;
                 }
                 catch
                 {
                 }
             }
+            return false;
         }
         // ========================================================================================
         // ========================================================================================
@@ -397,12 +400,12 @@ namespace CaveIn
 
                 //////////////////////////////////////////////////////////////////////////
                 // see which tool is selected
-                m_CurrentTool = (int)Math.Max(0, (m_CursorPos.X - (SafeArea.X + k_ToolKitX)) / (k_ToolkitIconSize + k_ToolkitIconSpacing));
+                m_CurrentTool = (int)Math.Floor((m_CursorPos.X - (SafeArea.X + k_ToolKitX)) / (k_ToolkitIconSize + k_ToolkitIconSpacing));
 
-                // Reduces the column index, but the loop stops while the value still equals 12, so
-                // that column falls through to the invalid branch below.
-                while (m_CurrentTool > k_MaxToolkitIconsPerRow)
-                    m_CurrentTool -= k_MaxToolkitIconsPerRow;
+                // A column left of the toolkit is negative and one right of it is held at 12, so
+                // both fall through to the invalid branch below.
+                if (m_CurrentTool > k_MaxToolkitIconsPerRow)
+                    m_CurrentTool = k_MaxToolkitIconsPerRow;
 
                 if(m_CurrentTool >= 0 && m_CurrentTool < k_MaxToolkitIconsPerRow)
                     m_CurrentTool += (int)((m_CursorPos.Y - SafeArea.Y) / (k_ToolkitIconSize + k_ToolkitIconSpacing)) * k_MaxToolkitIconsPerRow;
@@ -882,9 +885,9 @@ namespace CaveIn
                 {
                     if (m_CaveData.GetTile(instance.X, instance.Z) != null)
                     {
-                        // The test here is the reverse of placement in Update: non-tile templates
-                        // overwrite the flags, and tile templates mask and OR.
-                        if (m_Templates.TemplateList[instance.Template].desc.type != EntityType.Tile)
+                        // The same test as placement in Update: tile templates overwrite the flags,
+                        // and other templates mask and OR.
+                        if (m_Templates.TemplateList[instance.Template].desc.type == EntityType.Tile)
                             m_CaveData.GetTile(instance.X, instance.Z).flags = m_Templates.TemplateList[instance.Template].tile;
                         else
                         {
@@ -903,6 +906,14 @@ namespace CaveIn
             foreach (EditorButton button in removeParamList)
             {
                 m_UserParams.Remove(button);
+            }
+
+            // rearange the user param buttons, as a removal in Update does
+            int y = SafeArea.Y + k_MaxInstances + k_MapTileSize;
+            foreach (EditorButton button in m_UserParams)
+            {
+                button.Rect.Y = y;
+                y += k_MapTileSize;
             }
         }
         // ========================================================================================
@@ -1014,18 +1025,17 @@ namespace CaveIn
             }
 
             m_CaveData.TemplateVersion = m_Templates.Version;
-            EditMapScreen.SaveCaveData(m_CaveData, m_iWorld, m_iLevel);
+            bool bSaved = EditMapScreen.SaveCaveData(m_CaveData, m_iWorld, m_iLevel);
             m_CaveData.EntityDesc.Clear();
 
-            overlay = new MessageOverlay(GameInstance, this, CaveInGame.StringTable[152]);
+            overlay = new MessageOverlay(GameInstance, this, CaveInGame.StringTable[bSaved ? 152 : 78]);
         }
         // ========================================================================================
         // ========================================================================================
         public void OnClickDecreaseWidth(EditorButton button)
         {
-            // Width and height stay within 5..20. Width runs WallupMap before FixupMap so
-            // instances restamp tiles, while height runs them in the opposite order and its
-            // restamped tiles are then overwritten.
+            // Width and height stay within 5..20. Both run WallupMap before FixupMap so
+            // instances restamp tiles.
             m_CaveData.CaveSizeX = Utils.Clamp(m_CaveData.CaveSizeX - 1, 5, 20);
             WallupMap();
             FixupMap();
@@ -1035,8 +1045,8 @@ namespace CaveIn
         public void OnClickDecreaseHeight(EditorButton button)
         {
             m_CaveData.CaveSizeZ = Utils.Clamp(m_CaveData.CaveSizeZ - 1, 5, 20);
-            FixupMap();
             WallupMap();
+            FixupMap();
         }
         // ========================================================================================
         // ========================================================================================
@@ -1051,8 +1061,8 @@ namespace CaveIn
         public void OnClickIncreaseHeight(EditorButton button)
         {
             m_CaveData.CaveSizeZ = Utils.Clamp(m_CaveData.CaveSizeZ + 1, 5, 20);
-            FixupMap();
             WallupMap();
+            FixupMap();
         }
         // ========================================================================================
         // ========================================================================================
