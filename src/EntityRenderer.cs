@@ -126,7 +126,7 @@ namespace CaveIn
 			effect.Parameters["textureToonLight"].SetValue(textureToonLight);
 
             // Push some generic render descriptors for queueing up render tasks
-            for (int i = 0; i < 26; ++i)
+            for (int i = 0; i < (int)RenderTypes.Max_Types; ++i)
             {
                 renderTasks.Add(new List<RenderTask>());
             }
@@ -334,9 +334,9 @@ namespace CaveIn
             for (int renderType = 0; renderType < renderTasks.Count; ++renderType)
             {
                 // eliminate some inefficiencies
-                if (renderType == 3 || renderType == 6)
+                if (renderType == (int)RenderTypes.Miner || renderType == (int)RenderTypes.RockThrower)
                     shadoweffect.CurrentTechnique = shadoweffect.Techniques["ShadowMapSkinned"];
-                else if (renderType == 12 || renderType == 1 || renderType == 2 || renderType == 19 || renderType == 15)
+                else if (renderType == (int)RenderTypes.LightRay1 || renderType == (int)RenderTypes.Player1 || renderType == (int)RenderTypes.Player2 || renderType == (int)RenderTypes.LocationDrop || renderType == (int)RenderTypes.PitTile)
                     continue;
                 else
                     shadoweffect.CurrentTechnique = shadoweffect.Techniques["ShadowMap"];
