@@ -154,7 +154,7 @@ namespace CaveIn
 						pDevice.RenderState.BlendFunction = BlendFunction.Add;
 						// Index 4 is the Fuzz texture, which is blended additively like the Fuzz
 						// particle group.
-						if( nIndex == 4 )
+						if( nIndex == (int)IndicatorType.Light )
 						{
 							pDevice.RenderState.SourceBlend = Blend.SourceAlpha;
 							pDevice.RenderState.DestinationBlend = Blend.One;
