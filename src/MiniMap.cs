@@ -90,7 +90,7 @@ namespace CaveIn
 		
 			// The map is anchored to the right edge of a 1280-wide screen with a 16-pixel margin,
 			// using 16-pixel tiles. A 20-wide cave starts at x = 1280 - 16 - 320 = 944.
-			int nMX = (1280-16-16*w);
+			int nMX = (CaveInGame.FixedDrawingWidth-16-16*w);
 			int nMZ = 32;
 			
 			Render( nMX, nMZ, 16,0, CaveInGame.GameData.CaveData, CaveInGame.GameData, fAlpha ); 
@@ -211,8 +211,8 @@ namespace CaveIn
 						// World position is converted to fractional tile units, 72 per tile.
 						// Entities outside the cave grid are skipped, and in-grid entities may
 						// draw between cells.
-						float x = e.Transform.Position.X / 72.0f;
-						float z = e.Transform.Position.Z / 72.0f;
+						float x = e.Transform.Position.X / CaveData.sizeTile;
+						float z = e.Transform.Position.Z / CaveData.sizeTile;
 
 						if (x >= 0 && z >= 0 && x <= w - 1 && z <= h - 1)
 						{
