@@ -126,14 +126,14 @@ namespace CaveIn {
             Font.Draw(fontStyle, x, y, 0, 0, number.ToString(),new Vector4(1.0f,1.0f,1.0f,1.0f),flags);
         }
 
-        static public void Draw(FontStyle fontStyle, int x, int y, string digits, FontFlags flags)
+        static public void Draw(FontStyle fontStyle, int x, int y, string text, FontFlags flags)
         {
-            Font.Draw(fontStyle, x, y, 0, 0, digits, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), flags);
+            Font.Draw(fontStyle, x, y, 0, 0, text, new Vector4(1.0f, 1.0f, 1.0f, 1.0f), flags);
         }
 
-        static public void Draw(FontStyle fontStyle, int x, int y, string digits, Vector4 color, FontFlags flags)
+        static public void Draw(FontStyle fontStyle, int x, int y, string text, Vector4 color, FontFlags flags)
         {
-            Font.Draw(fontStyle, x, y, 0, 0, digits, color, flags);
+            Font.Draw(fontStyle, x, y, 0, 0, text, color, flags);
         }
 
     
@@ -142,12 +142,12 @@ namespace CaveIn {
         /// Draws text with optional wrapping: w &gt; 0 wraps once the pen passes w pixels, h &gt; 0
         /// drops glyphs below h pixels.
         /// </summary>
-        static public void Draw(FontStyle fontStyle, int x, int y, int w, int h, string digits, Vector4 color, FontFlags flags)
+        static public void Draw(FontStyle fontStyle, int x, int y, int w, int h, string text, Vector4 color, FontFlags flags)
         {
             FontInfo info = _fontInfo[(int)fontStyle];
 
             Rectangle rc = new Rectangle();
-            Font.CalcTextRect(fontStyle, digits, ref rc);
+            Font.CalcTextRect(fontStyle, text, ref rc);
 
             if ((flags & FontFlags.Left) != 0)
             {
@@ -168,16 +168,16 @@ namespace CaveIn {
             // horizontally.
             float ty = y;
 
-            int stepCount = digits.Length;
+            int stepCount = text.Length;
 
             for (int i = 0; i < stepCount; i++)
             {
-                if (digits[i] != ' ' && digits[i] != '\n')
+                if (text[i] != ' ' && text[i] != '\n')
                 {
 
                     // A character missing from the set gives -1, which puts the source rectangle
                     // left of the sheet.
-                    int iChar = info.Characters.IndexOf(digits[i]);
+                    int iChar = info.Characters.IndexOf(text[i]);
 
                     Texture2D fontTex = CaveInGame.ContentManager.Load<Texture2D>(CaveInGame.Settings.MediaPath + info.Filename);
 
@@ -229,11 +229,11 @@ namespace CaveIn {
 
                 // Commas and colons advance three quarters of a cell, as CalcTextRect measures
                 // them.
-                if ((digits[i] == ',') || (digits[i] == ':'))
+                if ((text[i] == ',') || (text[i] == ':'))
                 {
                     tx += info.CharacterSpacing * 3 / 4;
                 }
-                else if (digits[i] == '\n')
+                else if (text[i] == '\n')
                 {
                     tx = rc.X;
                     ty += info.CharacterVSpacing;
@@ -250,7 +250,7 @@ namespace CaveIn {
         /// Width and height from spacing only; newlines add height but do not reset width, so
         /// multi-line width is the total of all lines.
         /// </summary>
-        static public void CalcTextRect(FontStyle fontStyle, string digits, ref Rectangle rcOut)
+        static public void CalcTextRect(FontStyle fontStyle, string text, ref Rectangle rcOut)
         {
             FontInfo info = _fontInfo[(int)fontStyle];
 
@@ -259,15 +259,15 @@ namespace CaveIn {
             rcOut.Width = 0;
             rcOut.Height = info.CharacterHeight;
 
-            int stepCount = digits.Length;
+            int stepCount = text.Length;
 
             for (int i = 0; i < stepCount; i++)
             {
-                if (digits[i] == '\n')
+                if (text[i] == '\n')
                 {
                     rcOut.Height += info.CharacterVSpacing;
                 }
-                else if ((digits[i] == ',') || (digits[i] == ':'))
+                else if ((text[i] == ',') || (text[i] == ':'))
                 {
                     rcOut.Width += info.CharacterSpacing * 3 / 4;
                 }
@@ -283,7 +283,7 @@ namespace CaveIn {
         /// line, wrapping when a word would pass w. Returns the height used, always at least one
         /// line.
         /// </summary>
-        static public int DrawWrap(FontStyle fontStyle, int x, int y, int w, int h, string digits, Vector4 color, FontFlags flags)
+        static public int DrawWrap(FontStyle fontStyle, int x, int y, int w, int h, string text, Vector4 color, FontFlags flags)
         {
 
             FontInfo info = _fontInfo[(int)fontStyle];
@@ -301,18 +301,18 @@ namespace CaveIn {
             Rectangle rc = new Rectangle();
 
             int i = 0;
-            while (i < digits.Length)
+            while (i < text.Length)
             {
 
                 // A null character ends the text early.
-                if (digits[i] == '\0')
+                if (text[i] == '\0')
                 {
                     break;
                 }
 
                 if (splitPart.Length == 0)
                 {
-                    splitPart = new string(digits[i], 1);
+                    splitPart = new string(text[i], 1);
 
                     if (splitPart[0] == '\n')
                     {
@@ -323,7 +323,7 @@ namespace CaveIn {
                     else
                     {
 
-                        if (digits[i] == ' ')
+                        if (text[i] == ' ')
                         {
                             hadSpaceBefore = true;
                         }
@@ -341,7 +341,7 @@ namespace CaveIn {
                     // space or newline ends the word.
                     if (hadSpaceBefore)
                     {
-                        if (digits[i] != ' ')
+                        if (text[i] != ' ')
                         {
                             splitList.Add(splitPart);
                             splitPart = "";
@@ -350,7 +350,7 @@ namespace CaveIn {
                     }
                     else
                     {
-                        if (digits[i] == ' ' || digits[i] == '\n')
+                        if (text[i] == ' ' || text[i] == '\n')
                         {
                             splitList.Add(splitPart);
                             splitPart = "";
@@ -358,7 +358,7 @@ namespace CaveIn {
                         }
                     }
 
-                    splitPart += new string(digits[i], 1);
+                    splitPart += new string(text[i], 1);
                     i++;
                 }
 
