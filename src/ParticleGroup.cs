@@ -12,7 +12,7 @@ namespace CaveIn
 public class ParticleGroup
 {
     #region Public Members
-    public int                      m_nFirstSprite;
+    public int                      m_nFirstVertex;
     public int                      m_nSprites;
     public Texture2D                m_Texture;
     public bool                     m_bAdditive;

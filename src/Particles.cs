@@ -179,7 +179,7 @@ namespace CaveIn
 			{
 				// The start vertex of the group's run. With 10 sprites already written, this group
 				// starts at vertex 60.
-				pGroup.m_nFirstSprite = m_nRenderedSprites * 6;
+				pGroup.m_nFirstVertex = m_nRenderedSprites * 6;
 				pGroup.m_nSprites = 0;
 				foreach( Particle p in pGroup.m_Particles )
 				{
@@ -297,7 +297,7 @@ namespace CaveIn
 
                                 // Two triangles per sprite, so the primitive count is twice the
                                 // number of sprites.
-                                pDevice.DrawPrimitives(PrimitiveType.TriangleList, pGroup.m_nFirstSprite, pGroup.m_nSprites * 2);
+                                pDevice.DrawPrimitives(PrimitiveType.TriangleList, pGroup.m_nFirstVertex, pGroup.m_nSprites * 2);
                             }
                         }
 
