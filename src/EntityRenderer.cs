@@ -211,7 +211,7 @@ namespace CaveIn
 		{
             // get first light
             Color col = Color.Black, ambcol = Color.Black;
-            Vector4 col4 = new Vector4(0,0,0,0);
+            Vector4 lightPosition = new Vector4(0,0,0,0);
             // With no lights the point light is black at the origin with this radius, so only the
             // black ambient light applies.
             float rad = 500.0f; // pretty far away.
@@ -221,16 +221,16 @@ namespace CaveIn
             if (Light.Lights.Count > 0)
             {
                 col = Light.Lights[0].Color;
-                col4.X = Light.Lights[0].Transform.Position.X;
-                col4.Y = Light.Lights[0].Transform.Position.Y;
-                col4.Z = Light.Lights[0].Transform.Position.Z;
-                col4.W = 0.0f;
+                lightPosition.X = Light.Lights[0].Transform.Position.X;
+                lightPosition.Y = Light.Lights[0].Transform.Position.Y;
+                lightPosition.Z = Light.Lights[0].Transform.Position.Z;
+                lightPosition.W = 0.0f;
                 rad = Light.Lights[0].Radius;
                 ambcol = Light.Lights[0].AmbientColor;
             }
             paramLightAmbient.SetValue(ambcol.ToVector4());
             paramPointLightColor.SetValue(col.ToVector4());
-            paramPointLightPosition.SetValue(col4);
+            paramPointLightPosition.SetValue(lightPosition);
             paramPointLightRadius.SetValue(rad);
             
 
