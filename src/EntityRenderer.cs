@@ -86,7 +86,7 @@ namespace CaveIn
             paramPointLightPosition = effect.Parameters["positionPointLight"];
             paramPointLightRadius = effect.Parameters["radiusPointLight"];
 
-            // Static meshes, id's are tied to CaveIn.INTEntityType
+            // Static meshes, id's are tied to CaveIn.RenderTypes
 			SetupMesh("Models/Rock", "Textures/rock02-diffuse", "Textures/flat-normal", k_szNormalStaticRockEffect);
 			// Each SetupMesh line adds one render type id in order; inserting, removing or
 			// reordering a line shifts every later id and the fixed ids in RenderShadows.
