@@ -488,9 +488,9 @@ namespace CaveIn
             // The bitangent is rebuilt from the face normal and T, then flipped to the side of B,
             // so mirrored UVs keep the right handedness.
             bitangent = Vector3.Cross(GetNormal(P1, P2, P3), T);
-            float vValue = Vector3.Dot(bitangent, B) < 0.0f ? -1.0f : 1.0f;
+            float handedness = Vector3.Dot(bitangent, B) < 0.0f ? -1.0f : 1.0f;
 
-            bitangent = bitangent * vValue;
+            bitangent = bitangent * handedness;
             tangent = new Vector3(T.X, T.Y, T.Z);
         }
 
