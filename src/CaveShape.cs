@@ -31,8 +31,6 @@ namespace CaveIn
         public CaveShape(Game game, CaveData CaveData)
             : base(game)
         {
-            CaveInGame iGame = ((CaveInGame)game);
-
             caveData = CaveData;
 
             int cSizeX = caveData.CaveSizeX;
