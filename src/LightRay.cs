@@ -28,7 +28,7 @@ namespace CaveIn
             desc = entityDesc;
            
             //a ceiling LightRay marks that we also need a light
-            bCeiling = (desc.iParam1 == 0 ? true : false);
+            bCeiling = (desc.iParam1 == 0);
 
             if (bCeiling)
             {
