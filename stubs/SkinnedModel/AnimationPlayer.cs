@@ -1,5 +1,5 @@
-// Stand-in for the skinned-animation library that the game imports (namespace SkinnedModel):
-// written from the game's calls.
+// The skinned-animation library that the game imports (namespace SkinnedModel), written from
+// the game's calls.
 using System;
 using Microsoft.Xna.Framework;
 

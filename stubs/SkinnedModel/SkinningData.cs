@@ -1,5 +1,5 @@
-// Stand-in for the skinned-animation library that the game imports (namespace SkinnedModel):
-// written from the game's calls. SkinningData is read from Model.Tag by MonoGame's reflective reader.
+// The skinned-animation library that the game imports (namespace SkinnedModel), written from
+// the game's calls. SkinningData is read from Model.Tag by MonoGame's reflective reader.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
