@@ -307,7 +307,7 @@ namespace CaveIn
             int offsetBinormal = GetVertexElementByteOffset(fromDecl, VertexElementUsage.Binormal, 0, iStream);
             int vertexStrideSize = fromDecl.GetVertexStrideSize(iStream);
 
-            int cBytes = 0;
+            int indexCount = 0;
 
             // The two branches are the same except for how the indices are read. Each group of
             // three indices is one triangle (a triangle list). Leftover indices after the last
@@ -316,11 +316,11 @@ namespace CaveIn
             {
                 // Count of 16-bit indices, not bytes. Example: a 600-byte buffer holds 300
                 // indices, so 100 triangles.
-                cBytes = IB.SizeInBytes / 2;
-                ushort[] indexData = new ushort[cBytes];
+                indexCount = IB.SizeInBytes / 2;
+                ushort[] indexData = new ushort[indexCount];
                 IB.GetData<ushort>(indexData);
 
-                int triangleCount = cBytes / 3;
+                int triangleCount = indexCount / 3;
 
                 for (int i = 0; i < triangleCount; i++)
                 {
@@ -445,11 +445,11 @@ namespace CaveIn
             else if (IB.IndexElementSize == IndexElementSize.ThirtyTwoBits)
             {
                 // Count of 32-bit indices. Example: a 1200-byte buffer holds 300 indices.
-                cBytes = IB.SizeInBytes / 4;
-                int[] indexData = new int[cBytes];
+                indexCount = IB.SizeInBytes / 4;
+                int[] indexData = new int[indexCount];
                 IB.GetData<int>(indexData);
 
-                int triangleCount = cBytes / 3;
+                int triangleCount = indexCount / 3;
 
                 for (int i = 0; i < triangleCount; i++)
                 {
