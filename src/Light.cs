@@ -44,7 +44,7 @@ namespace CaveIn
                 o.OnUpdate(this);
 
             // Track elapsed time
-            fElasped += (float)(elapsedTime.TotalSeconds);
+            fElapsed += (float)(elapsedTime.TotalSeconds);
         }
 
         public override void Render(EntityRenderer renderer)
@@ -108,7 +108,7 @@ namespace CaveIn
 
         List<LightObserver> m_Observers = new List<LightObserver>();
 
-        float fElasped = 0;
+        float fElapsed = 0;
         public class LightObserver
         {
             public virtual void OnUpdate(Light l) { }
