@@ -34,7 +34,7 @@ namespace CaveIn
         /// </summary>
         private class Billboard
         {
-            public Texture2D m_texure;
+            public Texture2D m_texture;
             public int m_iFirstVertex;
             public int m_iNum;
             public float m_fScale;
@@ -54,7 +54,7 @@ namespace CaveIn
                 m_fScale = fScale;
                 m_nFrames = nFrames;
 
-                m_texure = CaveInGame.ContentManager.Load<Texture2D>(CaveInGame.Settings.MediaPath + szName);
+                m_texture = CaveInGame.ContentManager.Load<Texture2D>(CaveInGame.Settings.MediaPath + szName);
 
                 // Starts at -1 so the first Update, with the timer already at zero, steps to frame
                 // 0.
@@ -244,7 +244,7 @@ namespace CaveIn
 
                     foreach (Billboard billboard in m_Billboards)
                     {
-                        paramTexDiffuse.SetValue(billboard.m_texure);
+                        paramTexDiffuse.SetValue(billboard.m_texture);
                         paramFrame.SetValue(billboard.m_iFrame);
                         paramFrameV.SetValue(billboard.m_fFrameV);
 
