@@ -99,7 +99,7 @@ namespace CaveIn
         VertexDeclaration m_VertexDeclaration;  // Decleration used to build and reference the VertexBuffer
 
         Effect effect;
-        EffectParameter parmaL2S, paramTexDiffuse, paramAmbient, paramFrame, paramFrameV;
+        EffectParameter paramL2S, paramTexDiffuse, paramAmbient, paramFrame, paramFrameV;
 
         public Billboards(Game game)
         {
@@ -137,7 +137,7 @@ namespace CaveIn
                 m_Billboards.Add(new Billboard("Textures\\Sprites\\UseMe", 50.0f, 2));
 
                 effect = CaveInGame.ContentManager.Load<Effect>(CaveInGame.Settings.MediaPath + "shaders\\billboard");
-                parmaL2S = effect.Parameters["matrixL2S"];
+                paramL2S = effect.Parameters["matrixL2S"];
                 effect.CurrentTechnique = effect.Techniques["Default"];
                 paramTexDiffuse = effect.Parameters["textureDiffuse"];
                 paramAmbient = effect.Parameters["colorAmbient"];
@@ -230,7 +230,7 @@ namespace CaveIn
             device.VertexDeclaration = m_VertexDeclaration;
             device.Vertices[0].SetSource(m_VB, 0, VertexPositionColorTexture.SizeInBytes);
 
-            parmaL2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
+            paramL2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
             if (Light.Lights.Count > 0)
                 paramAmbient.SetValue(Light.Lights[0].AmbientColor.ToVector4());
 

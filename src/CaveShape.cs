@@ -15,7 +15,7 @@ namespace CaveIn
 
         Effect effect = null;
         Effect shadoweffect = null;
-        EffectParameter parmaW2S;
+        EffectParameter paramW2S;
 
         Texture2D texture = null;
         Texture2D textureToonLight = null;
@@ -403,7 +403,7 @@ namespace CaveIn
             effect = CaveInGame.ContentManager.Load<Effect>(CaveInGame.Settings.MediaPath + "shaders\\cave");
 
             // Kept because the world-to-screen matrix is set on every Render call.
-            parmaW2S = effect.Parameters["m_matrixW2S"];
+            paramW2S = effect.Parameters["m_matrixW2S"];
 
             effect.Parameters["m_textureDiffuse"].SetValue(texture);
             effect.Parameters["m_textureToonLight"].SetValue(textureToonLight);
@@ -546,7 +546,7 @@ namespace CaveIn
             if (shadowmap != null)
                 effect.Parameters["m_textureShadow"].SetValue(shadowmap);
 
-            parmaW2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
+            paramW2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
 
             effect.Begin();
 

@@ -34,7 +34,7 @@ namespace CaveIn
 
 		EffectParameter paramL2W;
 		EffectParameter paramW2L;
-		EffectParameter parmaW2S;
+		EffectParameter paramW2S;
 		EffectParameter paramTexDiffuse;
 		EffectParameter paramTexNormal;
 		EffectParameter paramColorHue;
@@ -76,7 +76,7 @@ namespace CaveIn
 			// Parameter handles are fetched once so per-draw updates skip the name lookups.
 			paramL2W = effect.Parameters["matrixL2W"];
 			paramW2L = effect.Parameters["matrixW2L"];
-			parmaW2S = effect.Parameters["matrixW2S"];
+			paramW2S = effect.Parameters["matrixW2S"];
 			paramTexDiffuse = effect.Parameters["textureDiffuse"];
 			paramTexNormal = effect.Parameters["textureNormal"];
 			paramColorHue = effect.Parameters["colorHue"];
@@ -234,7 +234,7 @@ namespace CaveIn
             paramPointLightRadius.SetValue(rad);
             
 
-			parmaW2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
+			paramW2S.SetValue(CaveInGame.Camera.View * CaveInGame.Camera.Projection);
 			effect.Parameters["textureShadow"].SetValue(shadowmap);
 			effect.Parameters["cameraPos"].SetValue(CaveInGame.Camera.ViewPosition);
 

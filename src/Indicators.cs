@@ -31,7 +31,7 @@ namespace CaveIn
 		VertexBuffer                       m_VB;
 		VertexDeclaration                  m_VertexDeclaration;
 		Effect                             effect;
-		EffectParameter                    parmaL2S;
+		EffectParameter                    paramL2S;
 		EffectParameter                    paramTexDiffuse;
         EffectParameter                    paramAmbient;
 
@@ -73,7 +73,7 @@ namespace CaveIn
 				}
 					
 				effect = CaveInGame.ContentManager.Load<Effect>( CaveInGame.Settings.MediaPath + @"shaders\particle" );
-				parmaL2S = effect.Parameters["matrixL2S"];
+				paramL2S = effect.Parameters["matrixL2S"];
 				// Unlike Particles, this sets the filtered technique.
 				effect.CurrentTechnique = effect.Techniques["DefaultWithFiltering"];
 
@@ -115,7 +115,7 @@ namespace CaveIn
 			{
 				paramAmbient.SetValue( Light.Lights[0].AmbientColor.ToVector4() );
 			}
-			parmaL2S.SetValue( CaveInGame.Camera.View * CaveInGame.Camera.Projection );
+			paramL2S.SetValue( CaveInGame.Camera.View * CaveInGame.Camera.Projection );
 			int index;
 			foreach( List<Vector3> pos in m_Indicators )
 			{

@@ -36,7 +36,7 @@ namespace CaveIn
 		VertexBuffer                       m_VB;
 		VertexDeclaration                  m_VertexDeclaration;
 		Effect                             effect;
-		EffectParameter                    parmaL2S;
+		EffectParameter                    paramL2S;
 		EffectParameter                    paramTexDiffuse;
         EffectParameter                    paramAmbient;
 
@@ -92,7 +92,7 @@ namespace CaveIn
                 m_ParticleGroups.Add( new ParticleGroup( @"Textures\Sprites\Fuzz", m_iMaxSprites, true, ParticleAlignment.CameraFacingYawPitch ) );
 				
 				effect = CaveInGame.ContentManager.Load<Effect>( CaveInGame.Settings.MediaPath + @"shaders\particle" );
-				parmaL2S = effect.Parameters["matrixL2S"];
+				paramL2S = effect.Parameters["matrixL2S"];
 				effect.CurrentTechnique = effect.Techniques["Default"];
 
 				paramTexDiffuse = effect.Parameters["textureDiffuse"];
@@ -258,7 +258,7 @@ namespace CaveIn
 			pDevice.VertexDeclaration = m_VertexDeclaration;
 			pDevice.Vertices[0].SetSource( m_VB, 0, VertexPositionColorTexture.SizeInBytes );
 
-			parmaL2S.SetValue( CaveInGame.Camera.View * CaveInGame.Camera.Projection );
+			paramL2S.SetValue( CaveInGame.Camera.View * CaveInGame.Camera.Projection );
 			if( Light.Lights.Count > 0 )
 			{
 				paramAmbient.SetValue( Light.Lights[0].AmbientColor.ToVector4() );
