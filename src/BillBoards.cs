@@ -191,8 +191,6 @@ namespace CaveIn
             // so corners built from them face the camera.
             Matrix.Invert(ref View, out InvView);
 
-            Vector3 vFocusPoint = CaveInGame.Camera.LookAt;
-
             // Corners are oriented to the camera when instances change or the view has moved
             // since the last build.
             if (m_bRebuildBillboards == true || View != m_BuiltView)

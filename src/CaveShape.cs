@@ -58,7 +58,6 @@ namespace CaveIn
                     CaveTiles baseType = currTile.flags & CaveTiles.TypeMask;
                     CaveTiles subType = currTile.flags & CaveTiles.SubTypeMask;
 
-                    const int cNumSlices = maxSegmentsPerTile;
                     int segmentsPer = maxSegmentsPerTile;
 
                     // Only steam tiles keep the full 8 segments; every other tile is halved to 4,

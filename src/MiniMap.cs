@@ -86,7 +86,6 @@ namespace CaveIn
 		public void Render( float fAlpha )
 		{
 			int w = CaveInGame.GameData.CaveData.CaveSizeX;
-			int h = CaveInGame.GameData.CaveData.CaveSizeZ;
 		
 			// The map is anchored to the right edge of a 1280-wide screen with a 16-pixel margin,
 			// using 16-pixel tiles. A 20-wide cave starts at x = 1280 - 16 - 320 = 944.
