@@ -28,7 +28,7 @@ namespace CaveIn
         /// The number of hits the tile survives. Each hit that starts a shake uses one, and once it
         /// reaches zero the tile crumbles after its last shake ends.
         /// </summary>
-        int m_fStableCount = k_iDefaultStableMin;
+        int m_iStableCount = k_iDefaultStableMin;
 
         float m_fParam = 0f;
 
@@ -52,11 +52,11 @@ namespace CaveIn
             // shake.
             if (Entity.Desc.iParam1 == 0)
             {
-                m_fStableCount = k_iDefaultStableMin;
+                m_iStableCount = k_iDefaultStableMin;
             }
             else
             {
-                m_fStableCount = Entity.Desc.iParam1;
+                m_iStableCount = Entity.Desc.iParam1;
             }
 
             if (Entity.Desc.fParam2 == 0f)
@@ -139,7 +139,7 @@ namespace CaveIn
             {
                 // Crumbling waits for the shake to finish, so the last hit still shows a full
                 // shake.
-                if (m_fStableCount <= 0)
+                if (m_iStableCount <= 0)
                 {
                     // The collider and behavior are dropped before the entity is removed. The
                     // position read afterwards for the event is still the tile's last position.
@@ -163,7 +163,7 @@ namespace CaveIn
         {
             // Triggers never shake the tile. A shaking or already spent tile also ignores further
             // hits.
-            if (!(collider.Entity is Trigger) && m_fShakeTimeLeft <= 0f && m_fStableCount > 0)
+            if (!(collider.Entity is Trigger) && m_fShakeTimeLeft <= 0f && m_iStableCount > 0)
             {
                 // A rock that is still moving does not count as a hit; only a rock that has come
                 // to rest (idle) uses up a stable count.
@@ -171,7 +171,7 @@ namespace CaveIn
 				{
 					return;// ONLY SHAKE on stabilize!
 				}
-				m_fStableCount--;
+				m_iStableCount--;
 				
                 m_fShakeTimeLeft = m_fShakeTime;
 
