@@ -12,7 +12,7 @@ namespace CaveIn
         bool bKillCollapse = false;
         float fLife = 1;
         float fEmit = 0.1f;
-        float fRadius = 4.0f;
+        float fGrowthRate = 4.0f;
 
 
         public Behavior_TriggerExplode( Entity e )
@@ -23,7 +23,7 @@ namespace CaveIn
 
             // A zero fParam3 keeps the default growth factor of 4.
             if (e.Desc.fParam3 != 0)
-                fRadius = e.Desc.fParam3;
+                fGrowthRate = e.Desc.fParam3;
 
             // Any nonzero fParam4 lets this explosion destroy collapses as well as rocks.
             bKillCollapse = ( e.Desc.fParam4 == 0 ? false : true);
@@ -39,7 +39,7 @@ namespace CaveIn
             float fElapsedTime = (float)elapsedTime.TotalSeconds;
 
             //First off, we need to calculate our new radius.
-            float fRad = Entity.Collider.Radius + ((72 * fRadius) * fElapsedTime);
+            float fRad = Entity.Collider.Radius + ((72 * fGrowthRate) * fElapsedTime);
             Entity.Collider.Radius = fRad;
 
             //description = right now AND just for a pulse!!
