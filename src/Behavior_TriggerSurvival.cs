@@ -66,7 +66,7 @@ namespace CaveIn
 		/// Starts at None so that a first stage of None lays nothing, and any other first pattern
 		/// counts as a change.
 		/// </summary>
-		private ECollapsePattern m_eCollpasePattern = ECollapsePattern.eCollapse_None;
+		private ECollapsePattern m_eCollapsePattern = ECollapsePattern.eCollapse_None;
 		
 		List<SLevelInfo>	m_LevelInfo;
 		/// <summary>
@@ -231,9 +231,9 @@ namespace CaveIn
 			// Collapses are rebuilt only when the resolved pattern differs, so a repeated fixed
 			// pattern leaves its tiles in place. Random patterns that resolve to the same value
 			// keep the old layout.
-			if (m_eCollpasePattern != pattern)
+			if (m_eCollapsePattern != pattern)
 			{
-				m_eCollpasePattern = pattern;
+				m_eCollapsePattern = pattern;
 				CreateCollapses();
 			}
 			
@@ -293,7 +293,7 @@ namespace CaveIn
 				m_CollapseEntities.RemoveAt(0);
 			}
 
-			switch (m_eCollpasePattern)
+			switch (m_eCollapsePattern)
 			{
 			case ECollapsePattern.eCollapse_None:
 				return;
