@@ -12,7 +12,7 @@ namespace CaveIn
     /// </summary>
     public class Behavior_RockRoll : Behavior
     {
-        float fVal;
+        float fTileProgress;
         float fEmit;
         float fPushTime;
         bool bPush;
@@ -33,7 +33,7 @@ namespace CaveIn
             e.MoveDir = vDir * 72.0f;
 
             vStart = Entity.Transform.Position;
-            fVal = 0.0f;
+            fTileProgress = 0.0f;
             // Starts at full push so a freshly rolled rock keeps moving until pushing lapses for a
             // whole second.
             fPushTime = 1.0f;
@@ -86,14 +86,14 @@ namespace CaveIn
             }
 
             
-            fVal += (float)elapsedTime.TotalSeconds;
+            fTileProgress += (float)elapsedTime.TotalSeconds;
             // Each whole second completes one tile; the remainder carries over so a slow frame
             // does not lose time.
-            if (fVal > 1.0f)
+            if (fTileProgress > 1.0f)
             {
                 vStart += Entity.MoveDir;
                 
-                fVal -= 1.0f;
+                fTileProgress -= 1.0f;
 
                 Entity.Transform.Position = vStart;
                 
@@ -105,12 +105,12 @@ namespace CaveIn
                 // Looks one tile ahead along the roll direction to decide whether the next step is
                 // free.
                 int iTileX = Utils.RoundFloat(Entity.Desc.x + vDir.X);
-                int iTileY = Utils.RoundFloat(Entity.Desc.z + vDir.Z);
+                int iTileZ = Utils.RoundFloat(Entity.Desc.z + vDir.Z);
 
                 // update real position, stop rolling if hit something
                 if (((iTileX < 0) || (iTileX >= CaveInGame.GameData.CaveData.CaveSizeX)) ||
-                    ((iTileY < 0) || (iTileY >= CaveInGame.GameData.CaveData.CaveSizeZ)) ||
-                    CaveInGame.GameData.CaveData.IsOccupied(iTileX, iTileY) ||
+                    ((iTileZ < 0) || (iTileZ >= CaveInGame.GameData.CaveData.CaveSizeZ)) ||
+                    CaveInGame.GameData.CaveData.IsOccupied(iTileX, iTileZ) ||
                     (fPushTime < 1.0f))
                 {
                     // Passing the push time lets the idle behavior start from the remaining push
@@ -132,7 +132,7 @@ namespace CaveIn
                 }
             }
 
-            Vector3 vNewPos = vStart + Entity.MoveDir * fVal;
+            Vector3 vNewPos = vStart + Entity.MoveDir * fTileProgress;
             Vector3 vDelta = vNewPos - Entity.Transform.Position;
             // Distance over 32 is the spin in radians; e.g. a 72-unit tile gives 2.25 radians of
             // roll.
