@@ -85,17 +85,17 @@ namespace CaveIn
         override public void Update(TimeSpan time, TimeSpan elapsedTime)
         {
             Light _light = (Light)Entity;
-            Vector3 _vDirDummy;
+            Vector3 _vLightPos;
 
             // fix our position
-            _vDirDummy = new Vector3();
-            _vDirDummy = Vector3.Transform(new Vector3(0.0f, 190.0f, 45.0f), m_AttachedPlayer.Bones[10]);
+            _vLightPos = new Vector3();
+            _vLightPos = Vector3.Transform(new Vector3(0.0f, 190.0f, 45.0f), m_AttachedPlayer.Bones[10]);
             if (m_bRockThrower)
             {
-                _vDirDummy += m_AttachedPlayer.FaceDir * k_fLightOffsetZ * 2.5f;
-                _vDirDummy.Y += ((k_fLightOffsetY * 2.75f) )- k_fLightOffsetY;
+                _vLightPos += m_AttachedPlayer.FaceDir * k_fLightOffsetZ * 2.5f;
+                _vLightPos.Y += ((k_fLightOffsetY * 2.75f) )- k_fLightOffsetY;
             }
-            Entity.Transform.Position = _vDirDummy;
+            Entity.Transform.Position = _vLightPos;
             Entity.FaceDir = m_AttachedPlayer.FaceDir;
 
             float _elapsedSec = (float)elapsedTime.TotalSeconds * k_fLightScale;
@@ -133,8 +133,8 @@ namespace CaveIn
 
             if (m_ParticleEmitter != null)
             {
-                m_ParticleEmitter.MinParticle.Position = _vDirDummy;
-                m_ParticleEmitter.MaxParticle.Position = _vDirDummy;
+                m_ParticleEmitter.MinParticle.Position = _vLightPos;
+                m_ParticleEmitter.MaxParticle.Position = _vLightPos;
             }
 
             if (Light.Lights.Count > 0 && _light == Light.Lights[0]) {

@@ -104,15 +104,15 @@ namespace CaveIn
 
             Vector3 faceDir = m_RockThrower.GetTurretDirection();
 
-            Vector3 vRockThrowerRight = m_RockThrower.GetTurretDirection();
+            Vector3 vMinerPos = m_RockThrower.GetTurretDirection();
             m.FaceDir = faceDir;
             // Places the miner 50 units from the turret, opposite its facing direction, so the
             // miner moves with the turret as it turns.
-            vRockThrowerRight *= -50;
-            vRockThrowerRight += m_RockThrower.Transform.Position;
+            vMinerPos *= -50;
+            vMinerPos += m_RockThrower.Transform.Position;
 
             Quaternion q = Quaternion.CreateFromAxisAngle(Vector3.Up, m_RockThrower.TurretRotation);
-            float dist = Vector3.DistanceSquared(this.Entity.Transform.Position, vRockThrowerRight);
+            float dist = Vector3.DistanceSquared(this.Entity.Transform.Position, vMinerPos);
 
             if (yaw == 0)
             {
@@ -135,7 +135,7 @@ namespace CaveIn
 
 
             this.Entity.Transform.Rotation = q;
-            this.Entity.Transform.Position = vRockThrowerRight;
+            this.Entity.Transform.Position = vMinerPos;
 
             base.Update(time, elapsedTime);
         }
