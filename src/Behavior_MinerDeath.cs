@@ -8,7 +8,7 @@ namespace CaveIn
 	/// </summary>
 	public class Behavior_MinerDeath : Behavior
 	{
-		private float pitch;
+		private float m_fTipTime;
 		private bool m_bRecover = false;
 		public Behavior_MinerDeath(Entity e) : base(e)
 		{
@@ -71,11 +71,11 @@ namespace CaveIn
 			}
 			else
 			{
-				pitch += (float)elapsedTime.TotalSeconds;
+				m_fTipTime += (float)elapsedTime.TotalSeconds;
 				
 				// Tips the body forward at a quarter turn per second for the first second, about
 				// 90 degrees in all.
-				if (pitch < 1)
+				if (m_fTipTime < 1)
 				{
 					Entity.Transform.PreRotate((float)((float)elapsedTime.TotalSeconds * Math.PI * -0.5),0,0);
 				}
