@@ -52,8 +52,8 @@ namespace CaveIn
             collapse.iParam4 = 0;
             CaveInGame.GameData.CreateEntity(collapse);
 
-            BasicEvent eventColor = new BasicEvent("CaveCollapse", Entity.Transform.Position, "");
-            CaveInGame.GameData.Event(eventColor);
+            BasicEvent collapseEvent = new BasicEvent("CaveCollapse", Entity.Transform.Position, "");
+            CaveInGame.GameData.Event(collapseEvent);
 
             // Remove me
             CaveInGame.GameData.RemoveEntity(Entity);
@@ -61,8 +61,8 @@ namespace CaveIn
             // removal.
             if (Entity.Desc.iParam4 == 1)
             {
-                Event eventColor1 = new Event("CameraShake");
-                CaveInGame.GameData.Event(eventColor1);
+                Event shakeEvent = new Event("CameraShake");
+                CaveInGame.GameData.Event(shakeEvent);
             }
         }
 

@@ -12,7 +12,7 @@ namespace CaveIn
         private RockThrower m_RockThrower;
         ParticleEmitter m_ParticleEmitter;
         ParticleEmitter m_ParticleEmitter2;
-        float m_fBlocked = 0;
+        float m_fBlockedTime = 0;
         bool m_bBlocked = false;
 
         public Behavior_TriggerRockThrowerUse(Entity e, RockThrower rt) : base(e)
@@ -29,7 +29,7 @@ namespace CaveIn
 
         public override void Start(Behavior lastBehavior)
         {
-            m_fBlocked = 0;
+            m_fBlockedTime = 0;
             m_bBlocked = false;
 
             base.Start(lastBehavior);
@@ -43,12 +43,12 @@ namespace CaveIn
 
         public void StartEffect()
         {
-            Vector3 pos2 = Entity.Transform.Position;
+            Vector3 pos = Entity.Transform.Position;
             Particle p0a = new Particle(
                 new Vector3(
-                    pos2.X - 24, 
-                    pos2.Y + 0, 
-                    pos2.Z - 24), 
+                    pos.X - 24, 
+                    pos.Y + 0, 
+                    pos.Z - 24), 
                     5.0f, 0.65f, 
                     new Vector4(0.9f, 0.6f, 0.1f, 1.0f), new Vector4(0.9f, 0.6f, 0.1f, 0.0f),
                     new Vector3(0,1,0) * 80
@@ -56,9 +56,9 @@ namespace CaveIn
                 );
             Particle p1a = new Particle(
                 new Vector3(
-                    pos2.X + 24, 
-                    pos2.Y + 0, 
-                    pos2.Z + 24), 
+                    pos.X + 24, 
+                    pos.Y + 0, 
+                    pos.Z + 24), 
                     10.5f, 1.0f, 
                     new Vector4(0.9f, 0.6f, 0.1f, 1.0f), new Vector4(0.9f, 0.6f, 0.1f, 0.0f),
                     new Vector3(0, 1, 0)  * 80
@@ -66,44 +66,44 @@ namespace CaveIn
             // A huge particle count keeps the emitter running until it is removed with
             // RemoveEmitter.
             m_ParticleEmitter = new ParticleEmitter(null, ParticleType.Beams, 9999999, 0.01f, p0a, p1a);
-            SpecialFXEvent eventColor = new SpecialFXEvent("AddEmitter", m_ParticleEmitter);
-            CaveInGame.GameData.Event(eventColor);
+            SpecialFXEvent fxEvent = new SpecialFXEvent("AddEmitter", m_ParticleEmitter);
+            CaveInGame.GameData.Event(fxEvent);
 
             Particle p0b = new Particle(
             new Vector3(
-                pos2.X - 1, 
-                pos2.Y + 0.1f, 
-                pos2.Z - 1), 
+                pos.X - 1, 
+                pos.Y + 0.1f, 
+                pos.Z - 1), 
                 60.0f, 0.25f, 
                 new Vector4(1.0f, 0.0f, 0.0f, 1.0f), new Vector4(1.0f, 0.0f, 0.0f, 0.0f),
                 new Vector3(0, 1, 0) * 60
             );
             Particle p1b = new Particle(
             new Vector3(
-                pos2.X + 1,
-                pos2.Y + 0.1f, 
-                pos2.Z + 1), 
+                pos.X + 1,
+                pos.Y + 0.1f, 
+                pos.Z + 1), 
                 82.0f, 0.5f, 
                 new Vector4(1.0f, 0.5f, 0.0f, 1.0f), new Vector4(1.0f, 0.5f, 0.0f, 0.0f),
                 new Vector3(0, 1, 0) * 80
             );
             m_ParticleEmitter2 = new ParticleEmitter(null, ParticleType.Ring, 9999999, 0.05f, p0b, p1b);
-            SpecialFXEvent eventColor2 = new SpecialFXEvent("AddEmitter", m_ParticleEmitter2);
-            CaveInGame.GameData.Event(eventColor2);
+            SpecialFXEvent fxEvent2 = new SpecialFXEvent("AddEmitter", m_ParticleEmitter2);
+            CaveInGame.GameData.Event(fxEvent2);
         }
 
         public void EndEffect()
         {
             if (m_ParticleEmitter != null)
             {
-                SpecialFXEvent eventColor = new SpecialFXEvent("RemoveEmitter", m_ParticleEmitter);
-                CaveInGame.GameData.Event(eventColor);
+                SpecialFXEvent fxEvent = new SpecialFXEvent("RemoveEmitter", m_ParticleEmitter);
+                CaveInGame.GameData.Event(fxEvent);
                 m_ParticleEmitter = null;
             }
             if (m_ParticleEmitter2 != null)
             {
-                SpecialFXEvent eventColor = new SpecialFXEvent("RemoveEmitter", m_ParticleEmitter2);
-                CaveInGame.GameData.Event(eventColor);
+                SpecialFXEvent fxEvent = new SpecialFXEvent("RemoveEmitter", m_ParticleEmitter2);
+                CaveInGame.GameData.Event(fxEvent);
                 m_ParticleEmitter2 = null;
             }
         }
@@ -119,9 +119,9 @@ namespace CaveIn
 
             // A collision sets a one-second block; the block clears only once no rock or collapse
             // has touched it for that long.
-            if (m_fBlocked > 0)
+            if (m_fBlockedTime > 0)
             {
-                m_fBlocked -= (float)elapsedTime.TotalSeconds;
+                m_fBlockedTime -= (float)elapsedTime.TotalSeconds;
             }
             else
             {
@@ -161,7 +161,7 @@ namespace CaveIn
             if (collider.Entity as Rock != null || collider.Entity as Collapse != null)
             {
                 m_bBlocked = true;
-                m_fBlocked = 1;
+                m_fBlockedTime = 1;
             }
         }
 
