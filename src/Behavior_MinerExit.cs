@@ -34,9 +34,9 @@ namespace CaveIn
         public override void Start(Behavior lastBehavior)
         {
             // Assumes this behavior is only given to a Miner; any other entity fails here.
-            Miner iamaminer = Entity as Miner;
-            iamaminer.SetAnimation("Walk", true);
-            iamaminer.AnimationPlayer.AnimationSpeed = 1.0f;
+            Miner miner = Entity as Miner;
+            miner.SetAnimation("Walk", true);
+            miner.AnimationPlayer.AnimationSpeed = 1.0f;
 
             base.Start(lastBehavior);
             

@@ -185,7 +185,7 @@ namespace CaveIn
                 {
 
                     Vector3 vPushVector = pt2 - pt1;
-                    Vector3 vPushDir2 = (collider.Entity.Behavior as Behavior_MinerUserInput).PushDir;
+                    Vector3 vMinerPushDir = (collider.Entity.Behavior as Behavior_MinerUserInput).PushDir;
 
                     // Snap the contact vector to the dominant grid axis; a tie goes to Z.
                     if (Math.Abs(vPushVector.X) > Math.Abs(vPushVector.Z))
@@ -204,9 +204,9 @@ namespace CaveIn
                     
                     // Count it as a push only when the contact axis matches the direction the
                     // miner is pushing, so brushing past a rock does nothing.
-                    if (vPushVector.X == vPushDir2.X && vPushVector.Z == vPushDir2.Z)
+                    if (vPushVector.X == vMinerPushDir.X && vPushVector.Z == vMinerPushDir.Z)
                     {
-                        vPushDir = vPushDir2;
+                        vPushDir = vMinerPushDir;
                     }
 
                     iPusher = collider.Entity.OwnerID;

@@ -51,12 +51,12 @@ namespace CaveIn
                 new Vector4(1.0f, 1.0f, 1.0f, 1.0f), new Vector4(1.0f, 1.0f, 1.0f, 0.0f),
                 new Vector3(-1, 0.2f, -1) * 160);
 
-            Particle p3 = new Particle(new Vector3(pos.X + 1, pos.Y + 12, pos.Z + 1),
+            Particle p2 = new Particle(new Vector3(pos.X + 1, pos.Y + 12, pos.Z + 1),
                 60.0f, 0.4f,
                 new Vector4(1.0f, 1.0f, 1.0f, 1.0f), new Vector4(1.0f, 1.0f, 1.0f, 0.0f),
                 new Vector3(1, 0.2f, 1) * 200);
 
-            m_ParticleEmitter = new ParticleEmitter(null, ParticleType.Smoke, 9999999, 0.025f, p1, p3);
+            m_ParticleEmitter = new ParticleEmitter(null, ParticleType.Smoke, 9999999, 0.025f, p1, p2);
 
             SpecialFXEvent se = new SpecialFXEvent("AddEmitter", m_ParticleEmitter);
             CaveInGame.GameData.Event(se);

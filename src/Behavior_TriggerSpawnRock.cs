@@ -40,14 +40,14 @@ namespace CaveIn
             if (Entity.Desc.iParam3 > 0)
             {
                 Entity.Desc.iParam3--; // decrement spawns...
-                Entity newe = CaveInGame.GameData.CreateRock(Entity.Desc.x, Entity.Desc.z, m_spawnColor, 1);
+                Entity rock = CaveInGame.GameData.CreateRock(Entity.Desc.x, Entity.Desc.z, m_spawnColor, 1);
 
                 // A height of zero or less leaves the rock at whatever height CreateRock gave it.
                 if (Entity.Desc.y > 0)
                 {
-                    Vector3 pos = newe.Transform.Position;
+                    Vector3 pos = rock.Transform.Position;
                     pos.Y = (float)Entity.Desc.y;
-                    newe.Transform.Position = pos;
+                    rock.Transform.Position = pos;
                 }
                 // The timer resets only after a spawn, so the next spawn waits a full period.
                 ResetTimer();
