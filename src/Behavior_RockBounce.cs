@@ -68,11 +68,11 @@ namespace CaveIn
       m_fVel = m_fVel - dt*64f;
 
       pos.Y += m_fVel;
-      // 36 is the resting height. Each bounce reverses the velocity and keeps 40% of it, for
+      // FullSize is the resting height. Each bounce reverses the velocity and keeps 40% of it, for
       // example -3 becomes 1.2.
-      if (pos.Y < 36f)
+      if (pos.Y < FullSize)
       {
-        pos.Y = 36f;
+        pos.Y = FullSize;
         m_fVel *= -0.4f;
         CaveInGame.GameData.Event(new BasicEvent("RockDust", pos, ""));
 

@@ -38,7 +38,7 @@ namespace CaveIn
 			: base(e)
 		{
             // make sure we're actually where it says we are
-            e.SnapToGridPosition(36);
+            e.SnapToGridPosition(FullSize);
 
             Vector3 vPos = Entity.Transform.Position;
             vPos.Y = 2000.0f;
@@ -50,7 +50,7 @@ namespace CaveIn
             : base(e)
         {
             // make sure we're actually where it says we are
-            e.SnapToGridPosition(36);
+            e.SnapToGridPosition(FullSize);
 
             Vector3 vPos = Entity.Transform.Position;
             vPos.Y = y;

@@ -44,11 +44,11 @@ namespace CaveIn
         {
             Vector3 vPos = Entity.Transform.Position;
             // Snap the spawn position to its tile and back to that tile's world position, so the
-            // rock sits on the grid at height 36.
+            // rock sits on the grid at height FullSize.
             CaveInGame.GameData.CaveData.GetTilePosition(ref e.Desc.x, ref e.Desc.z, vPos);
 
             CaveInGame.GameData.CaveData.GetWorldPosition(e.Desc.x, e.Desc.z, ref vPos);
-            vPos.Y = 36f;
+            vPos.Y = FullSize;
 
             e.Transform.Position = vPos;
             e.MoveDir = Vector3.Zero;
@@ -64,7 +64,7 @@ namespace CaveIn
             // The carried push counts for the direction the rock just rolled in (its MoveDir, one
             // 72-unit tile step), so the next push that way does not restart the timer.
             vDstPushDir = e.MoveDir / 72.0f;
-            e.SnapToGridPosition(36f);
+            e.SnapToGridPosition(FullSize);
 
             tile = CaveInGame.GameData.CaveData.GetTile(e.Desc.x, e.Desc.z);
 

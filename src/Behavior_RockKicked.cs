@@ -21,7 +21,7 @@ namespace CaveIn
         {
             // Only the one-argument constructor aligns the rock to the grid. The constructor that
             // takes a direction keeps the current position.
-            e.SnapToGridPosition(36);
+            e.SnapToGridPosition(FullSize);
             vDir = Vector3.UnitZ;
         }
 
