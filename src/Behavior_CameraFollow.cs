@@ -51,11 +51,11 @@ namespace CaveIn
 			// Horizontal clamp range in world units, 72 per tile. With CaveSizeX = 20, fLimit =
 			// 720, fMax = 216 and fMin = max(1224, 720) = 1224, so the look-at X stays within
 			// 216..1224.
-			float fLimit = ((float)CaveInGame.GameData.CaveData.CaveSizeX * 72.0f *0.5f);
-			float fMax = Math.Min( 72.0f * 3.0f, fLimit );
+			float fLimit = ((float)CaveInGame.GameData.CaveData.CaveSizeX * CaveData.sizeTile *0.5f);
+			float fMax = Math.Min( CaveData.sizeTile * 3.0f, fLimit );
 			// When the cave is narrow, fLimit wins both Min and Max; for CaveSizeX = 4, fMax =
 			// fMin = 144, which pins the camera to the cave's centre column.
-			float fMin = Math.Max( (float)(CaveInGame.GameData.CaveData.CaveSizeX-3) * 72.0f, fLimit );
+			float fMin = Math.Max( (float)(CaveInGame.GameData.CaveData.CaveSizeX-3) * CaveData.sizeTile, fLimit );
 	
 				
 			// Rock-thrower mode takes priority over third-person mode, and the event handlers
@@ -78,8 +78,8 @@ namespace CaveIn
 			{
 				// This view looks at the cave centre from a fixed height and distance. For a
 				// 20-tile side, the centre is 10 * 72 = 720.
-				float fX = ((float)(CaveInGame.GameData.CaveData.CaveSizeX >> 1) * 72.0f);
-				float fZ = ((float)(CaveInGame.GameData.CaveData.CaveSizeZ >> 1) * 72.0f);
+				float fX = ((float)(CaveInGame.GameData.CaveData.CaveSizeX >> 1) * CaveData.sizeTile);
+				float fZ = ((float)(CaveInGame.GameData.CaveData.CaveSizeZ >> 1) * CaveData.sizeTile);
 				cman.LookAt = new Microsoft.Xna.Framework.Vector3( fX, 0.0f, fZ );
 				cman.Transform.Position = new Microsoft.Xna.Framework.Vector3( fX, 100.0f + m_Height * 2.0f, fZ + m_Dist * 2.0f  );
 			}
@@ -91,7 +91,7 @@ namespace CaveIn
 				// The look-at Z stops four tiles short of the far edge. The camera position below
 				// is then allowed up to the full cave depth, because it sits m_Dist behind the
 				// target.
-				pos.Z = Math.Min( Math.Max( 0.0f, pos.Z ), ((CaveInGame.GameData.CaveData.CaveSizeZ-4) * 72.0f) );
+				pos.Z = Math.Min( Math.Max( 0.0f, pos.Z ), ((CaveInGame.GameData.CaveData.CaveSizeZ-4) * CaveData.sizeTile) );
 				
 				cman.LookAt = pos;
 				
@@ -99,7 +99,7 @@ namespace CaveIn
 				pos += new Microsoft.Xna.Framework.Vector3( 0, m_Height, m_Dist );
 				
 				pos.X = Math.Min( Math.Max( fMax, pos.X ), fMin );
-				pos.Z = Math.Min( Math.Max( 0.0f, pos.Z ), (CaveInGame.GameData.CaveData.CaveSizeZ) * 72.0f );
+				pos.Z = Math.Min( Math.Max( 0.0f, pos.Z ), (CaveInGame.GameData.CaveData.CaveSizeZ) * CaveData.sizeTile );
 				cman.Transform.Position = pos;
 			}
 							

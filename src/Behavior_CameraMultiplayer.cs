@@ -56,12 +56,12 @@ namespace CaveIn
             float lenSqr = delta.LengthSquared();
 
             // Clamp camera
-            float dx = CaveInGame.GameData.CaveData.CaveSizeX * 72.0f * 0.5f;
+            float dx = CaveInGame.GameData.CaveData.CaveSizeX * CaveData.sizeTile * 0.5f;
             float xmin = Math.Min(216.0f, dx);
-            float xmax = Math.Max((CaveInGame.GameData.CaveData.CaveSizeX - 3) * 72.0f, dx);
+            float xmax = Math.Max((CaveInGame.GameData.CaveData.CaveSizeX - 3) * CaveData.sizeTile, dx);
             lookat.X = Math.Min(Math.Max(xmin, lookat.X), xmax);
             lookat.Y = 0.0f;
-            lookat.Z = Math.Min(Math.Max(0, lookat.Z), (CaveInGame.GameData.CaveData.CaveSizeZ - 4) * 72.0f) + 40.0f;
+            lookat.Z = Math.Min(Math.Max(0, lookat.Z), (CaveInGame.GameData.CaveData.CaveSizeZ - 4) * CaveData.sizeTile) + 40.0f;
 
             // The height grows with the squared horizontal spread: at 900 units apart (810000
             // squared) it adds 300, for a height of 650.
@@ -75,7 +75,7 @@ namespace CaveIn
             // The clamp is applied again after the offset so the camera position also stays inside
             // the cave.
             lookat.X = Math.Min(Math.Max(xmin, lookat.X), xmax);
-            lookat.Z = Math.Min(Math.Max(0, lookat.Z), CaveInGame.GameData.CaveData.CaveSizeZ * 72.0f);
+            lookat.Z = Math.Min(Math.Max(0, lookat.Z), CaveInGame.GameData.CaveData.CaveSizeZ * CaveData.sizeTile);
 
             // Position.
             cameraMan.Transform.Position = lookat;

@@ -45,7 +45,7 @@ namespace CaveIn
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
         {
 
-            Vector3 vMove = new Vector3(72.0f, 0, 72.0f);
+            Vector3 vMove = new Vector3(CaveData.sizeTile, 0, CaveData.sizeTile);
 
             // Component-wise product, giving 72 units per second along X and Z, with Y dropped.
             vMove *= m_vDir;

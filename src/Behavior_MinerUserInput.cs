@@ -293,7 +293,7 @@ namespace CaveIn
 
             // Actual Movement Translation
 
-            Entity.MoveDir *= 72.0f * miner.MinerSpeed * fElapsedSec;    // using fSpeed and fDirScale makes it somewhat hard to judge the proper speed
+            Entity.MoveDir *= CaveData.sizeTile * miner.MinerSpeed * fElapsedSec;    // using fSpeed and fDirScale makes it somewhat hard to judge the proper speed
 
             vPos += Entity.MoveDir;
 			

@@ -63,7 +63,7 @@ namespace CaveIn
             fPushTime = fPush;
             // The carried push counts for the direction the rock just rolled in (its MoveDir, one
             // 72-unit tile step), so the next push that way does not restart the timer.
-            vDstPushDir = e.MoveDir / 72.0f;
+            vDstPushDir = e.MoveDir / CaveData.sizeTile;
             e.SnapToGridPosition(FullSize);
 
             tile = CaveInGame.GameData.CaveData.GetTile(e.Desc.x, e.Desc.z);

@@ -53,7 +53,7 @@ namespace CaveIn
                 this.Entity.Transform.Scale = scale;
             }
 
-            this.Entity.MoveDir = vDir * 72 * 10 * elapsedSeconds;
+            this.Entity.MoveDir = vDir * CaveData.sizeTile * 10 * elapsedSeconds;
 
             Vector3 pos = this.Entity.Transform.Position;
 

@@ -30,7 +30,7 @@ namespace CaveIn
             vDir = _vDir;
             // MoveDir is one tile step; 72 units per tile is assumed by the per-second step in
             // Update.
-            e.MoveDir = vDir * 72.0f;
+            e.MoveDir = vDir * CaveData.sizeTile;
 
             vStart = Entity.Transform.Position;
             fTileProgress = 0.0f;

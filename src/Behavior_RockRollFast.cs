@@ -57,7 +57,7 @@ namespace CaveIn
                 fEmit = 0.0f;
             }
 
-			Entity.MoveDir = vDir * 72.0f * 3.0f * (float)(elapsedTime.TotalSeconds);
+			Entity.MoveDir = vDir * CaveData.sizeTile * 3.0f * (float)(elapsedTime.TotalSeconds);
             Vector3 newPos = Entity.Transform.Position;
             newPos += Entity.MoveDir;
             
@@ -75,8 +75,8 @@ namespace CaveIn
             // size of 10 tiles allows X up to 720 − half extent.
             if ((newPos.X < positionXBoundary) ||
                 (newPos.Z < positionZBoundary) ||
-                (newPos.X > CaveInGame.GameData.CaveData.CaveSizeX * 72 - positionXBoundary) ||
-                (newPos.Z > CaveInGame.GameData.CaveData.CaveSizeZ * 72 - positionZBoundary))
+                (newPos.X > CaveInGame.GameData.CaveData.CaveSizeX * CaveData.sizeTile - positionXBoundary) ||
+                (newPos.Z > CaveInGame.GameData.CaveData.CaveSizeZ * CaveData.sizeTile - positionZBoundary))
 			{
 				Entity.SetBehavior(new Behavior_RockIdle(Entity));
 

@@ -39,7 +39,7 @@ namespace CaveIn
             float fElapsedTime = (float)elapsedTime.TotalSeconds;
 
             //First off, we need to calculate our new radius.
-            float fRad = Entity.Collider.Radius + ((72 * fGrowthRate) * fElapsedTime);
+            float fRad = Entity.Collider.Radius + ((CaveData.sizeTile * fGrowthRate) * fElapsedTime);
             Entity.Collider.Radius = fRad;
 
             //description = right now AND just for a pulse!!
