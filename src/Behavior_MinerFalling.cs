@@ -50,10 +50,10 @@ namespace CaveIn
                 Pos.Y -= (float)elapsedTime.TotalSeconds * 1000.0f;
                 Entity.Transform.Position = Pos;
 
-                if((Entity.Transform.Position.Y < 0) && (Entity.Transform.Position.Y >= -200.0f))
+                if((Entity.Transform.Position.Y < 0) && (Entity.Transform.Position.Y >= CaveData.maxTileDepth))
                 {
                     // scale down
-                    float fScale = (1.0f-(Entity.Transform.Position.Y / -200.0f))*0.333f;
+                    float fScale = (1.0f-(Entity.Transform.Position.Y / CaveData.maxTileDepth))*0.333f;
 
                     Vector3 vScale = Entity.Transform.Scale;
                     vScale.X = fScale;
@@ -62,7 +62,7 @@ namespace CaveIn
                     Entity.Transform.Scale = vScale;
                     
                 }
-                else if(Entity.Transform.Position.Y < -200.0f)
+                else if(Entity.Transform.Position.Y < CaveData.maxTileDepth)
                 {
                     // DEAD
                     Entity.SetBehavior(null);

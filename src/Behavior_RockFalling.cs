@@ -121,18 +121,18 @@ namespace CaveIn
                     return;
                 }
 
-                if (Entity.Transform.Position.Y < 0 && Entity.Transform.Position.Y >= -200)
+                if (Entity.Transform.Position.Y < 0 && Entity.Transform.Position.Y >= CaveData.maxTileDepth)
                 {
                     // Make the rock slowly disapear as it falls into the pit
 
-                    float fMult = 1 - Entity.Transform.Position.Y / -200;
+                    float fMult = 1 - Entity.Transform.Position.Y / CaveData.maxTileDepth;
                     Vector3 scale = Entity.Transform.Scale;
                     scale.X = fMult;
                     scale.Y = fMult;
                     scale.Z = fMult;
                     Entity.Transform.Scale = scale;
                 }
-                else if (Entity.Transform.Position.Y < -200)
+                else if (Entity.Transform.Position.Y < CaveData.maxTileDepth)
                 {
                     Entity.SetBehavior(null);
                     CaveInGame.GameData.RemoveEntity(Entity);
