@@ -22,7 +22,7 @@ namespace CaveIn
 		{
 			if (m_bLockedOn)
 			{
-				CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), 1));
+				CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), (int)Billboards.BillboardType.KickMe));
 				m_bLockedOn = false;
 			}
 			base.End(nextBehavior);
@@ -65,7 +65,7 @@ namespace CaveIn
 				{
 					// The billboard is placed 100 units above the trigger. End removes it at that
 					// same offset.
-					CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), 1));
+					CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), (int)Billboards.BillboardType.KickMe));
 					m_bLockedOn = true;
 				}
 			}

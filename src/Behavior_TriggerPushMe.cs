@@ -34,7 +34,7 @@ base.Start(lastBehavior);
             // Ending while locked on must remove the billboard placed at the same 100-unit offset.
             if ( m_bLockedOn )
             {
-                CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0,100,0), 0));
+                CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0,100,0), (int)Billboards.BillboardType.PushMe));
                 m_bLockedOn = false;
             }
 
@@ -87,7 +87,7 @@ base.End(nextBehavior);
 
                 if ( m_bLockedOn == false )
                 {
-                    CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0, 100, 0), 0));
+                    CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0, 100, 0), (int)Billboards.BillboardType.PushMe));
                     m_bLockedOn = true;
 
                     
