@@ -83,8 +83,8 @@ namespace CaveIn
         internal void CreateItem()
         {
             EntityDesc item = new EntityDesc();
-            // Random.Next has an exclusive upper bound, so item types run from 16 to 20.
-            item.type = (EntityType)CaveInGame.GameData.Random.Next(16, 21);
+            // Random.Next has an exclusive upper bound, so item types run from Beaker to RockBlast.
+            item.type = (EntityType)CaveInGame.GameData.Random.Next((int)EntityType.Beaker, (int)EntityType.RockBlast + 1);
             CaveInGame.GameData.CaveData.GetTilePosition(ref item.x, ref item.z, Entity.Transform.Position);
             item.y = 0;
             item.fParam1 = 0;

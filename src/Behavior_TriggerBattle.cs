@@ -200,9 +200,9 @@ namespace CaveIn
         {
             EntityDesc ed = new EntityDesc();
 
-            // Next(16, 19) gives an entity type of 16, 17 or 18, since the upper bound is
+            // This gives a Beaker, DynamiteStick or SpeedUp, since the upper bound (Clock) is
             // excluded.
-            ed.type = (EntityType)CaveInGame.GameData.Random.Next(16, 19);
+            ed.type = (EntityType)CaveInGame.GameData.Random.Next((int)EntityType.Beaker, (int)EntityType.Clock);
 
             CaveInGame.GameData.CaveData.GetTilePosition(ref ed.x, ref ed.z, pos);
 

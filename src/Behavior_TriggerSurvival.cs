@@ -46,7 +46,7 @@ namespace CaveIn
 			eCollapse_Random,
 			/// <summary>
 			/// Not a layout itself: ChangeLevel swaps it for a random pattern between
-			/// eCollapse_Wall_1X and eCollapse_RandomCollapseType inclusive, so Wall_2X and
+			/// eCollapse_Wall_1X and eCollapse_Random inclusive, so Wall_2X and
 			/// Center2X are never picked this way.
 			/// </summary>
 			eCollapse_RandomCollapseType,
@@ -225,7 +225,7 @@ namespace CaveIn
 			
 			if (pattern == ECollapsePattern.eCollapse_RandomCollapseType)
 			{
-				pattern = (ECollapsePattern)CaveInGame.GameData.Random.Next(1,8);
+				pattern = (ECollapsePattern)CaveInGame.GameData.Random.Next((int)ECollapsePattern.eCollapse_Wall_1X, (int)ECollapsePattern.eCollapse_RandomCollapseType);
 			}
 			
 			// Collapses are rebuilt only when the resolved pattern differs, so a repeated fixed
