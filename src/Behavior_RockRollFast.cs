@@ -57,7 +57,7 @@ namespace CaveIn
                 fEmit = 0.0f;
             }
 
-			Entity.MoveDir = vDir * CaveData.sizeTile * 3.0f * (float)(elapsedTime.TotalSeconds);
+			Entity.MoveDir = vDir * CaveData.sizeTile * k_fRockRollFastSpeed * (float)(elapsedTime.TotalSeconds);
             Vector3 newPos = Entity.Transform.Position;
             newPos += Entity.MoveDir;
             
