@@ -34,8 +34,8 @@ namespace CaveIn
 
          Light l = (Light)e;
 
-         l.AmbientColor = new Color((byte)0, (byte)0, (byte)0, (byte)0);
-         l.Color = new Color((byte)255, (byte)255, (byte)255, (byte)255);
+         l.AmbientColor = new Color(0, 0, 0, 0);
+         l.Color = new Color(255, 255, 255, 255);
          l.Radius = 0.0f;
          l.Priority = 1;
       }

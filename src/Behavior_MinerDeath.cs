@@ -23,7 +23,7 @@ namespace CaveIn
 			dir.Z = 1.0f;
 			miner.FaceDir = dir;
 
-			Quaternion q = Quaternion.CreateFromAxisAngle(Vector3.Up, (float)(0.0f));
+			Quaternion q = Quaternion.CreateFromAxisAngle(Vector3.Up, 0.0f);
 
 
 			Vector3 pos = Entity.Transform.Position;

@@ -124,13 +124,13 @@ namespace CaveIn
                 m.SetAnimation("RockThrower_Right", true);
                 // Speed is |yaw| * 4, so a half-pushed stick gives 2 and the d-pad (yaw 1) gives
                 // 4.
-                m.AnimationPlayer.AnimationSpeed = (double)(yaw * 4.0);
+                m.AnimationPlayer.AnimationSpeed = yaw * 4.0;
             }
             else
             {
                 m.SetAnimation("RockThrower_Left", true);
                 // Yaw is negative here, so it is negated to keep the speed positive.
-                m.AnimationPlayer.AnimationSpeed = (double)(yaw * -4.0);
+                m.AnimationPlayer.AnimationSpeed = yaw * -4.0;
             }
 
 
