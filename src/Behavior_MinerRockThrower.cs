@@ -112,7 +112,6 @@ namespace CaveIn
             vMinerPos += m_RockThrower.Transform.Position;
 
             Quaternion q = Quaternion.CreateFromAxisAngle(Vector3.Up, m_RockThrower.TurretRotation);
-            float dist = Vector3.DistanceSquared(this.Entity.Transform.Position, vMinerPos);
 
             if (yaw == 0)
             {

@@ -38,8 +38,6 @@ namespace CaveIn
 
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
         {
-            float fts = (float)elapsedTime.TotalSeconds;
-
             // start the battle with a few rocks
             if (!bInit)
             {

@@ -31,7 +31,6 @@ namespace CaveIn
 		private bool m_bLockedOn;
 		public override void Update(TimeSpan time, TimeSpan elapsedTime)
 		{
-			float fSeconds = (float)elapsedTime.TotalSeconds;
 			// m_bContact is cleared each update and set again by collision. A locked-on trigger is
 			// removed once a frame passes without a non-kicked rock touching it.
 			if (m_bLockedOn)

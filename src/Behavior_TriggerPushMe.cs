@@ -44,8 +44,6 @@ base.End(nextBehavior);
 
         public override void Update (TimeSpan time, TimeSpan elapsedTime)
         {
-            float elapsedSeconds = (float)elapsedTime.TotalSeconds;
-
             if ( m_bLockedOn )
             {
                 // Contact is set by collisions between updates and cleared here, so one update

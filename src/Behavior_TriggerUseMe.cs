@@ -40,8 +40,6 @@ namespace CaveIn
 
         public override void Update(System.TimeSpan time, System.TimeSpan elapsedTime)
         {
-            float fElapsedSeconds = (float)(elapsedTime.TotalSeconds);
-
             base.Update(time, elapsedTime);
         }
 
