@@ -104,15 +104,14 @@ namespace CaveIn
 
             Vector3 faceDir = m_RockThrower.GetTurretDirection();
 
-            Vector3 vRockThrowerRight = m_RockThrower.GetTurretDirection();
+            Vector3 vMinerPos = m_RockThrower.GetTurretDirection();
             m.FaceDir = faceDir;
             // Places the miner 50 units from the turret, opposite its facing direction, so the
             // miner moves with the turret as it turns.
-            vRockThrowerRight *= -50;
-            vRockThrowerRight += m_RockThrower.Transform.Position;
+            vMinerPos *= -50;
+            vMinerPos += m_RockThrower.Transform.Position;
 
             Quaternion q = Quaternion.CreateFromAxisAngle(Vector3.Up, m_RockThrower.TurretRotation);
-            float dist = Vector3.DistanceSquared(this.Entity.Transform.Position, vRockThrowerRight);
 
             if (yaw == 0)
             {
@@ -124,18 +123,18 @@ namespace CaveIn
                 m.SetAnimation("RockThrower_Right", true);
                 // Speed is |yaw| * 4, so a half-pushed stick gives 2 and the d-pad (yaw 1) gives
                 // 4.
-                m.AnimationPlayer.AnimationSpeed = (double)(yaw * 4.0);
+                m.AnimationPlayer.AnimationSpeed = yaw * 4.0;
             }
             else
             {
                 m.SetAnimation("RockThrower_Left", true);
                 // Yaw is negative here, so it is negated to keep the speed positive.
-                m.AnimationPlayer.AnimationSpeed = (double)(yaw * -4.0);
+                m.AnimationPlayer.AnimationSpeed = yaw * -4.0;
             }
 
 
             this.Entity.Transform.Rotation = q;
-            this.Entity.Transform.Position = vRockThrowerRight;
+            this.Entity.Transform.Position = vMinerPos;
 
             base.Update(time, elapsedTime);
         }

@@ -44,11 +44,11 @@ namespace CaveIn
         {
             Vector3 vPos = Entity.Transform.Position;
             // Snap the spawn position to its tile and back to that tile's world position, so the
-            // rock sits on the grid at height 36.
+            // rock sits on the grid at height FullSize.
             CaveInGame.GameData.CaveData.GetTilePosition(ref e.Desc.x, ref e.Desc.z, vPos);
 
             CaveInGame.GameData.CaveData.GetWorldPosition(e.Desc.x, e.Desc.z, ref vPos);
-            vPos.Y = 36f;
+            vPos.Y = FullSize;
 
             e.Transform.Position = vPos;
             e.MoveDir = Vector3.Zero;
@@ -63,8 +63,8 @@ namespace CaveIn
             fPushTime = fPush;
             // The carried push counts for the direction the rock just rolled in (its MoveDir, one
             // 72-unit tile step), so the next push that way does not restart the timer.
-            vDstPushDir = e.MoveDir / 72.0f;
-            e.SnapToGridPosition(36f);
+            vDstPushDir = e.MoveDir / CaveData.sizeTile;
+            e.SnapToGridPosition(FullSize);
 
             tile = CaveInGame.GameData.CaveData.GetTile(e.Desc.x, e.Desc.z);
 
@@ -185,7 +185,7 @@ namespace CaveIn
                 {
 
                     Vector3 vPushVector = pt2 - pt1;
-                    Vector3 vPushDir2 = (collider.Entity.Behavior as Behavior_MinerUserInput).PushDir;
+                    Vector3 vMinerPushDir = (collider.Entity.Behavior as Behavior_MinerUserInput).PushDir;
 
                     // Snap the contact vector to the dominant grid axis; a tie goes to Z.
                     if (Math.Abs(vPushVector.X) > Math.Abs(vPushVector.Z))
@@ -204,9 +204,9 @@ namespace CaveIn
                     
                     // Count it as a push only when the contact axis matches the direction the
                     // miner is pushing, so brushing past a rock does nothing.
-                    if (vPushVector.X == vPushDir2.X && vPushVector.Z == vPushDir2.Z)
+                    if (vPushVector.X == vMinerPushDir.X && vPushVector.Z == vMinerPushDir.Z)
                     {
-                        vPushDir = vPushDir2;
+                        vPushDir = vMinerPushDir;
                     }
 
                     iPusher = collider.Entity.OwnerID;

@@ -21,7 +21,7 @@ namespace CaveIn
         {
             // Only the one-argument constructor aligns the rock to the grid. The constructor that
             // takes a direction keeps the current position.
-            e.SnapToGridPosition(36);
+            e.SnapToGridPosition(FullSize);
             vDir = Vector3.UnitZ;
         }
 
@@ -53,7 +53,7 @@ namespace CaveIn
                 this.Entity.Transform.Scale = scale;
             }
 
-            this.Entity.MoveDir = vDir * 72 * 10 * elapsedSeconds;
+            this.Entity.MoveDir = vDir * CaveData.sizeTile * 10 * elapsedSeconds;
 
             Vector3 pos = this.Entity.Transform.Position;
 

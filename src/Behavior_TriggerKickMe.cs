@@ -22,7 +22,7 @@ namespace CaveIn
 		{
 			if (m_bLockedOn)
 			{
-				CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), 1));
+				CaveInGame.GameData.Event(new BasicEventInt("RemoveBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), (int)Billboards.BillboardType.KickMe));
 				m_bLockedOn = false;
 			}
 			base.End(nextBehavior);
@@ -31,7 +31,6 @@ namespace CaveIn
 		private bool m_bLockedOn;
 		public override void Update(TimeSpan time, TimeSpan elapsedTime)
 		{
-			float fSeconds = (float)elapsedTime.TotalSeconds;
 			// m_bContact is cleared each update and set again by collision. A locked-on trigger is
 			// removed once a frame passes without a non-kicked rock touching it.
 			if (m_bLockedOn)
@@ -65,7 +64,7 @@ namespace CaveIn
 				{
 					// The billboard is placed 100 units above the trigger. End removes it at that
 					// same offset.
-					CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), 1));
+					CaveInGame.GameData.Event(new BasicEventInt("AddBillboard", Entity.Transform.Position + new Vector3(0.0f, 100.0f, 0.0f), (int)Billboards.BillboardType.KickMe));
 					m_bLockedOn = true;
 				}
 			}

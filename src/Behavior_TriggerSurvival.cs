@@ -46,7 +46,7 @@ namespace CaveIn
 			eCollapse_Random,
 			/// <summary>
 			/// Not a layout itself: ChangeLevel swaps it for a random pattern between
-			/// eCollapse_Wall_1X and eCollapse_RandomCollapseType inclusive, so Wall_2X and
+			/// eCollapse_Wall_1X and eCollapse_Random inclusive, so Wall_2X and
 			/// Center2X are never picked this way.
 			/// </summary>
 			eCollapse_RandomCollapseType,
@@ -66,7 +66,7 @@ namespace CaveIn
 		/// Starts at None so that a first stage of None lays nothing, and any other first pattern
 		/// counts as a change.
 		/// </summary>
-		private ECollapsePattern m_eCollpasePattern = ECollapsePattern.eCollapse_None;
+		private ECollapsePattern m_eCollapsePattern = ECollapsePattern.eCollapse_None;
 		
 		List<SLevelInfo>	m_LevelInfo;
 		/// <summary>
@@ -225,15 +225,15 @@ namespace CaveIn
 			
 			if (pattern == ECollapsePattern.eCollapse_RandomCollapseType)
 			{
-				pattern = (ECollapsePattern)CaveInGame.GameData.Random.Next(1,8);
+				pattern = (ECollapsePattern)CaveInGame.GameData.Random.Next((int)ECollapsePattern.eCollapse_Wall_1X, (int)ECollapsePattern.eCollapse_RandomCollapseType);
 			}
 			
 			// Collapses are rebuilt only when the resolved pattern differs, so a repeated fixed
 			// pattern leaves its tiles in place. Random patterns that resolve to the same value
 			// keep the old layout.
-			if (m_eCollpasePattern != pattern)
+			if (m_eCollapsePattern != pattern)
 			{
-				m_eCollpasePattern = pattern;
+				m_eCollapsePattern = pattern;
 				CreateCollapses();
 			}
 			
@@ -293,7 +293,7 @@ namespace CaveIn
 				m_CollapseEntities.RemoveAt(0);
 			}
 
-			switch (m_eCollpasePattern)
+			switch (m_eCollapsePattern)
 			{
 			case ECollapsePattern.eCollapse_None:
 				return;
