@@ -27,9 +27,7 @@ namespace CaveIn
                 CaveInGame.GameData.Event(evt);
             }
 
-            
-base
-.OnFlickerFromWorld();
+            base.OnFlickerFromWorld();
         }
 
         override public void OnTouched(Miner m)
@@ -37,9 +35,7 @@ base
             // Touch effects come before the base call, which may remove the item.
             AddParticleEmitters(null, null);
 
-            
-base
-.OnTouched(m);
+            base.OnTouched(m);
         }
 
         override public void OnAddToWorld()
@@ -47,9 +43,7 @@ base
             BasicEvent evt = new BasicEvent("ItemSpark", Transform.Position, "");
             CaveInGame.GameData.Event(evt);
 
-            
-base
-.OnAddToWorld();
+            base.OnAddToWorld();
         }
 
         override public void OnRemoveFromWorld()
@@ -61,18 +55,14 @@ base
                 CaveInGame.GameData.Event(evt);
             }
 
-            
-base
-.OnRemoveFromWorld();
+            base.OnRemoveFromWorld();
         }
 
         override public void Update(TimeSpan time, TimeSpan elapsedTime)
         {
             float elapsedSeconds = (float)elapsedTime.TotalSeconds;
 
-            
-base
-.Update(time, elapsedTime);
+            base.Update(time, elapsedTime);
         }
 
         override public void Render(EntityRenderer renderer)
@@ -87,9 +77,7 @@ base
                     renderer.AddRenderTask(RenderTypes.Clock, this.Desc, transform.Matrix);
                 }
             }
-            
-base
-.Render(renderer);
+            base.Render(renderer);
         }
 
 
