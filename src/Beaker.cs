@@ -29,7 +29,7 @@ namespace CaveIn
         public override void OnTouched(Miner m)
         {
             AddParticleEmitters(null, null);
-            Life = -1;
+            Life = LifeInfinite;
             base.OnTouched(m);
             BasicEvent event1 = new BasicEvent("BeakerTouched", this.Transform.Position, "");
             CaveInGame.GameData.Event(event1);

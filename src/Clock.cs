@@ -12,7 +12,7 @@ namespace CaveIn
         public Clock(EntityDesc entityDesc)
             : base(entityDesc)
         {
-            Life = 12.0f;
+            Life = StandardItemLife;
             m_Observer = new ClockLightObserver(this);
         }
 

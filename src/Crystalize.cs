@@ -16,7 +16,7 @@ namespace CaveIn
     {
         public Crystalize(EntityDesc entityDesc) : base(entityDesc)
         {
-            Life = 12.0f;
+            Life = StandardItemLife;
         }
 
         override public void OnFlickerFromWorld()

@@ -14,7 +14,7 @@ namespace CaveIn
         public DynamiteStick(EntityDesc entityDesc)
             : base(entityDesc, entityDesc.iParam4 == 1 ? false : true)
         {
-            Life = 12.0f;
+            Life = StandardItemLife;
             m_bLit = entityDesc.iParam4 == 1 ? true : false;
         }
 

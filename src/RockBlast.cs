@@ -14,7 +14,7 @@ namespace CaveIn
 		{
             // A RockBlast keeps the same 12 until it is removed; touching it does not change its
             // life.
-            Life = 12;
+            Life = StandardItemLife;
 		}
 
         public override void OnFlickerFromWorld()

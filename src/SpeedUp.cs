@@ -15,7 +15,7 @@ namespace CaveIn
             : base(entityDesc)
 		{
             // 12 before pickup; raised to 30 once a miner touches it.
-            Life = 12;
+            Life = StandardItemLife;
 		}
 
         public override void OnFlickerFromWorld()
