@@ -98,7 +98,7 @@ namespace CaveIn
             }
 
             //create rock from position of the rockthrower
-            Entity e = CaveInGame.GameData.CreateRock(Desc.x, Desc.z, 0 - 1, 3);
+            Entity e = CaveInGame.GameData.CreateRock(Desc.x, Desc.z, -1, 3);
             // This assumes CreateRock always returns an entity whose behavior is
             // Behavior_RockShot. Any other behavior makes bRockShot null here.
             Behavior_RockShot bRockShot = e.Behavior as Behavior_RockShot;
@@ -119,8 +119,7 @@ namespace CaveIn
             //set cool = 0.5f
             Event evt = new Event("RockThrowerShoot");
             CaveInGame.GameData.Event(evt);
-            // This is the same value as kCoolDownTime.
-            m_fCoolDown = 0.5f;
+            m_fCoolDown = kCoolDownTime;
         }
 
         /// <summary>
