@@ -60,8 +60,6 @@ namespace CaveIn
 
         override public void Update(TimeSpan time, TimeSpan elapsedTime)
         {
-            float elapsedSeconds = (float)elapsedTime.TotalSeconds;
-
             base.Update(time, elapsedTime);
         }
 

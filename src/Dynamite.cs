@@ -55,8 +55,6 @@ namespace CaveIn
 
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
         {
-            float fElapsed = (float)elapsedTime.TotalSeconds;
-
             base.Update(time, elapsedTime);
         }
 

@@ -94,8 +94,6 @@ namespace CaveIn
 
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
         {
-            float fInterval = (float)elapsedTime.TotalSeconds;
-
             
 
 

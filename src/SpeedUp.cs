@@ -143,8 +143,6 @@ namespace CaveIn
                 Transform.Position = m_Miner.Transform.Position;
 
 
-            float fInterval = (float)elapsedTime.TotalSeconds;
-
 
 
 
