@@ -395,17 +395,17 @@ namespace CaveIn
 			}
 			// Keeps only the axis with the smallest overlap, so the result is a single-axis
 			// separation vector.
-			float fAXResult = (float)Math.Abs(vResult.X);
-			if ((float)Math.Abs(vResult.Y) < fAXResult)
+			float fAXResult = Math.Abs(vResult.X);
+			if (Math.Abs(vResult.Y) < fAXResult)
 			{
-				fAXResult = (float)Math.Abs(vResult.Y);
+				fAXResult = Math.Abs(vResult.Y);
 				vResult.X = 0.0f;
 			}
 			else
 			{
 				vResult.Y = 0.0f;
 			}
-			if ((float)Math.Abs(vResult.Z) < fAXResult)
+			if (Math.Abs(vResult.Z) < fAXResult)
 			{
 				vResult.X = vResult.Y = 0.0f;
 			}
@@ -423,9 +423,9 @@ namespace CaveIn
 		{
 			Vector3 relpos = (xSphere.Position) - (Position);
 			Vector3 size = Extents;
-			float xd = size.X - (float)Math.Abs(relpos.X);
-			float yd = size.Y - (float)Math.Abs(relpos.Y);
-			float zd = size.Z - (float)Math.Abs(relpos.Z);
+			float xd = size.X - Math.Abs(relpos.X);
+			float yd = size.Y - Math.Abs(relpos.Y);
+			float zd = size.Z - Math.Abs(relpos.Z);
 			bool xout = xd < 0;
 			bool yout = yd < 0;
 			bool zout = zd < 0;

@@ -27,14 +27,14 @@ namespace CaveIn
             }
 
             // Adding the same handler twice makes it run twice per event.
-            eventTable[eventName] = (EventHandler)Delegate.Combine((EventHandler)eventTable[eventName], handler);
+            eventTable[eventName] = Delegate.Combine(eventTable[eventName], handler);
         }
 
         public void UnregisterEvent(String eventName, EventHandler handler)
         {
             // The name must already be in the table or the indexer throws KeyNotFoundException;
             // removing the last handler leaves the key mapped to null.
-            eventTable[eventName] = (EventHandler)Delegate.Remove((EventHandler)eventTable[eventName], handler);
+            eventTable[eventName] = Delegate.Remove(eventTable[eventName], handler);
         }
 
 

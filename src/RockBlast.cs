@@ -56,7 +56,7 @@ namespace CaveIn
              Particle pmax = new Particle(new Vector3( pos.X + 1.0f, .1f, pos.Z + 1.0f),
                                                 100,
                                                 .25f,
-                                                new Vector4((float)1.0f, 0, 1.0f, 1.0f),
+                                                new Vector4(1.0f, 0, 1.0f, 1.0f),
                                                 Vector4.Zero,
                                                 Vector3.Zero);
 
