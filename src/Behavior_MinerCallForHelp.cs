@@ -85,7 +85,7 @@ namespace CaveIn
                 BasicEvent eve = new BasicEvent("MinerDeath", pos, "");
                 CaveInGame.GameData.Event(eve);
 
-                CaveInGame.GameData.AddTotalCasualties();
+                CaveInGame.GameData.AddCasualty();
             }
         }
 

@@ -403,7 +403,7 @@ namespace CaveIn
         /// <summary>
         /// A miner lost in this level; the level's exit adds it to TotalCasualties.
         /// </summary>
-        public void AddTotalCasualties()
+        public void AddCasualty()
         {
             NumCasualties++;
         }
