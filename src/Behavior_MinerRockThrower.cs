@@ -25,14 +25,14 @@ namespace CaveIn
 
         public override void Start(Behavior lastBehavior)
         {
-            // IsUse stays true only while this behavior is active. End clears it on every exit
+            // InUse stays true only while this behavior is active. End clears it on every exit
             // path.
-            m_RockThrower.IsUse = true;
+            m_RockThrower.InUse = true;
         }
 
         public override void End(Behavior nextBehavior)
         {
-            m_RockThrower.IsUse = false;
+            m_RockThrower.InUse = false;
         }
 
         /// <summary>

@@ -130,11 +130,11 @@ namespace CaveIn
 
             // Glow effects run only while the marker is free; m_ParticleEmitter alone tracks
             // whether they are active.
-            if (!m_bBlocked && !m_RockThrower.IsUse && m_ParticleEmitter == null)
+            if (!m_bBlocked && !m_RockThrower.InUse && m_ParticleEmitter == null)
             {
                 StartEffect();
             }
-            else if (m_RockThrower.IsUse || m_bBlocked)
+            else if (m_RockThrower.InUse || m_bBlocked)
             {
                 if (m_ParticleEmitter != null)
                 {
@@ -146,7 +146,7 @@ namespace CaveIn
 
         public override bool IsRendered()
         {
-            return !m_RockThrower.IsUse;
+            return !m_RockThrower.InUse;
         }
 
         public override void Render(EntityRenderer renderer)
@@ -168,7 +168,7 @@ namespace CaveIn
         public override void UserTrigger(Entity e)
         {
             // Ignored while blocked or already manned, so two miners cannot take the same turret.
-            if (m_bBlocked || m_RockThrower.IsUse)
+            if (m_bBlocked || m_RockThrower.InUse)
                 return;
             e.SetBehavior(new Behavior_MinerRockThrower(e, m_RockThrower));
             m_RockThrower.SetBehavior(new Behavior_RockThrowerInUse(m_RockThrower, e as Miner));

@@ -26,7 +26,7 @@ namespace CaveIn
         /// Setting the same value again raises no event. The start and stop events fire only on a
         /// real change, so each start is paired with at most one stop.
         /// </summary>
-        public bool IsUse
+        public bool InUse
         {
             set
             {

@@ -103,10 +103,10 @@ namespace CaveIn.Tests
             desc.z = 5;
             desc.fParam4 = facing;
             RockThrower thrower = (RockThrower)Data.CreateEntity(desc);
-            thrower.IsUse = true;
+            thrower.InUse = true;
             Assert.Equal(new Vector3(x, 0, 0), Data.PlayDirection);
             Assert.Equal(new Vector3(x, 0, 0), Vector3.Round(thrower.GetTurretDirection()));
-            thrower.IsUse = false;
+            thrower.InUse = false;
 
             Data.RemoveEntity(thrower);
             Assert.False(Data.CaveData.IsOccupied(5, 5));
