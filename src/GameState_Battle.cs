@@ -67,18 +67,18 @@ namespace CaveIn
         }
         private void OnPlayerDeath(Event e)
         {
-            // The death event must be a BasicEventInt; any other type makes _e null and the Param
-            // read throws.
-            BasicEventInt _e = e as BasicEventInt;
+            // The death event must be a BasicEventInt; any other type makes deathEvent null and the
+            // Param read throws.
+            BasicEventInt deathEvent = e as BasicEventInt;
             bPlayerDeath = true;
 
             // Only the first death with a real player index awards a win; WinningPlayer stays set,
             // so later deaths in the same battle change no counts.
-            if (CaveInGame.GameData.WinningPlayer == -1 && _e.Param != -1)
+            if (CaveInGame.GameData.WinningPlayer == -1 && deathEvent.Param != -1)
             {
                 // Param holds the player who died, so player 1's death (Param 1) credits player 0,
                 // and any other value credits player 1.
-                if (_e.Param == 1)
+                if (deathEvent.Param == 1)
                 {
                     CaveInGame.GameData.WinningPlayer = 0;
                     CaveInGame.GameData.Player1Wins++;

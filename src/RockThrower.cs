@@ -100,9 +100,9 @@ namespace CaveIn
             //create rock from position of the rockthrower
             Entity e = CaveInGame.GameData.CreateRock(Desc.x, Desc.z, -1, 3);
             // This assumes CreateRock always returns an entity whose behavior is
-            // Behavior_RockShot. Any other behavior makes bRockShot null here.
-            Behavior_RockShot bRockShot = e.Behavior as Behavior_RockShot;
-            bRockShot.Dir = GetTurretDirection();
+            // Behavior_RockShot. Any other behavior makes rockShot null here.
+            Behavior_RockShot rockShot = e.Behavior as Behavior_RockShot;
+            rockShot.Dir = GetTurretDirection();
             //set direction of rock using turretwith an offset
             Vector3 p = e.Transform.Position;
             // The rock starts 36 units out along the barrel rather than inside the turret's own
