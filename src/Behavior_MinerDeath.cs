@@ -38,7 +38,7 @@ namespace CaveIn
 
 		public override void Start(Behavior lastBehavior)
 		{
-			if (CaveInGame.GameData.bInvincible == false)
+			if (CaveInGame.GameData.Invincible == false)
 			{
 				// Removing the collider stops further hits on the dead miner.
 				Entity.Collider = null;

@@ -138,7 +138,7 @@ namespace CaveIn
         public int Player1Wins { get; set; }
         public int Player2Wins { get; set; }
         public Vector3 PlayDirection { get; set; }
-        public bool bInvincible { get; private set; }
+        public bool Invincible { get; private set; }
 
         #endregion
 
