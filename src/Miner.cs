@@ -225,7 +225,7 @@ namespace CaveIn
 			// indicator in Render only shows while it is above zero.
 			if(InDanger > 0f)
 			{
-				InDanger -= (float)elapsedTime.TotalSeconds;
+				InDanger -= fElapsed;
 			}
 			
 			// BadAir is a one-frame flag. It is cleared below after each drain, so whatever
@@ -234,7 +234,7 @@ namespace CaveIn
 			{
 				// Air drains at one unit per second, so a full tank of 10 lasts 10 seconds of
 				// continuous bad air. The value is clamped so it never goes negative.
-				Air = Math.Max(Air - (float)elapsedTime.TotalSeconds, 0f);
+				Air = Math.Max(Air - fElapsed, 0f);
 				if(Air <= 0f)
 				{
 					// The flag is cleared here too, so the death behavior is set once, not every frame.
