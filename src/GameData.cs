@@ -138,7 +138,7 @@ namespace CaveIn
         public int Player1Wins { get; set; }
         public int Player2Wins { get; set; }
         public Vector3 PlayDirection { get; set; }
-        public bool bInvincible { get; private set; }
+        public bool Invincible { get; private set; }
 
         #endregion
 
@@ -403,7 +403,7 @@ namespace CaveIn
         /// <summary>
         /// A miner lost in this level; the level's exit adds it to TotalCasualties.
         /// </summary>
-        public void AddTotalCasualties()
+        public void AddCasualty()
         {
             NumCasualties++;
         }

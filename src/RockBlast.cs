@@ -14,7 +14,7 @@ namespace CaveIn
 		{
             // A RockBlast keeps the same 12 until it is removed; touching it does not change its
             // life.
-            Life = 12;
+            Life = StandardItemLife;
 		}
 
         public override void OnFlickerFromWorld()
@@ -56,7 +56,7 @@ namespace CaveIn
              Particle pmax = new Particle(new Vector3( pos.X + 1.0f, .1f, pos.Z + 1.0f),
                                                 100,
                                                 .25f,
-                                                new Vector4((float)1.0f, 0, 1.0f, 1.0f),
+                                                new Vector4(1.0f, 0, 1.0f, 1.0f),
                                                 Vector4.Zero,
                                                 Vector3.Zero);
 
@@ -94,8 +94,6 @@ namespace CaveIn
 
         public override void Update(TimeSpan time, TimeSpan elapsedTime)
         {
-            float fInterval = (float)elapsedTime.TotalSeconds;
-
             
 
 

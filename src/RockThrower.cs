@@ -26,7 +26,7 @@ namespace CaveIn
         /// Setting the same value again raises no event. The start and stop events fire only on a
         /// real change, so each start is paired with at most one stop.
         /// </summary>
-        public bool IsUse
+        public bool InUse
         {
             set
             {
@@ -98,11 +98,11 @@ namespace CaveIn
             }
 
             //create rock from position of the rockthrower
-            Entity e = CaveInGame.GameData.CreateRock(Desc.x, Desc.z, 0 - 1, 3);
+            Entity e = CaveInGame.GameData.CreateRock(Desc.x, Desc.z, -1, 3);
             // This assumes CreateRock always returns an entity whose behavior is
-            // Behavior_RockShot. Any other behavior makes bRockShot null here.
-            Behavior_RockShot bRockShot = e.Behavior as Behavior_RockShot;
-            bRockShot.Dir = GetTurretDirection();
+            // Behavior_RockShot. Any other behavior makes rockShot null here.
+            Behavior_RockShot rockShot = e.Behavior as Behavior_RockShot;
+            rockShot.Dir = GetTurretDirection();
             //set direction of rock using turretwith an offset
             Vector3 p = e.Transform.Position;
             // The rock starts 36 units out along the barrel rather than inside the turret's own
@@ -119,8 +119,7 @@ namespace CaveIn
             //set cool = 0.5f
             Event evt = new Event("RockThrowerShoot");
             CaveInGame.GameData.Event(evt);
-            // This is the same value as kCoolDownTime.
-            m_fCoolDown = 0.5f;
+            m_fCoolDown = kCoolDownTime;
         }
 
         /// <summary>

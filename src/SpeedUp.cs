@@ -15,7 +15,7 @@ namespace CaveIn
             : base(entityDesc)
 		{
             // 12 before pickup; raised to 30 once a miner touches it.
-            Life = 12;
+            Life = StandardItemLife;
 		}
 
         public override void OnFlickerFromWorld()
@@ -142,8 +142,6 @@ namespace CaveIn
             if (m_Miner != null)
                 Transform.Position = m_Miner.Transform.Position;
 
-
-            float fInterval = (float)elapsedTime.TotalSeconds;
 
 
 
