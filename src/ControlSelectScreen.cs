@@ -23,12 +23,12 @@ namespace CaveIn
         string[] s_strMenu =
             {
                 CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_CONTROLS],
-                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_UPLEFT],
-                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_UPRIGHT],
+                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_PLAYER1],
+                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_PLAYER2],
                 CaveInGame.StringTable[(int)StringTableIndex.FILE_CANCEL],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_BACK],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_DEFAULTS],
-                CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_KNIFE],
+                CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_KICK],
                 CaveInGame.StringTable[(int)StringTableIndex.FILE_OK],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_START],
             };

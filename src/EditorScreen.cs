@@ -244,9 +244,9 @@ namespace CaveIn
             Font.Draw(FontStyle.Icons, iX, iY, "X", FontFlags.Left);
             iX -= 36;
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], ref rect);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_CHANGELEVEL], ref rect);
             iX = iX - rect.Width;
-            Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_CHANGELEVEL], FontFlags.Left);
 
             iX -= 48;
             Font.Draw(FontStyle.Icons, iX, iY, "L", FontFlags.Left);

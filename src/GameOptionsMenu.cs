@@ -27,7 +27,7 @@ namespace CaveIn
                 CaveInGame.StringTable[(int)GameStrings.options],
                 CaveInGame.StringTable[(int)GameStrings.sfxvolume],
                 CaveInGame.StringTable[(int)GameStrings.musicvolume],
-                CaveInGame.StringTable[(int)GameStrings.options_strings],
+                CaveInGame.StringTable[(int)GameStrings.gameplay],
                 CaveInGame.StringTable[(int)GameStrings.back],
             };
         /// <summary>

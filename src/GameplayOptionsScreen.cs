@@ -36,7 +36,7 @@ namespace CaveIn
 
         string[] s_strMenu = new string[]
             {
-                CaveInGame.StringTable[(int)GameStrings.options_strings],
+                CaveInGame.StringTable[(int)GameStrings.gameplay],
                 CaveInGame.StringTable[(int)GameStrings.x_axis_reverse_strings],
                 CaveInGame.StringTable[(int)GameStrings.on_strings],
                 CaveInGame.StringTable[(int)GameStrings.off_strings],

@@ -7,9 +7,9 @@ namespace CaveIn
     {
         Yes = 18,
         No = 19,
-        ExitGame_GameOver = 167,    // "Exit the game?" (title screen, B)
-        Use = 0,                    // "Quit": the title screen's B hint
-        BackActionScreen = 10,      // "Select": the title screen's A hint
+        ExitGame = 167,             // "Exit the game?" (title screen, B)
+        Quit = 0,                   // the title screen's B hint
+        Select = 10,                // the title screen's A hint
         Purchase = 73,
         TitleScreen_Credit = 168,
     }
@@ -19,7 +19,7 @@ namespace CaveIn
         options = 7,
         sfxvolume = 25,
         musicvolume = 26,
-        options_strings = 87,       // "Gameplay"
+        gameplay = 87,
         back = 9,
         x_axis_reverse_strings = 169,
         on_strings = 170,
@@ -35,7 +35,7 @@ namespace CaveIn
         TEXT_BACK = 9,
         TEXT_SELECT = 10,
         TEXT_TESTMAP = 174,
-        TEXT_ADJUST = 94,           // "Change Level": Left/Right picks the map
+        TEXT_CHANGELEVEL = 94,      // Left/Right picks the map
     }
 
     public enum StringIndex
@@ -50,12 +50,12 @@ namespace CaveIn
     public enum StringTableIndex
     {
         INGAMEMENU_CONTROLS = 12,
-        CONTROL_UPLEFT = 175,       // "Player 1" column
-        CONTROL_UPRIGHT = 176,      // "Player 2" column
+        CONTROL_PLAYER1 = 175,      // "Player 1" column
+        CONTROL_PLAYER2 = 176,      // "Player 2" column
         FILE_CANCEL = 173,
         CONTROL_BACK = 9,
         CONTROL_DEFAULTS = 177,
-        INGAMEMENU_KNIFE = 48,      // "Kick"
+        INGAMEMENU_KICK = 48,
         FILE_OK = 10,
         CONTROL_START = 178,
     }

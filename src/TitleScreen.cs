@@ -283,7 +283,7 @@ namespace CaveIn
                     // only while this overlay is open.
                     CaveInGame.GameData.RegisterEvent("ExitGameConfirm", new EventHandler(OnExitGameConfirm));
                     overlay = new YesNoMenu(GameInstance, this,
-                        CaveInGame.StringTable[(int)CaveIn.Strings.ExitGame_GameOver],
+                        CaveInGame.StringTable[(int)CaveIn.Strings.ExitGame],
                         CaveInGame.StringTable[(int)CaveIn.Strings.Yes],
                         CaveInGame.StringTable[(int)CaveIn.Strings.No],
                         "ExitGameConfirm");
@@ -394,15 +394,15 @@ namespace CaveIn
                 int y = SafeArea.Y + SafeArea.Height - 32;
 
                 Rectangle r = new Rectangle();
-                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)Strings.Use], ref r);
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)Strings.Quit], ref r);
                 x -= r.Width;
-                Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[(int)Strings.Use], FontFlags.Left);
+                Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[(int)Strings.Quit], FontFlags.Left);
                 x -= 48;
                 Font.Draw(FontStyle.Icons, x, y, "B", FontFlags.Left);
                 x -= 48;
-                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)CaveIn.Strings.BackActionScreen], ref r);
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)CaveIn.Strings.Select], ref r);
                 x -= r.Width;
-                Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[(int)CaveIn.Strings.BackActionScreen], FontFlags.Left);
+                Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[(int)CaveIn.Strings.Select], FontFlags.Left);
                 x -= 48;
                 Font.Draw(FontStyle.Icons, x, y, "A", FontFlags.Left);
                 if (Guide.IsTrialMode == true)
