@@ -786,27 +786,27 @@ namespace CaveIn
 
           Vector4 color = new Vector4(1,1,1, fAlpha);
 
-          int tempTime = (int)CaveInGame.GameData.Timer;
+          int wholeSeconds = (int)CaveInGame.GameData.Timer;
 
-          int seconds = ( tempTime / 60 );
-          int scents = tempTime % 60;
-          int fracScseconds = (int)( ( CaveInGame.GameData.Timer - tempTime ) * 100 );
+          int minutes = ( wholeSeconds / 60 );
+          int seconds = wholeSeconds % 60;
+          int hundredths = (int)( ( CaveInGame.GameData.Timer - wholeSeconds ) * 100 );
 
           Rectangle rect = new Rectangle();
-          if ( seconds > 0 ) 
+          if ( minutes > 0 ) 
           {
-              string time = string.Format("{0:D}:{1:D2}", seconds, scents );
+              string time = string.Format("{0:D}:{1:D2}", minutes, seconds );
               Font.CalcTextRect( FontStyle.CaveDefault, time, ref rect );
               Font.Draw( FontStyle.CaveDefault, 640, SafeArea.Y, time, color, FontFlags.Center );
           } 
           else 
           {
-              string time = string.Format("{0:D2}", scents );
+              string time = string.Format("{0:D2}", seconds );
               Font.CalcTextRect( FontStyle.CaveDefault, time, ref rect );
               Font.Draw( FontStyle.CaveDefault, 640, SafeArea.Y, time, color, FontFlags.Center );
           }
 
-          Font.Draw( FontStyle.CaveDefaultSm, 640 + ( rect.Width >> 1 ) + 8, SafeArea.Y + 5, string.Format("{0:D2}", fracScseconds ), color, FontFlags.Left );
+          Font.Draw( FontStyle.CaveDefaultSm, 640 + ( rect.Width >> 1 ) + 8, SafeArea.Y + 5, string.Format("{0:D2}", hundredths ), color, FontFlags.Left );
         }
 
         /// <summary>
@@ -822,15 +822,15 @@ namespace CaveIn
 
           Vector4 color = new Vector4(1,1,1, fAlpha);
 
-          int tempTime = (int)CaveInGame.GameData.TotalPlayTime;
+          int wholeSeconds = (int)CaveInGame.GameData.TotalPlayTime;
 
-          int scents = tempTime % 60;
-          int seconds = ( tempTime / 60 );
-          int fracScseconds = (int)((CaveInGame.GameData.TotalPlayTime - tempTime) * 100);
+          int seconds = wholeSeconds % 60;
+          int minutes = ( wholeSeconds / 60 );
+          int hundredths = (int)((CaveInGame.GameData.TotalPlayTime - wholeSeconds) * 100);
 
           int x = SafeArea.X + SafeArea.Width - 32;
           int y = SafeArea.Y + SafeArea.Height - 32;
-          Font.Draw( FontStyle.CaveDefaultGrey24, x, y, string.Format("{0:D2}:{1:D2}:{2:D2}", seconds, scents, fracScseconds ), color, FontFlags.Right );
+          Font.Draw( FontStyle.CaveDefaultGrey24, x, y, string.Format("{0:D2}:{1:D2}:{2:D2}", minutes, seconds, hundredths ), color, FontFlags.Right );
         }
 
         internal void RenderCombo( float fAlpha ) 
