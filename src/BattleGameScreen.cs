@@ -280,8 +280,8 @@ namespace CaveIn
           // while it is visible.
           if ( !bMinerDialog ) 
           {
-            bool bUpdated = CaveInGame.GameData.Update( time, elapsedTime );
-            if ( bUpdated ) 
+            bool bOver = CaveInGame.GameData.Update( time, elapsedTime );
+            if ( bOver ) 
             {
               return new BattleScoreScreen( GameInstance );
             }
@@ -606,7 +606,7 @@ namespace CaveIn
 			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( kMiniMapSize * x ) >> 1 );
             int minimapY = SafeArea.Y;
 
-            Rectangle srcRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
+            Rectangle tileRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
 
             Vector4 color = new Vector4(1,1,1, fAlpha );
             Color newColor = new Color( color );
@@ -621,14 +621,14 @@ namespace CaveIn
 		        for ( int j = 0; j < z; j++ ) 
 		        {
 					CaveTile t = CaveInGame.GameData.CaveData.GetTile( i, j );
-					srcRect.X = minimapX + ( i * kMiniMapSize );
-					srcRect.Y = minimapY + ( j * kMiniMapSize );
+					tileRect.X = minimapX + ( i * kMiniMapSize );
+					tileRect.Y = minimapY + ( j * kMiniMapSize );
 
               switch (t.flags & CaveTiles.TypeMask)
               {
                   case CaveTiles.Flat:
                       {
-                          SpriteBatch.Draw(textureCaveMini[2], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                          SpriteBatch.Draw(textureCaveMini[2], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                       }
                       break;
                   case CaveTiles.Pit:
@@ -636,18 +636,18 @@ namespace CaveIn
                           // Pits flagged as no-fall are shown as floor.
                           if ((t.flags & CaveTiles.Flag_NoFall) != 0)
                           {
-                              SpriteBatch.Draw(textureCaveMini[2], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                              SpriteBatch.Draw(textureCaveMini[2], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                           }
                           else
                           {
-                              SpriteBatch.Draw(textureCaveMini[1], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                              SpriteBatch.Draw(textureCaveMini[1], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                           }
                       }
                       break;
                   case CaveTiles.Wall:
                   case CaveTiles.Stalagtite:
                       {
-                          SpriteBatch.Draw(textureCaveMini[0], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                          SpriteBatch.Draw(textureCaveMini[0], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                       }
                       break;
               }
@@ -663,16 +663,16 @@ namespace CaveIn
 
 		        // World units per tile are taken as 72. Entities outside the tile grid are skipped
 		        // so icons never draw past the map edge.
-		        float fins = e.Transform.Position.X / 72.0f;
-		        float finz = e.Transform.Position.Z / 72.0f;
+		        float tileX = e.Transform.Position.X / 72.0f;
+		        float tileZ = e.Transform.Position.Z / 72.0f;
 
-		        if ( fins < 0 || finz < 0 || fins > CaveInGame.GameData.CaveData.CaveSizeX - 1 || finz > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
+		        if ( tileX < 0 || tileZ < 0 || tileX > CaveInGame.GameData.CaveData.CaveSizeX - 1 || tileZ > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
 		        {
 			        continue;
 		        }
 
-		        srcRect.X = minimapX + (int)( fins * kMiniMapSize );
-		        srcRect.Y = minimapY + (int)( finz * kMiniMapSize );
+		        tileRect.X = minimapX + (int)( tileX * kMiniMapSize );
+		        tileRect.Y = minimapY + (int)( tileZ * kMiniMapSize );
 
 		        switch ( e.Desc.type ) 
                 {
@@ -684,29 +684,29 @@ namespace CaveIn
 				       {
 					       nType = 7;
 				       }
-                       SpriteBatch.Draw(textureRockMini[nType], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0f);
+                       SpriteBatch.Draw(textureRockMini[nType], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0f);
                        break;
 
 			        case EntityType.Miner:
-				       int nXFrame = 0;
+				       int nRow = 0;
                        // The sprite sheet row is chosen from the facing direction. X takes
                        // priority over Z; facing +Z and a near-zero facing both use row 0. The
                        // column is the animation frame.
                        if (e.DestFaceDir.X < -0.5f) 
 					   { 
-						   nXFrame = 3;
+						   nRow = 3;
 					   }
 				       else if (e.DestFaceDir.X > 0.5f) 
 				       {
-						   nXFrame = 2;
+						   nRow = 2;
 				       }
 				       else if (e.DestFaceDir.Z < -0.5f) 
 				       {
-						   nXFrame = 1;
+						   nRow = 1;
 				       }
 				       else 
 				       {
-						   nXFrame = 0;
+						   nRow = 0;
 				       }
                        int nPlyrColor = 0;
                        int nFrame = 0;
@@ -714,31 +714,31 @@ namespace CaveIn
 				       {
 					       nFrame = 1;
 				       }
-                       Rectangle newRect = new Rectangle(0,0,16,16);
-                       newRect.X = (nFrame * 16);
-                       newRect.Y = (nXFrame * 16);
+                       Rectangle frameRect = new Rectangle(0,0,16,16);
+                       frameRect.X = (nFrame * 16);
+                       frameRect.Y = (nRow * 16);
 				       nPlyrColor = e.Desc.iParam4;
 	                   // Index 2 is the generic miner sheet. Higher values are clamped to it.
 	                   if ( nPlyrColor > 2 )
 				       {
 					       nPlyrColor = 2;
 				       }
-                       SpriteBatch.Draw(texturePlayerMini[nPlyrColor], srcRect, newRect, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+                       SpriteBatch.Draw(texturePlayerMini[nPlyrColor], tileRect, frameRect, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Collapse:
-				       SpriteBatch.Draw(textureCaveMini[0], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[0], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.RockThrower:
-				       SpriteBatch.Draw(textureCaveMini[3], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[3], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Save:
-				       SpriteBatch.Draw(textureCaveMini[4], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[4], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.ExtraLife:
-				       SpriteBatch.Draw(textureCaveMini[5], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[5], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Dynamite:
-				       SpriteBatch.Draw( textureCaveMini[6], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw( textureCaveMini[6], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 		        }
 	        }
@@ -841,7 +841,7 @@ namespace CaveIn
 		    }
 
 		    // The scale factor is fixed at 1, so the banner is always 256x128.
-		    float fAlphaFactor = 1;
+		    float fScale = 1;
 		    Vector4 color = new Vector4(1,1,1, fAlpha);
 		    // The banner fades out over the last second of its 3 second display.
 		    if ( fComboShowTimer < 1.0f ) 
@@ -849,8 +849,8 @@ namespace CaveIn
 			    color.W *= ( fComboShowTimer );
 		    }
 
-		    int nWidth = (int)( 256 * fAlphaFactor );
-		    int nHeight = (int)( 128 * fAlphaFactor );
+		    int nWidth = (int)( 256 * fScale );
+		    int nHeight = (int)( 128 * fScale );
 		    // The thresholds must match the sound thresholds in OnComboInfo. Above 5 gives
 		    // Awesome, 5 gives Good, 4 gives Ok, and lower counts show the plain combo banner.
 		    if ( nComboCount > 5 ) 
