@@ -530,20 +530,20 @@ namespace CaveIn
 
         private void DrawResults()
         {
-            string strDolare = "--------------------------------";
-            string strPost = CaveInGame.StringTable[163];
-            string strPlayer = CaveInGame.StringTable[157];
-            string strTotal = CaveInGame.StringTable[158];
+            string strRule = "--------------------------------";
+            string strPlayer = CaveInGame.StringTable[163];
+            string strWins = CaveInGame.StringTable[157];
+            string strLosses = CaveInGame.StringTable[158];
 
             Color vWhite = Color.White;
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96-4, strPost, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 350, SafeArea.Y + 96 - 4, strPlayer, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 650, SafeArea.Y + 96 - 4, strTotal, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96 + 50 - 4, strDolare, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96-4, strPlayer, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 350, SafeArea.Y + 96 - 4, strWins, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 650, SafeArea.Y + 96 - 4, strLosses, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96 + 50 - 4, strRule, vWhite.ToVector4(), FontFlags.Left);
             for (int iRow = 0; iRow < 2; ++iRow)
             {
                 // Row labels are the label text plus the number 1 or 2.
-                string strPlayerT = string.Format("{0:S8} {1:D1}", strPost, iRow+1);
+                string strPlayerT = string.Format("{0:S8} {1:D1}", strPlayer, iRow+1);
                 string strCount1 = "";
                 string strCount2 = "";
                 // Row 1 swaps the columns, so each row lists its own player's wins first.
