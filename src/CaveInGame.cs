@@ -679,20 +679,20 @@ namespace CaveIn
 
 			// The fixed 1280x720 image is letterboxed or pillarboxed to fit the screen. For
 			// example, on 1280x1024, 1280/(16/9) gives 720 rows, placed at top (1024-720)/2 = 152.
-			float wScreen = (float)p.BackBufferWidth / (float)p.BackBufferHeight;
-			float wGame = (float)FixedDrawingWidth / (float)FixedDrawingHeight;
+			float screenAspect = (float)p.BackBufferWidth / (float)p.BackBufferHeight;
+			float gameAspect = (float)FixedDrawingWidth / (float)FixedDrawingHeight;
 			Rectangle destination;
-			if (wScreen <= wGame)
+			if (screenAspect <= gameAspect)
 			{
-				int width = (int)(((float)p.BackBufferWidth / wGame) + 0.5f);
-				int top = (p.BackBufferHeight - width) / 2;
-				destination = new Rectangle(0, top, p.BackBufferWidth, width);
+				int scaledHeight = (int)(((float)p.BackBufferWidth / gameAspect) + 0.5f);
+				int top = (p.BackBufferHeight - scaledHeight) / 2;
+				destination = new Rectangle(0, top, p.BackBufferWidth, scaledHeight);
 			}
 			else
 			{
-				int height = (int)(((float)p.BackBufferHeight * wGame) + 0.5f);
-				int left = (p.BackBufferWidth - height) / 2;
-				destination = new Rectangle(left, 0, height, p.BackBufferHeight);
+				int scaledWidth = (int)(((float)p.BackBufferHeight * gameAspect) + 0.5f);
+				int left = (p.BackBufferWidth - scaledWidth) / 2;
+				destination = new Rectangle(left, 0, scaledWidth, p.BackBufferHeight);
 			}
 
 			// Clearing to black fills the bars around the scaled image.
