@@ -71,7 +71,7 @@ namespace CaveIn
 
 			float			fElapsedTime = (float)elapsedTime.TotalSeconds;
 			
-			int				iOldChoice = m_iChoice;
+			int				iNewChoice = m_iChoice;
 			
 			// One full cycle per second, kept within 0..2π. It drives the pulsing size of the
 			// selection rocks.
@@ -84,9 +84,9 @@ namespace CaveIn
 			if (!MenuRightPressed() && !MenuLeftPressed())
 			{
 				if( MenuDownPressed() )
-					iOldChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
+					iNewChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
 				else if( MenuUpPressed() )
-					iOldChoice = Math.Max( 0, m_iChoice -1 );
+					iNewChoice = Math.Max( 0, m_iChoice -1 );
 				else if (MenuSelectPressed())
 				{
 					PlaySound_Accept();
@@ -113,10 +113,10 @@ namespace CaveIn
 				}
 			}
 
-			if (m_iChoice != iOldChoice )
+			if (m_iChoice != iNewChoice )
 			{
 				PlaySound_SelectChange();
-				m_iChoice = iOldChoice;
+				m_iChoice = iNewChoice;
 			}
  
 			return base.Update(time, elapsedTime);

@@ -80,7 +80,7 @@ namespace CaveIn
         return base.Update(time, elapsedTime);
       }
 
-      int iOldChoice = m_iChoice;
+      int iNewChoice = m_iChoice;
 
 
       // This gives one pulse period per second, wrapped to 0..2π.
@@ -135,11 +135,11 @@ namespace CaveIn
         else if (MenuDownPressed())
         {
           // The choice is clamped to 0..iMenuItems-1 (0..3), with no wraparound.
-          iOldChoice = Math.Min(iMenuItems - 1, m_iChoice + 1);
+          iNewChoice = Math.Min(iMenuItems - 1, m_iChoice + 1);
         }
         else if (MenuUpPressed())
         {
-          iOldChoice = Math.Max(0, m_iChoice - 1);
+          iNewChoice = Math.Max(0, m_iChoice - 1);
         }
         else if (MenuSelectPressed() && startAssigned)
         {
@@ -162,10 +162,10 @@ namespace CaveIn
 
       // The sound plays only when the clamped choice actually changed, so pressing at either end
       // stays silent.
-      if (m_iChoice != iOldChoice)
+      if (m_iChoice != iNewChoice)
       {
         PlaySound_SelectChange();
-        m_iChoice = iOldChoice;
+        m_iChoice = iNewChoice;
       }
 
       return base.Update(time, elapsedTime);

@@ -64,7 +64,7 @@ namespace CaveIn
 
       float dt = (float)elapsedTime.TotalSeconds;
 
-      int iOldChoice = m_iChoice;
+      int iNewChoice = m_iChoice;
       
 
       // One pulse period per second, wrapped to 0..2π.
@@ -81,11 +81,11 @@ namespace CaveIn
       else if (MenuDownPressed())
       {  
         // The choice is clamped to 0..2, with no wraparound.
-        iOldChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
+        iNewChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
       }
       else if (MenuUpPressed())
       {
-        iOldChoice = Math.Max(0, m_iChoice - 1);
+        iNewChoice = Math.Max(0, m_iChoice - 1);
       }
       else if (MenuSelectPressed())
       {
@@ -105,10 +105,10 @@ namespace CaveIn
 
 
       // The change sound plays only when the clamped index moved.
-      if (m_iChoice != iOldChoice)
+      if (m_iChoice != iNewChoice)
       {
         PlaySound_SelectChange();
-        m_iChoice = iOldChoice;
+        m_iChoice = iNewChoice;
       }
 
       return base.Update(time, elapsedTime);
