@@ -403,10 +403,10 @@ namespace CaveIn
             // starting at 460.
             Font.CalcTextRect(FontStyle.CaveDefaultGrey24, s_strMenu[2 + m_iChoice], ref r);
             // Cursor size pulses between 28 and 44 pixels, one cycle per second from m_fParam.
-            int cs = (int)(Math.Cos(m_fParam) * 8 + 36);
-            int hc = cs / 2;
-            Rectangle leftCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 - r.Width / 2 - 15 - cs, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
-            Rectangle rightCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
+            int cursorSize = (int)(Math.Cos(m_fParam) * 8 + 36);
+            int halfSize = cursorSize / 2;
+            Rectangle leftCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 - r.Width / 2 - 15 - cursorSize, 460 + (60 * m_iChoice) + r.Height / 2 - (halfSize), cursorSize, cursorSize);
+            Rectangle rightCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (halfSize), cursorSize, cursorSize);
 
             SpriteBatch.Draw(m_texRock, leftCursor, Color.White);
             SpriteBatch.Draw(m_texRock, rightCursor, Color.White);

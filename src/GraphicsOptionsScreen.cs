@@ -176,7 +176,7 @@ public class GraphicsOptionsScreen : FrontEndScreen
         if ( null == overlay )
         {
             Rectangle   strRect;
-            int         xOffset, yStart = 0;
+            int         rockSize, yStart = 0;
             for ( i = 0; i <= kMaxChoice; ++i )
             {
                 // The offset by one skips the title string; row i uses label i+1.
@@ -204,13 +204,13 @@ public class GraphicsOptionsScreen : FrontEndScreen
                     Font.CalcTextRect( FontStyle.CaveDefaultGrey24, strDisplay, ref strRect );
 
                     // Marker size pulses between 28 and 44 pixels.
-                    xOffset = (int)( Math.Cos( (double)m_fParam ) * 8 + 36 );
+                    rockSize = (int)( Math.Cos( (double)m_fParam ) * 8 + 36 );
 
                     Rectangle   rctLeft, rctRight;
                     // Half the size centres the rock markers vertically on the text line.
-                    int         yOffset = xOffset / 2;
-                    rctLeft = new Rectangle( 640 - strRect.Width / 2 - 15 - xOffset, 200 + yStart + strRect.Height / 2 - yOffset, xOffset, xOffset );
-                    rctRight = new Rectangle( 640 + strRect.Width / 2 + 15, 200 + yStart + strRect.Height / 2 - yOffset, xOffset, xOffset );
+                    int         halfSize = rockSize / 2;
+                    rctLeft = new Rectangle( 640 - strRect.Width / 2 - 15 - rockSize, 200 + yStart + strRect.Height / 2 - halfSize, rockSize, rockSize );
+                    rctRight = new Rectangle( 640 + strRect.Width / 2 + 15, 200 + yStart + strRect.Height / 2 - halfSize, rockSize, rockSize );
 
                     SpriteBatch.Draw( m_texRock, rctLeft, Color.White );
                     SpriteBatch.Draw( m_texRock, rctRight, Color.White );

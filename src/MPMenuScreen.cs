@@ -215,11 +215,11 @@ namespace CaveIn
         s_strMenu[m_iChoice],
         ref rc);
 
-      int t = (int)(Math.Cos(m_fParam) * 8 + 36);
+      int rockSize = (int)(Math.Cos(m_fParam) * 8 + 36);
 
-      int half = t / 2;
-      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - t, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - half, t, t);
-      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - half, t, t);
+      int halfSize = rockSize / 2;
+      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - rockSize, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - halfSize, rockSize, rockSize);
+      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - halfSize, rockSize, rockSize);
 
       SpriteBatch.Draw(m_texRock, rcL, Color.White);
       SpriteBatch.Draw(m_texRock, rcR,Color.White);

@@ -139,13 +139,13 @@ namespace CaveIn
         ref rc);
 
       // The rock size pulses between 28 and 44 pixels (36 ± 8).
-      int t = (int)(Math.Cos(m_fParam) * 8 + 36);
+      int rockSize = (int)(Math.Cos(m_fParam) * 8 + 36);
 
-      int half = t / 2;
+      int halfSize = rockSize / 2;
       // Rocks sit 15 pixels outside each side of the prompt text and are centred on its vertical
       // midpoint.
-      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - t, 300 + 130 + (rc.Height / 2) - half, t, t);
-      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, 300 + 130 + (rc.Height / 2) - half, t, t);
+      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - rockSize, 300 + 130 + (rc.Height / 2) - halfSize, rockSize, rockSize);
+      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, 300 + 130 + (rc.Height / 2) - halfSize, rockSize, rockSize);
 
       SpriteBatch.Draw(m_texRock, rcL,Color.White);
       SpriteBatch.Draw(m_texRock, rcR,Color.White);
