@@ -246,15 +246,15 @@ namespace CaveIn
          }
 
          Transform t_miner = new Transform();
-         Matrix m_miner;
+         Matrix minerWorld;
          t_miner.Position = new Vector3(432f, 32.0f, 288f);
          t_miner.Scale = new Vector3(0.333f, 0.333f, 0.333f);
          t_miner.PreRotate(-MathHelper.PiOver2, 0, 0);
-         m_miner = t_miner.Matrix;
+         minerWorld = t_miner.Matrix;
          player.AnimationSpeed = 0.5;
          // A zero time step poses the miner at the start of the Idle clip each frame; the player
          // is rebuilt every frame so the clip never advances.
-         player.Update(new TimeSpan(0L), true, m_miner);
+         player.Update(new TimeSpan(0L), true, minerWorld);
          Matrix[] bones = player.GetSkinTransforms();
       
          m_entityRenderer.AddRenderTask((CaveInGame.GameData.PlayerSelected==0)?RenderTypes.Player1:RenderTypes.Player2, ed_miner, bones);

@@ -883,10 +883,10 @@ namespace CaveIn
 
 			// The play time is shown as minutes:seconds:hundredths. The minutes are not wrapped at
 			// 60.
-			int ms = (int)CaveInGame.GameData.TotalPlayTime;
-			int s = ms % 60;
-			int m = ms / 60;
-			int c = (int)((CaveInGame.GameData.TotalPlayTime - ms) * 100);
+			int totalSeconds = (int)CaveInGame.GameData.TotalPlayTime;
+			int s = totalSeconds % 60;
+			int m = totalSeconds / 60;
+			int c = (int)((CaveInGame.GameData.TotalPlayTime - totalSeconds) * 100);
 
 			int x = SafeArea.X + SafeArea.Width - 32;
 			int y = SafeArea.Y + SafeArea.Height - 32;

@@ -163,8 +163,8 @@ namespace CaveIn
                     Font.Draw(FontStyle.CaveDefaultGrey24, 640, 360 + k_MenuSpacingY * i, s_strMenu[i + 1], FontFlags.Center);
                 }
 
-                Microsoft.Xna.Framework.Rectangle m_rText = new Microsoft.Xna.Framework.Rectangle();
-                Font.CalcTextRect(FontStyle.CaveDefaultGrey24, s_strMenu[m_iChoice + 1], ref m_rText);
+                Microsoft.Xna.Framework.Rectangle rText = new Microsoft.Xna.Framework.Rectangle();
+                Font.CalcTextRect(FontStyle.CaveDefaultGrey24, s_strMenu[m_iChoice + 1], ref rText);
 
                 // The rock markers pulse between 28 and 44 pixels (36 ± 8) with m_fParam, once per
                 // second. They sit 15 pixels outside each side of the selected text, centred on
@@ -172,8 +172,8 @@ namespace CaveIn
                 int iSize = (int)(Math.Cos(m_fParam) * 8 + 32 + 4);
                 int iSizeHalf = iSize / 2;
 
-                Microsoft.Xna.Framework.Rectangle rect1 = new Microsoft.Xna.Framework.Rectangle(640 - (m_rText.Width / 2) - 15 - iSize, 360 + k_MenuSpacingY * m_iChoice + (m_rText.Height / 2) - iSizeHalf, iSize, iSize);
-                Microsoft.Xna.Framework.Rectangle rect2 = new Microsoft.Xna.Framework.Rectangle(640 + (m_rText.Width / 2) + 15, 360 + k_MenuSpacingY * m_iChoice + (m_rText.Height / 2) - iSizeHalf, iSize, iSize);
+                Microsoft.Xna.Framework.Rectangle rect1 = new Microsoft.Xna.Framework.Rectangle(640 - (rText.Width / 2) - 15 - iSize, 360 + k_MenuSpacingY * m_iChoice + (rText.Height / 2) - iSizeHalf, iSize, iSize);
+                Microsoft.Xna.Framework.Rectangle rect2 = new Microsoft.Xna.Framework.Rectangle(640 + (rText.Width / 2) + 15, 360 + k_MenuSpacingY * m_iChoice + (rText.Height / 2) - iSizeHalf, iSize, iSize);
 
                 SpriteBatch.Draw(m_texRock, rect1, Microsoft.Xna.Framework.Color.White);
                 SpriteBatch.Draw(m_texRock, rect2, Microsoft.Xna.Framework.Color.White);
