@@ -32,7 +32,7 @@ namespace CaveIn
         /// <summary>
         /// 1 means inverted and 0 means normal. It is kept as an int for the on/off label lookup.
         /// </summary>
-        int m_bXInverted;
+        int m_iXInverted;
 
         string[] s_strMenu = new string[]
             {
@@ -47,7 +47,7 @@ namespace CaveIn
         public GameplayOptionsScreen(Game game) : base(game)
         {
             m_iShadows = CaveInGame.Settings.ShadowsEnabled ? 1 : 0;
-            m_bXInverted = CaveInGame.Settings.RockthrowerXAxisInverted ? 1 : 0;
+            m_iXInverted = CaveInGame.Settings.RockthrowerXAxisInverted ? 1 : 0;
         }
 
         public GameplayOptionsScreen(Game game, Screen parent)
@@ -58,7 +58,7 @@ namespace CaveIn
             m_bMenuMode = true;
 
             m_iShadows = CaveInGame.Settings.ShadowsEnabled ? 1 : 0;
-            m_bXInverted = CaveInGame.Settings.RockthrowerXAxisInverted ? 1 : 0;
+            m_iXInverted = CaveInGame.Settings.RockthrowerXAxisInverted ? 1 : 0;
 
             m_Parent = parent;
             m_Parent.SetOverlay(this);
@@ -97,10 +97,10 @@ namespace CaveIn
                 switch (m_iChoice)
                 {
                     case 0:
-                        if (m_bXInverted != 0)
+                        if (m_iXInverted != 0)
                         {
                             PlaySound_SelectChange();
-                            m_bXInverted = 0;
+                            m_iXInverted = 0;
                         }
                         break;
 
@@ -121,10 +121,10 @@ namespace CaveIn
                 switch (m_iChoice)
                 {
                     case 0:
-                        if (m_bXInverted != 1)
+                        if (m_iXInverted != 1)
                         {
                             PlaySound_SelectChange();
-                            m_bXInverted = 1;
+                            m_iXInverted = 1;
                         }
                         break;
 
@@ -163,7 +163,7 @@ namespace CaveIn
             {
                 PlaySound_Back();
                 //save settings
-                CaveInGame.Settings.RockthrowerXAxisInverted = (m_bXInverted == 1 ? 1 : 0) != 0;
+                CaveInGame.Settings.RockthrowerXAxisInverted = (m_iXInverted == 1 ? 1 : 0) != 0;
                 (GameInstance as CaveInGame).SaveSettings();
                 // The front-end mode returns to the options screen. The overlay mode simply
                 // detaches from its parent.
@@ -236,7 +236,7 @@ namespace CaveIn
                     switch (i)
                     {
                         case 0:
-                            str += m_bXInverted == 1 ? s_strMenu[2] : s_strMenu[3];
+                            str += m_iXInverted == 1 ? s_strMenu[2] : s_strMenu[3];
                             break;
                         case 1:
                             str += m_iShadows == 1 ? s_strMenu[2] : s_strMenu[3];

@@ -18,10 +18,10 @@ namespace CaveIn
         /// Stick latches: a stick push counts once, then must return near centre (under 0.1) before
         /// it counts again. Separate flags per axis and per pad.
         /// </summary>
-        private bool m_fXStickReleased = true;
-        private bool m_fYStickReleased = true;
-        private bool m_fXStickReleased2 = true;
-        private bool m_fYStickReleased2 = true;
+        private bool m_bXStickReleased = true;
+        private bool m_bYStickReleased = true;
+        private bool m_bXStickReleased2 = true;
+        private bool m_bYStickReleased2 = true;
 
         /// <summary>
         /// Player two input also counts whenever the game data is set to two players, regardless of
@@ -145,12 +145,12 @@ namespace CaveIn
         {
             if (Math.Abs(XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftX) < 0.1f)
             {
-                m_fXStickReleased = true;
+                m_bXStickReleased = true;
             }
 
             if (Math.Abs(XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftY) < 0.1f)
             {
-                m_fYStickReleased = true;
+                m_bYStickReleased = true;
             }
 
             // Player two latches are only rearmed while player two input is allowed.
@@ -158,12 +158,12 @@ namespace CaveIn
             {
                 if (Math.Abs(XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftX) < 0.1f)
                 {
-                    m_fXStickReleased2 = true;
+                    m_bXStickReleased2 = true;
                 }
 
                 if (Math.Abs(XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftY) < 0.1f)
                 {
-                    m_fYStickReleased2 = true;
+                    m_bYStickReleased2 = true;
                 }
             }
 
@@ -221,16 +221,16 @@ namespace CaveIn
         {
             if (XInputHelper.GamePads[ms_SelectedPlayerIndex].RightPressed)
             {
-                m_fXStickReleased = false;
+                m_bXStickReleased = false;
                 return true;
             }
 
-            if (m_fXStickReleased)
+            if (m_bXStickReleased)
             {
                 GamePadState state = XInputHelper.GamePads[ms_SelectedPlayerIndex].State;
                 if (state.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftX > 0.75f))
                 {
-                    m_fXStickReleased = false;
+                    m_bXStickReleased = false;
                     return true;
                 }
             }
@@ -239,15 +239,15 @@ namespace CaveIn
             {
                 if (XInputHelper.GamePads[ms_SelectedPlayer2Index].RightPressed)
                 {
-                    m_fXStickReleased2 = false;
+                    m_bXStickReleased2 = false;
                     return true;
                 }
 
-                if (m_fXStickReleased2)
+                if (m_bXStickReleased2)
                 {   
                     if (XInputHelper.GamePads[ms_SelectedPlayer2Index].State.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftX > 0.75f))
                     {
-                        m_fXStickReleased2 = false;
+                        m_bXStickReleased2 = false;
                         return true;
                     }
                 }
@@ -263,16 +263,16 @@ namespace CaveIn
         {
             if (XInputHelper.GamePads[ms_SelectedPlayerIndex].LeftPressed)
             {
-                m_fXStickReleased = false;
+                m_bXStickReleased = false;
                 return true;
             }
 
-            if (m_fXStickReleased)
+            if (m_bXStickReleased)
             {
                 GamePadState state = XInputHelper.GamePads[ms_SelectedPlayerIndex].State;
                 if (state.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftX < -0.75f))
                 {
-                    m_fXStickReleased = false;
+                    m_bXStickReleased = false;
                     return true;
                 }
             }
@@ -281,15 +281,15 @@ namespace CaveIn
             {
                 if (XInputHelper.GamePads[ms_SelectedPlayer2Index].LeftPressed)
                 {
-                    m_fXStickReleased2 = false;
+                    m_bXStickReleased2 = false;
                     return true;
                 }
 
-                if (m_fXStickReleased2)
+                if (m_bXStickReleased2)
                 {
                     if (XInputHelper.GamePads[ms_SelectedPlayer2Index].State.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftX < -0.75f))
                     {
-                        m_fXStickReleased2 = false;
+                        m_bXStickReleased2 = false;
                         return true;
                     }
                 }
@@ -305,16 +305,16 @@ namespace CaveIn
         {
             if (XInputHelper.GamePads[ms_SelectedPlayerIndex].DownPressed)
             {
-                m_fYStickReleased = false;
+                m_bYStickReleased = false;
                 return true;
             }
 
-            if (m_fYStickReleased)
+            if (m_bYStickReleased)
             {
                 GamePadState state = XInputHelper.GamePads[ms_SelectedPlayerIndex].State;
                 if (state.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftY < -0.75f))
                 {
-                    m_fYStickReleased = false;
+                    m_bYStickReleased = false;
                     return true;
                 }
             }
@@ -323,15 +323,15 @@ namespace CaveIn
             {
                 if (XInputHelper.GamePads[ms_SelectedPlayer2Index].DownPressed)
                 {
-                    m_fYStickReleased2 = false;
+                    m_bYStickReleased2 = false;
                     return true;
                 }
 
-                if (m_fYStickReleased2)
+                if (m_bYStickReleased2)
                 {
                     if (XInputHelper.GamePads[ms_SelectedPlayer2Index].State.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftY < -0.75f))
                     {
-                        m_fYStickReleased2 = false;
+                        m_bYStickReleased2 = false;
                         return true;
                     }
                 }
@@ -347,16 +347,16 @@ namespace CaveIn
         {
             if (XInputHelper.GamePads[ms_SelectedPlayerIndex].UpPressed)
             {
-                m_fYStickReleased = false;
+                m_bYStickReleased = false;
                 return true;
             }
 
-            if (m_fYStickReleased)
+            if (m_bYStickReleased)
             {
                 GamePadState state = XInputHelper.GamePads[ms_SelectedPlayerIndex].State;
                 if (state.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayerIndex].ThumbStickLeftY > 0.75f))
                 {
-                    m_fYStickReleased = false;
+                    m_bYStickReleased = false;
                     return true;
                 }
             }
@@ -365,15 +365,15 @@ namespace CaveIn
             {
                 if (XInputHelper.GamePads[ms_SelectedPlayer2Index].UpPressed)
                 {
-                    m_fYStickReleased2 = false;
+                    m_bYStickReleased2 = false;
                     return true;
                 }
 
-                if (m_fYStickReleased2)
+                if (m_bYStickReleased2)
                 {
                     if (XInputHelper.GamePads[ms_SelectedPlayer2Index].State.IsConnected && (XInputHelper.GamePads[ms_SelectedPlayer2Index].ThumbStickLeftY > 0.75f))
                     {
-                        m_fYStickReleased2 = false;
+                        m_bYStickReleased2 = false;
                         return true;
                     }
                 }
