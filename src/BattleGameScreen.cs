@@ -104,8 +104,8 @@ namespace CaveIn
             shadowRenderTarget.Dispose();
             shadowDepthStencilBuffer.Dispose();
           }
-          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
-          shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, 256, 256, DepthFormat.Depth24Stencil8 );
+          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
+          shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8 );
         }
 
         /// <summary>
@@ -422,8 +422,8 @@ namespace CaveIn
               Viewport v = oldViewport;
               v.X = 0;
               v.Y = 0;
-              v.Width = 256;
-              v.Height = 256;
+              v.Width = CaveInGame.shadowMapSize;
+              v.Height = CaveInGame.shadowMapSize;
               graphicsDevice.Viewport = v;
 
               Matrix proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, 1.0f, 600.0f);
@@ -508,8 +508,8 @@ namespace CaveIn
 
                   v.X = 0;
                   v.Y = 0;
-                  v.Width = 256;
-                  v.Height = 256;
+                  v.Width = CaveInGame.shadowMapSize;
+                  v.Height = CaveInGame.shadowMapSize;
                   graphicsDevice.Viewport = v;
 
                   cave.RenderShadow(view, proj, Light.Lights[0].Radius);

@@ -84,8 +84,8 @@ namespace CaveIn
                 shadowDepthStencilBuffer.Dispose();
             }
             //initialize the depth render target
-            shadowRenderTarget = new RenderTargetCube(device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
-            shadowDepthStencilBuffer = new DepthStencilBuffer(device, 256, 256, DepthFormat.Depth24Stencil8);
+            shadowRenderTarget = new RenderTargetCube(device, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
+            shadowDepthStencilBuffer = new DepthStencilBuffer(device, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8);
         }
 
         public override void OnCreateDevice()
@@ -350,8 +350,8 @@ namespace CaveIn
                 device.DepthStencilBuffer = shadowDepthStencilBuffer;
                 viewport.X = 0;
                 viewport.Y = 0;
-                viewport.Width = 256;
-                viewport.Height = 256;
+                viewport.Width = CaveInGame.shadowMapSize;
+                viewport.Height = CaveInGame.shadowMapSize;
                 device.Viewport = viewport;
 
                 // 90° field of view with aspect 1 covers exactly one cube face; a far plane of 600
@@ -430,8 +430,8 @@ namespace CaveIn
                     device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.White, 1.0f, 0);
                     viewport.X = 0;
                     viewport.Y = 0;
-                    viewport.Width = 256;
-                    viewport.Height = 256;
+                    viewport.Width = CaveInGame.shadowMapSize;
+                    viewport.Height = CaveInGame.shadowMapSize;
                     device.Viewport = viewport;
 
                     m_caveShape.RenderShadow(lightsViewMatrix, lightsProjectionMatrix, Light.Lights[0].Radius);

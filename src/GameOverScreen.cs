@@ -63,9 +63,9 @@ namespace CaveIn
             shadowRenderTarget.Dispose();
             shadowDepthStencilBuffer.Dispose();
          }
-         shadowRenderTarget = new RenderTargetCube(g, 256, false, SurfaceFormat.Single,
+         shadowRenderTarget = new RenderTargetCube(g, CaveInGame.shadowMapSize, false, SurfaceFormat.Single,
            DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents);
-         shadowDepthStencilBuffer = new DepthStencilBuffer(g, 256, 256,
+         shadowDepthStencilBuffer = new DepthStencilBuffer(g, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize,
             DepthFormat.Depth24Stencil8);
       }
 

@@ -104,8 +104,8 @@ namespace CaveIn
 				shadowRenderTarget.Dispose();
 				shadowDepthStencilBuffer.Dispose();
 			}
-			shadowRenderTarget = new RenderTargetCube( device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
-			shadowDepthStencilBuffer = new DepthStencilBuffer( device, 256, 256, DepthFormat.Depth24Stencil8 );
+			shadowRenderTarget = new RenderTargetCube( device, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
+			shadowDepthStencilBuffer = new DepthStencilBuffer( device, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8 );
 		}
 
 		/// <summary>
@@ -433,8 +433,8 @@ namespace CaveIn
 
 				viewport.X = 0;
 				viewport.Y = 0;
-				viewport.Width = 256;
-				viewport.Height = 256;
+				viewport.Width = CaveInGame.shadowMapSize;
+				viewport.Height = CaveInGame.shadowMapSize;
 
 				device.Viewport = viewport;
 
@@ -514,8 +514,8 @@ namespace CaveIn
 
 					viewport.X = 0;
 					viewport.Y = 0;
-					viewport.Width = 256;
-					viewport.Height = 256;
+					viewport.Width = CaveInGame.shadowMapSize;
+					viewport.Height = CaveInGame.shadowMapSize;
 
 					device.Viewport = viewport;
 

@@ -75,8 +75,8 @@ namespace CaveIn
                 shadowRenderTarget.Dispose();
                 shadowDepthStencilBuffer.Dispose();
             }
-            shadowRenderTarget = new RenderTargetCube(graphics, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
-            shadowDepthStencilBuffer = new DepthStencilBuffer(graphics, 256, 256, DepthFormat.Depth24Stencil8);
+            shadowRenderTarget = new RenderTargetCube(graphics, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PreserveContents);
+            shadowDepthStencilBuffer = new DepthStencilBuffer(graphics, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8);
         }
 
         public override void OnCreateDevice()
@@ -415,8 +415,8 @@ namespace CaveIn
 
                 oldViewPort.X = 0;
                 oldViewPort.Y = 0;
-                oldViewPort.Width = 256;
-                oldViewPort.Height = 256;
+                oldViewPort.Width = CaveInGame.shadowMapSize;
+                oldViewPort.Height = CaveInGame.shadowMapSize;
 
                 graphics.Viewport = oldViewPort;
 
@@ -487,8 +487,8 @@ namespace CaveIn
 
                     oldViewPort.X = 0;
                     oldViewPort.Y = 0;
-                    oldViewPort.Width = 256;
-                    oldViewPort.Height = 256;
+                    oldViewPort.Width = CaveInGame.shadowMapSize;
+                    oldViewPort.Height = CaveInGame.shadowMapSize;
 
                     graphics.Viewport = oldViewPort;
 
