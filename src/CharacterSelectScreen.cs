@@ -124,7 +124,7 @@ namespace CaveIn
 				// Skipping tutorials jumps straight to level 11 after the save is loaded,
 				// overriding the loaded level.
 				if( m_bSkipTutorialLevels )
-					CaveInGame.GameData.Level = 11;
+					CaveInGame.GameData.Level = SaveData.FIRST_NONTUTORIAL_LEVEL;
 				return new GameScreen( GameInstance );
 			}
 			else if( MenuBackPressed() )

@@ -441,7 +441,7 @@ namespace CaveIn
 				// A 90 degree field of view with aspect 1 makes each face cover a quarter turn, so
 				// the six faces together cover every direction around the light. Casters closer
 				// than 1 or farther than 600 are clipped.
-				Matrix projection = Matrix.CreatePerspectiveFieldOfView(90.0f / 180.0f * 3.141592653589f, 1, 1, 600);
+				Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1, 1, 600);
 				Matrix view = Matrix.Identity;
 
 				Vector3 targetVec = Vector3.Zero;
