@@ -492,9 +492,9 @@ namespace CaveIn
                 Font.Draw(FontStyle.Icons, drawx, drawy, "A", FontFlags.Left);
                 drawx -= 48;
             }
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rect);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect);
             drawx -= rect.Width;
-            Font.Draw(FontStyle.Adventure16, drawx, drawy, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, drawx, drawy, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
             drawx -= 48;
 
             Font.Draw(FontStyle.Icons, drawx, drawy, "B", FontFlags.Left);

@@ -210,17 +210,17 @@ namespace CaveIn
 			int y = SafeArea.Y + SafeArea.Height - 32;
 			Rectangle r2 = new Rectangle();
 
-			Font.CalcTextRect( FontStyle.Adventure16, CaveInGame.StringTable[9], ref r2 );
+			Font.CalcTextRect( FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref r2 );
 			x -= (r2.Width);
-			Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[9], FontFlags.Left );
+			Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left );
 			x -= 48;
 			
 			Font.Draw( FontStyle.Icons, x, y, "B", FontFlags.Left );
 			x -= 48;
 
-			Font.CalcTextRect( FontStyle.Adventure16, CaveInGame.StringTable[10], ref r2 );
+			Font.CalcTextRect( FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_OK], ref r2 );
 			x -= (r2.Width);
-			Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[10], FontFlags.Left );
+			Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_OK], FontFlags.Left );
 			x -= 48;
 			
 			Font.Draw( FontStyle.Icons, x, y, "A", FontFlags.Left );

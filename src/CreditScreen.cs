@@ -191,10 +191,10 @@ namespace CaveIn
         Rectangle rect = new Rectangle();
         // The back prompt is right-aligned: the text width is measured so it ends 16 pixels inside
         // the safe area, and the button icon goes 48 pixels to its left.
-        Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rect);
+        Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect);
         x -= rect.Width;
 
-        Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[9], FontFlags.Left);
+        Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
         x -= 48;
 
         Font.Draw(FontStyle.Icons, x, y, "B", FontFlags.Left);

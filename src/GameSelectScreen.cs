@@ -306,17 +306,17 @@ namespace CaveIn
 
             Rectangle rr = new Rectangle();
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rr);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rr);
             x -= rr.Width;
-            Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
             x -= 48;
 
             Font.Draw(FontStyle.Icons, x, y, "B", FontFlags.Left); // B
             x -= 48;
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[10], ref rr);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_OK], ref rr);
             x -= rr.Width;
-            Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[10], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_OK], FontFlags.Left);
             x -= 48;
 
             Font.Draw(FontStyle.Icons, x, y, "A", FontFlags.Left); // A

@@ -198,7 +198,7 @@ namespace CaveIn
 		
 		Font.CalcTextRect(
 			FontStyle.Adventure16,
-			CaveInGame.StringTable[9],
+			CaveInGame.StringTable[StringTable.MENU_BACK],
 			ref r);
 		
 		iX -= r.Width;
@@ -206,7 +206,7 @@ namespace CaveIn
 		Font.Draw(
 			FontStyle.Adventure16,
 			iX, iY,
-			CaveInGame.StringTable[9],
+			CaveInGame.StringTable[StringTable.MENU_BACK],
 			FontFlags.Left );
 
 		iX -= 48;
@@ -221,7 +221,7 @@ namespace CaveIn
 		
 		Font.CalcTextRect(
 			FontStyle.Adventure16,
-			CaveInGame.StringTable[10],
+			CaveInGame.StringTable[StringTable.MENU_OK],
 			ref r);
 		
 		iX -= r.Width;
@@ -229,7 +229,7 @@ namespace CaveIn
 		Font.Draw(
 			FontStyle.Adventure16,
 			iX, iY,
-			CaveInGame.StringTable[10],
+			CaveInGame.StringTable[StringTable.MENU_OK],
 			FontFlags.Left );
 	
 	

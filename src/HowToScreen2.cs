@@ -179,9 +179,9 @@ namespace CaveIn
 			int iXPos = (SafeArea.X + SafeArea.Width) - 16;
 			int iYPos = (SafeArea.Y + SafeArea.Height) - 32;
 			Rectangle rcTemp = new Rectangle();
-			Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rcTemp);
+			Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rcTemp);
 			iXPos -= rcTemp.Width;
-			Font.Draw(FontStyle.Adventure16, iXPos, iYPos, CaveInGame.StringTable[9], FontFlags.Left);
+			Font.Draw(FontStyle.Adventure16, iXPos, iYPos, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 			iXPos -= 48;
 			Font.Draw(FontStyle.Icons, iXPos, iYPos, "B", FontFlags.Left);
 			iXPos -= 48;

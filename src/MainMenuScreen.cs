@@ -218,18 +218,18 @@ namespace CaveIn
 
             // keep track of dims for text (offset 16)
             Rectangle rect = new Rectangle();
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rect);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect);
             iMenuX -= (rect.Width);
-            Font.Draw(FontStyle.Adventure16, iMenuX, iMenuY, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, iMenuX, iMenuY, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 
             // keep track of more stuff for the icon (offset 48)
             iMenuX -= 48;
             Font.Draw(FontStyle.Icons, iMenuX, iMenuY, "B", FontFlags.Left);
             
             iMenuX -= 48;
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[10], ref rect);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_OK], ref rect);
             iMenuX -= (rect.Width);
-            Font.Draw(FontStyle.Adventure16, iMenuX, iMenuY, CaveInGame.StringTable[10], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, iMenuX, iMenuY, CaveInGame.StringTable[StringTable.MENU_OK], FontFlags.Left);
 
             iMenuX -= 48;
             Font.Draw(FontStyle.Icons, iMenuX, iMenuY, "A", FontFlags.Left);

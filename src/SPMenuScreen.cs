@@ -163,19 +163,19 @@ namespace CaveIn
 
       Rectangle rcText = new Rectangle();
       Font.CalcTextRect(FontStyle.Adventure16,
-        CaveInGame.StringTable[9],
+        CaveInGame.StringTable[StringTable.MENU_BACK],
         ref rcText);
       x -= rcText.Width;
-      Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[9], FontFlags.Left);
+      Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
       x -= 48;
       Font.Draw( FontStyle.Icons, x, y, "B", FontFlags.Left);
 
       x -= 48;
       Font.CalcTextRect(FontStyle.Adventure16,
-        CaveInGame.StringTable[10],
+        CaveInGame.StringTable[StringTable.MENU_OK],
         ref rcText);
       x -= rcText.Width;
-      Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[10], FontFlags.Left);
+      Font.Draw( FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_OK], FontFlags.Left);
 
 
       x -= 48;

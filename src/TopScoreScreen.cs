@@ -559,10 +559,10 @@ namespace CaveIn
             }
             else
             {
-                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rect);
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect);
                 iX -= rect.Width;
 
-                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[9], FontFlags.Left);
+                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
                 iX -= 48;
                 Font.Draw(FontStyle.Icons, iX, iY, "B", FontFlags.Left);
             }
