@@ -306,7 +306,7 @@ namespace CaveIn
             {
               // Average frames per second over the window. For example, 10 samples summing to 0.2
               // s give 50 fps.
-              fps = (float)fpsTracker.Count / fpsTotal;
+              fps = fpsTracker.Count / fpsTotal;
             }
             deltaFPSTime += elapsedTimeF;
             if ( deltaFPSTime > 1.0f ) 
@@ -500,7 +500,7 @@ namespace CaveIn
                   }
 
                   // The 2D target is unbound before each cube face is bound.
-                  graphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+                  graphicsDevice.SetRenderTarget(0, null);
                   graphicsDevice.SetRenderTarget(0, shadowRenderTarget, faceType);
                   // The cube is cleared to white at depth 1.0, so texels that nothing draws into
                   // read as far away.

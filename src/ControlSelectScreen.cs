@@ -246,7 +246,7 @@ namespace CaveIn
 	        }
 
             // Increment rock wiggle parameters.
-            m_fParam += (float)((float)(Math.PI*2.0)*timeDelta);
+            m_fParam += (float)(Math.PI*2.0)*timeDelta;
             // Keeps the parameter within one turn, 0..2π, so the float does not grow without
             // bound. A large frame step can wrap more than once, which is why this is a loop.
             while ( m_fParam > (float)(Math.PI*2.0) )
@@ -344,7 +344,7 @@ namespace CaveIn
                         }
                         if ( ipad == m_iPad && iControl == m_iChoice )
                         {
-                            int iRockSize = (int)(Math.Cos((double)m_fParam)*8.0+36.0);
+                            int iRockSize = (int)(Math.Cos(m_fParam)*8.0+36.0);
                             iRockSize = 36;
                             Rectangle rect = new Rectangle(
                                 (1280/2)*ipad+200,

@@ -113,7 +113,7 @@ public class GraphicsOptionsScreen : FrontEndScreen
             {
                 PlaySound_SelectChange();
                 // The Min clamp keeps the index in range even if the earlier check changes.
-                m_iChoice = (int)Math.Min( kMaxChoice, m_iChoice + 1 );
+                m_iChoice = Math.Min( kMaxChoice, m_iChoice + 1 );
             }
         }
         else if ( MenuUpPressed() ) 
@@ -121,7 +121,7 @@ public class GraphicsOptionsScreen : FrontEndScreen
             if ( m_iChoice > 0 )
             {
                 PlaySound_SelectChange();
-                m_iChoice = (int)Math.Max( 0, m_iChoice - 1 );
+                m_iChoice = Math.Max( 0, m_iChoice - 1 );
             }
         }
         else if ( MenuSelectPressed() )
@@ -204,7 +204,7 @@ public class GraphicsOptionsScreen : FrontEndScreen
                     Font.CalcTextRect( FontStyle.CaveDefaultGrey24, strDisplay, ref strRect );
 
                     // Marker size pulses between 28 and 44 pixels.
-                    rockSize = (int)( Math.Cos( (double)m_fParam ) * 8 + 36 );
+                    rockSize = (int)( Math.Cos( m_fParam ) * 8 + 36 );
 
                     Rectangle   rctLeft, rctRight;
                     // Half the size centres the rock markers vertically on the text line.

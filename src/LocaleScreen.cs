@@ -83,7 +83,7 @@ namespace CaveIn
                     {
                         PlaySound_SelectChange();
 
-                        m_iChoice = Math.Min((int)kMaxChoice, m_iChoice + 1);
+                        m_iChoice = Math.Min(kMaxChoice, m_iChoice + 1);
                     }
                 }
                 else if (MenuUpPressed())

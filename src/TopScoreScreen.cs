@@ -181,7 +181,7 @@ namespace CaveIn
                 }
                 else
                 {
-                     string name = ((Gamer)Gamer.SignedInGamers[Screen.GetActivePlayerIndex()]).Gamertag;
+                     string name = Gamer.SignedInGamers[Screen.GetActivePlayerIndex()].Gamertag;
 
                      if (CaveInGame.HighScoreTable.CheckScore(save.iScore) < k_iMaxScoresToShow)
                      {
