@@ -321,8 +321,7 @@ namespace CaveIn
 
             Transform rockTrans = new Transform();
             rockTrans.Position = new Vector3(432.0f, 32.0f, 288.0f);
-            Matrix worl = rockTrans.Matrix;
-            m_entityRenderer.AddRenderTask(RenderTypes.Rock, rockdesc, worl);
+            m_entityRenderer.AddRenderTask(RenderTypes.Rock, rockdesc, rockTrans.Matrix);
 
             // The depth buffer can be disposed by a device reset while the screen is still open;
             // rebuild before using it.

@@ -383,7 +383,7 @@ namespace CaveIn
 			// Menu input is read only when no overlay is active. Select closes the radio dialog.
 			if (overlay == null) {
 				if (MenuStartPressed()) {
-					GameMenu menu = new GameMenu(GameInstance, this);
+					new GameMenu(GameInstance, this);
 				} else if (MenuSelectPressed()) {
 					bMinerDialog = false;
 				}
