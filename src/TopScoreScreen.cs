@@ -354,7 +354,7 @@ namespace CaveIn
         {
             IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
             GraphicsDevice graphics = graphicsDeviceService.GraphicsDevice;
-            Viewport oldViewPort = graphics.Viewport;
+            Viewport viewport = graphics.Viewport;
 
             CaveInGame.Camera.LookAt = new Vector3(432.0f, 80.0f, 312.5f);
             CaveInGame.Camera.ViewPositionMin = new Vector3(-9999.0f, -9999.0f, -9999.0f);
@@ -364,17 +364,17 @@ namespace CaveIn
             // around the look-at X of 432.
             CaveInGame.Camera.ViewPosition = new Vector3(432.0f+((float)Math.Cos(animTime))*72.0f*2.0f, 150.0f, 432.0f);
             
-            EntityDesc eLight1Desc = new EntityDesc();
-            Light lightPosition1 = new Light(eLight1Desc);
+            EntityDesc lightDesc = new EntityDesc();
+            Light light = new Light(lightDesc);
 
-            lightPosition1.Color = Color.White;
-            lightPosition1.AmbientColor = Color.White;
-            lightPosition1.Radius = radius;
-            lightPosition1.Transform.Position = CaveInGame.Camera.LookAt;
-            lightPosition1.Priority = 100;
+            light.Color = Color.White;
+            light.AmbientColor = Color.White;
+            light.Radius = radius;
+            light.Transform.Position = CaveInGame.Camera.LookAt;
+            light.Priority = 100;
             // The light is added to the world for this frame only and removed after the scene
             // draws, so each Render call leaves the light list as it found it.
-            lightPosition1.OnAddToWorld();
+            light.OnAddToWorld();
 
             Transform t = new Transform();
             t.Position = new Vector3(432.0f, 0.0f, 288.0f);
@@ -413,12 +413,12 @@ namespace CaveIn
 
                 graphics.DepthStencilBuffer = shadowDepthStencilBuffer;
 
-                oldViewPort.X = 0;
-                oldViewPort.Y = 0;
-                oldViewPort.Width = CaveInGame.shadowMapSize;
-                oldViewPort.Height = CaveInGame.shadowMapSize;
+                viewport.X = 0;
+                viewport.Y = 0;
+                viewport.Width = CaveInGame.shadowMapSize;
+                viewport.Height = CaveInGame.shadowMapSize;
 
-                graphics.Viewport = oldViewPort;
+                graphics.Viewport = viewport;
 
                 // A 90-degree field of view at aspect 1.0 makes each face cover exactly one sixth
                 // of the sphere, so the six faces meet without gaps or overlap; 600 is the far
@@ -485,12 +485,12 @@ namespace CaveIn
                     // shadow.
                     graphics.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.White, 1.0f, 0);
 
-                    oldViewPort.X = 0;
-                    oldViewPort.Y = 0;
-                    oldViewPort.Width = CaveInGame.shadowMapSize;
-                    oldViewPort.Height = CaveInGame.shadowMapSize;
+                    viewport.X = 0;
+                    viewport.Y = 0;
+                    viewport.Width = CaveInGame.shadowMapSize;
+                    viewport.Height = CaveInGame.shadowMapSize;
 
-                    graphics.Viewport = oldViewPort;
+                    graphics.Viewport = viewport;
 
                     m_caveShape.RenderShadow(view, proj, Light.Lights[0].Radius);
 
@@ -508,12 +508,12 @@ namespace CaveIn
             }
 
 
-            oldViewPort.X = 0;
-            oldViewPort.Y = 0;
-            oldViewPort.Width = 1280;
-            oldViewPort.Height = 720;
+            viewport.X = 0;
+            viewport.Y = 0;
+            viewport.Width = 1280;
+            viewport.Height = 720;
 
-            graphics.Viewport = oldViewPort;
+            graphics.Viewport = viewport;
 
             graphics.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Black, 1.0f, 0);
 
@@ -521,7 +521,7 @@ namespace CaveIn
             m_entityRenderer.Render(shadowmap);
 
             // Must pair with OnAddToWorld above; skipping it would add a new light every frame.
-            lightPosition1.OnRemoveFromWorld();
+            light.OnRemoveFromWorld();
 
             if (overlay != null)
             {
@@ -592,26 +592,26 @@ namespace CaveIn
 
             foreach (HighScoreTable.HighScoreEntry entry in CaveInGame.HighScoreTable.HighScoreList)
             {
-                string EnteredText = entry.PlayerName == null ? s_strMenu[6] : entry.PlayerName.ToUpper();
-                EnteredText = EnteredText.PadRight(8);
-                EnteredText = EnteredText.Substring(0, 8);
+                string name = entry.PlayerName == null ? s_strMenu[6] : entry.PlayerName.ToUpper();
+                name = name.PadRight(8);
+                name = name.Substring(0, 8);
 
 
                 // Row index 8 is the ninth row and is only drawn when it holds the new entry, so
                 // it is shown with "XX." instead of a rank number.
                 if (iIndex == 8)
                 {
-                    m_strEntrys[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), EnteredText);
+                    m_strEntrys[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else if (iIndex < 10)
                 {
                     // Ranks 1 to 9 get a leading space so they stay as wide as the two-digit
                     // ranks.
-                    m_strEntrys[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), EnteredText);
+                    m_strEntrys[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else
                 {
-                    m_strEntrys[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), EnteredText);
+                    m_strEntrys[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 iIndex++;
             }
