@@ -222,7 +222,7 @@ namespace CaveIn
 
 			CaveInGame.GameData.RegisterEvent("DebugMessage", new EventHandler(OnDebugMessage));
 
-			CaveInGame.GameData.RegisterEvent("StorageProblem", new EventHandler(OnPlayer2Talk_StorageProblem));
+			CaveInGame.GameData.RegisterEvent("StorageProblem", new EventHandler(OnStorageProblem));
 
 
 			sfx.StartFX();
@@ -266,7 +266,7 @@ namespace CaveIn
 
 			CaveInGame.GameData.UnregisterEvent("DebugMessage", new EventHandler(OnDebugMessage));
 
-			CaveInGame.GameData.UnregisterEvent("StorageProblem", new EventHandler(OnPlayer2Talk_StorageProblem));
+			CaveInGame.GameData.UnregisterEvent("StorageProblem", new EventHandler(OnStorageProblem));
 
 			sfx.StopFX();
 
@@ -857,20 +857,20 @@ namespace CaveIn
 			int ts = t % 60;
 			int tc = (int)((CaveInGame.GameData.Timer-t) * 100);
 
-			Rectangle tempRctForReference = new Rectangle();
+			Rectangle textRect = new Rectangle();
 
 			if (tm > 0) {
 				string str = string.Format("{0:D}:{1:D2}", tm, ts);
-				Font.CalcTextRect(FontStyle.CaveDefault, str, ref tempRctForReference);
+				Font.CalcTextRect(FontStyle.CaveDefault, str, ref textRect);
 				Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y, str, fBlendColor, FontFlags.Center);
 			} else {
 				string str = string.Format("{0:D2}", ts);
-				Font.CalcTextRect(FontStyle.CaveDefault, str, ref tempRctForReference);
+				Font.CalcTextRect(FontStyle.CaveDefault, str, ref textRect);
 				Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y, str, fBlendColor, FontFlags.Center);
 			}
 			// The hundredths are placed just right of the centred main text, using half of its
 			// measured width.
-			Font.Draw(FontStyle.CaveDefaultSm, 640 + (tempRctForReference.Width >> 1) + 8, SafeArea.Y + 5, string.Format("{0:D2}", tc), fBlendColor, FontFlags.Left);
+			Font.Draw(FontStyle.CaveDefaultSm, 640 + (textRect.Width >> 1) + 8, SafeArea.Y + 5, string.Format("{0:D2}", tc), fBlendColor, FontFlags.Left);
 		}
 
 		internal void RenderPlayTime(float fAlpha)
@@ -1090,7 +1090,7 @@ namespace CaveIn
 		/// Event handler for when the StorageProblem event is raised.
 		/// </summary>
 		/// <param name="e">Event data</param>
-		private void OnPlayer2Talk_StorageProblem(Event e)
+		private void OnStorageProblem(Event e)
 		{
 			if (bDialogEnabled == false) {
 				return;
