@@ -23,7 +23,7 @@ namespace CaveIn
         // Global audio stuff.
         private static AudioEngine engine = null;
         private static WaveBank wavebank = null;
-        private static WaveBank wavebank2 = null;
+        private static WaveBank musicWaveBank = null;
         private static SoundBank soundbank = null;
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace CaveIn
             wavebank    = new WaveBank(engine, CaveInGame.Settings.MediaPath + @"audio\\" + @"CaveIn.xwb");
             // Music bank is opened with an offset of 0 and a packet size of 4 (the streaming
             // WaveBank constructor).
-            wavebank2   = new WaveBank(engine, CaveInGame.Settings.MediaPath + @"audio\\" + @"Music.xwb", 0, 4);
+            musicWaveBank   = new WaveBank(engine, CaveInGame.Settings.MediaPath + @"audio\\" + @"Music.xwb", 0, 4);
             soundbank   = new SoundBank(engine, CaveInGame.Settings.MediaPath + @"audio\\" + @"CaveIn.xsb");
 
             // Self-assignment reruns the setters now that the engine exists, applying any volume
@@ -128,7 +128,7 @@ namespace CaveIn
         {
             soundbank.Dispose();
             wavebank.Dispose();
-            wavebank2.Dispose();
+            musicWaveBank.Dispose();
             engine.Dispose();
         }
     }

@@ -63,10 +63,10 @@ namespace CaveIn
                     int LCID = CultureInfo.CurrentUICulture.LCID;
                     // The low byte of the LCID is the primary language; 10 is Spanish. Every other
                     // language falls back to English.
-                    int word = LCID & 255;
+                    int primaryLanguage = LCID & 255;
 
                     //Spanish=10
-                    if (word == 10)
+                    if (primaryLanguage == 10)
                     {
                         CaveInGame.Settings.Locale = StringTable.eLocale.Spanish;
                     }

@@ -43,14 +43,14 @@ namespace CaveIn
          // The file is read as UTF-16 (Encoding.Unicode).
          StreamReader sr = new StreamReader(szFilename, Encoding.Unicode);
 
-         string x;
-         while ((x = sr.ReadLine()) != null)
+         string line;
+         while ((line = sr.ReadLine()) != null)
          {
             // Curly quotes become straight ones so that Trim can remove the quotes around each
             // line.
-            x = x.Replace('“', '"');
-            x = x.Replace('”', '"');
-            m_szStrings.Add(x.Trim('"'));
+            line = line.Replace('“', '"');
+            line = line.Replace('”', '"');
+            m_szStrings.Add(line.Trim('"'));
          }
          sr.Close();
       }
