@@ -653,7 +653,6 @@ namespace CaveIn
 		/// </summary>
 		void BeginDrawScaling()
 		{
-			PresentationParameters p = graphics.GraphicsDevice.PresentationParameters;
 			if (enableDrawScaling == true && drawBuffer != null)
 			{
 				

@@ -91,9 +91,6 @@ namespace CaveIn
 
         public override void Render()
         {
-            IGraphicsDeviceService graphicsDeviceService = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
-            GraphicsDevice device = graphicsDeviceService.GraphicsDevice;
-
             base.Render();
         }
 

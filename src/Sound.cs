@@ -106,8 +106,6 @@ namespace CaveIn
 
         public static void Initialize()
         {
-            string audioPath = System.IO.Path.Combine(CaveInGame.Settings.MediaPath, @"audio\CaveIn.xgs");
-
             engine      = new AudioEngine(CaveInGame.Settings.MediaPath + @"audio\\" + @"CaveIn.xgs");
             wavebank    = new WaveBank(engine, CaveInGame.Settings.MediaPath + @"audio\\" + @"CaveIn.xwb");
             // Music bank is opened with an offset of 0 and a packet size of 4 (the streaming

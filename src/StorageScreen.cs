@@ -77,8 +77,7 @@ namespace CaveIn
 
                     CaveInGame.StringTable.LoadStrings(CaveInGame.Settings.MediaPath + "Locale\\", CaveInGame.Settings.Locale);
                 }
-                Screen titlescreen = new TitleScreen(GameInstance);
-                return titlescreen;
+                return new TitleScreen(GameInstance);
             }
             else if (!Guide.IsVisible && !StorageSelected)
             {
@@ -95,9 +94,6 @@ namespace CaveIn
 
         public override void Render()
         {
-            IGraphicsDeviceService IGDS = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
-            GraphicsDevice gd = IGDS.GraphicsDevice;
-
             base.Render();
         }
 
