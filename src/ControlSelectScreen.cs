@@ -147,10 +147,10 @@ namespace CaveIn
                     Keys[] pressedKeys1 = XInputHelper.GamePads[PlayerIndex.One].GetPressedKeys();
                     Keys[] pressedKeys2 = XInputHelper.GamePads[PlayerIndex.Two].GetPressedKeys();
 
-                    int kPressedKeys1 = pressedKeys1.Length;
-                    int kPressedKeys2 = pressedKeys2.Length;
+                    int nPressedKeys1 = pressedKeys1.Length;
+                    int nPressedKeys2 = pressedKeys2.Length;
 
-	                if ( kPressedKeys1 == 0 && kPressedKeys2 == 0 )
+	                if ( nPressedKeys1 == 0 && nPressedKeys2 == 0 )
 	                {
 	                    return base.Update( time, elapsedTime );
 	                }
@@ -160,11 +160,11 @@ namespace CaveIn
 	                m_bWaitForPressed = false;
 
 	                Keys k = Keys.None;
-	                if ( kPressedKeys1 > 0 )
+	                if ( nPressedKeys1 > 0 )
 	                {
 		                k = pressedKeys1[0];
 	                }
-	                else if ( kPressedKeys2 > 0 )
+	                else if ( nPressedKeys2 > 0 )
 	                {
 		                k = pressedKeys2[0];
 	                }

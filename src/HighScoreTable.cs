@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 namespace CaveIn
 {
     /// <summary>
-    /// Sorted high score list of m_MaxHighScores ranked rows plus one spare ninth row, saved as XML
+    /// Sorted high score list of MaxHighScores ranked rows plus one spare ninth row, saved as XML
     /// in the storage container.
     /// </summary>
     public class HighScoreTable
@@ -36,10 +36,10 @@ namespace CaveIn
         }
 
         /// <summary>
-        /// The list holds m_MaxHighScores + 1 entries; the last is the unranked slot that
+        /// The list holds MaxHighScores + 1 entries; the last is the unranked slot that
         /// AddScoreEntry returns for a score that misses the table.
         /// </summary>
-        public const int m_MaxHighScores = 8;
+        public const int MaxHighScores = 8;
 
         List<HighScoreEntry> m_HighScoreEntries = new List<HighScoreEntry>(10);
 
@@ -60,7 +60,7 @@ namespace CaveIn
 
         /// <summary>
         /// Default table: eight descending scores plus the empty ninth row, which keeps the count
-        /// at m_MaxHighScores + 1.
+        /// at MaxHighScores + 1.
         /// </summary>
         public void CreateFakeEntries()
         {
@@ -160,17 +160,17 @@ namespace CaveIn
         /// CheckScore
         /// </summary>
         /// <param name="score"></param>
-        /// <returns>m_MaxHighScores if the score doesn't make the list, otherwise return the index where the score will be added.</returns>
+        /// <returns>MaxHighScores if the score doesn't make the list, otherwise return the index where the score will be added.</returns>
         public int CheckScore(int score)
         {
             // A loaded table of the wrong size is replaced by the defaults, so the indexing below
             // stays in range.
-            if (m_HighScoreEntries.Count != (m_MaxHighScores + 1))
+            if (m_HighScoreEntries.Count != (MaxHighScores + 1))
             {
                 CreateFakeEntries();
             }
 
-            for (int i = 0; i < m_MaxHighScores; i++)
+            for (int i = 0; i < MaxHighScores; i++)
             {
                 // The comparison is strictly greater, so a tie ranks below the entry already
                 // there.
@@ -180,33 +180,33 @@ namespace CaveIn
                 }
             }
 
-            return m_MaxHighScores;
+            return MaxHighScores;
         }
 
         public int AddScoreEntry(string playerName, int player, int score, int playtime)
         {
-            if (m_HighScoreEntries.Count != (m_MaxHighScores + 1))
+            if (m_HighScoreEntries.Count != (MaxHighScores + 1))
             {
                 CreateFakeEntries();
             }
 
             // Add it into sorted list.
-            for (int i = 0; i < m_MaxHighScores; i++)
+            for (int i = 0; i < MaxHighScores; i++)
             {
                 if (score > m_HighScoreEntries[i].Score)
                 {
                     m_HighScoreEntries.Insert(i, new HighScoreEntry(playerName, player, score, playtime));
-                    // After the insert the list has one extra row; removing index m_MaxHighScores
+                    // After the insert the list has one extra row; removing index MaxHighScores
                     // + 1 restores the size.
-                    m_HighScoreEntries.RemoveAt(m_MaxHighScores + 1);
+                    m_HighScoreEntries.RemoveAt(MaxHighScores + 1);
                     return i;
                 }
             }
 
             // Add at 9th position.
-            m_HighScoreEntries.RemoveAt(m_MaxHighScores);
-            m_HighScoreEntries.Insert(m_MaxHighScores, new HighScoreEntry(playerName, player, score, playtime));
-            return m_MaxHighScores;
+            m_HighScoreEntries.RemoveAt(MaxHighScores);
+            m_HighScoreEntries.Insert(MaxHighScores, new HighScoreEntry(playerName, player, score, playtime));
+            return MaxHighScores;
         }
     }
 }

@@ -89,18 +89,18 @@ namespace CaveIn
 
                 device.RenderState.DepthBufferWriteEnable = false;
                 
-                Color iColor = Color.White;
+                Color color = Color.White;
                 // In the final second, brightness follows the remaining time, fading from white to
                 // black.
                 if (m_fTimer < 1.0f)
                 {
                     Vector4 vClr = new Vector4(m_fTimer, m_fTimer, m_fTimer, 1.0f);
-                    iColor = new Color(vClr);
+                    color = new Color(vClr);
                 }
 
                 // The logo is stretched over the whole window, so the centered 512x512 rectangle
                 // is not used.
-                SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), iColor);
+                SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), color);
 
             SpriteBatch.End();
         }
