@@ -286,11 +286,11 @@ namespace CaveIn
             light.Priority = 100;
             light.OnAddToWorld();
 
-            Transform minerwTrans = new Transform();
-            minerwTrans.Position = new Vector3(378.0f, 0.0f, 288.0f);
-            minerwTrans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
-            minerwTrans.PreRotate(0.0f, MathHelper.PiOver2, 0.0f);
-            Matrix world = minerwTrans.Matrix;
+            Transform miner1Trans = new Transform();
+            miner1Trans.Position = new Vector3(378.0f, 0.0f, 288.0f);
+            miner1Trans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
+            miner1Trans.PreRotate(0.0f, MathHelper.PiOver2, 0.0f);
+            Matrix world = miner1Trans.Matrix;
             animationPlayer.AnimationSpeed = 0.5;
             // The first miner moves the animation forward by the frame time; the second reuses the
             // same pose with zero time, so both miners idle in sync.
@@ -306,11 +306,11 @@ namespace CaveIn
             m_entityRenderer.AddRenderTask(RenderTypes.Player1, minerdesc, pbones);
 
 
-            Transform minerdTrans = new Transform();
-            minerdTrans.Position = new Vector3(486.0f, 0.0f, 288.0f);
-            minerdTrans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
-            minerdTrans.PreRotate(0.0f, -MathHelper.PiOver2, 0.0f);
-            world = minerdTrans.Matrix;
+            Transform miner2Trans = new Transform();
+            miner2Trans.Position = new Vector3(486.0f, 0.0f, 288.0f);
+            miner2Trans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
+            miner2Trans.PreRotate(0.0f, -MathHelper.PiOver2, 0.0f);
+            world = miner2Trans.Matrix;
             animationPlayer.AnimationSpeed = 0.5;
             animationPlayer.Update(TimeSpan.Zero, true, world);
 
