@@ -104,8 +104,8 @@ namespace CaveIn
             shadowRenderTarget.Dispose();
             shadowDepthStencilBuffer.Dispose();
           }
-          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
-          shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, 256, 256, DepthFormat.Depth24Stencil8 );
+          shadowRenderTarget     = new RenderTargetCube( graphicsDevice, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
+          shadowDepthStencilBuffer = new DepthStencilBuffer( graphicsDevice, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8 );
         }
 
         /// <summary>
@@ -280,8 +280,8 @@ namespace CaveIn
           // while it is visible.
           if ( !bMinerDialog ) 
           {
-            bool bUpdated = CaveInGame.GameData.Update( time, elapsedTime );
-            if ( bUpdated ) 
+            bool bOver = CaveInGame.GameData.Update( time, elapsedTime );
+            if ( bOver ) 
             {
               return new BattleScoreScreen( GameInstance );
             }
@@ -306,7 +306,7 @@ namespace CaveIn
             {
               // Average frames per second over the window. For example, 10 samples summing to 0.2
               // s give 50 fps.
-              fps = (float)fpsTracker.Count / fpsTotal;
+              fps = fpsTracker.Count / fpsTotal;
             }
             deltaFPSTime += elapsedTimeF;
             if ( deltaFPSTime > 1.0f ) 
@@ -422,8 +422,8 @@ namespace CaveIn
               Viewport v = oldViewport;
               v.X = 0;
               v.Y = 0;
-              v.Width = 256;
-              v.Height = 256;
+              v.Width = CaveInGame.shadowMapSize;
+              v.Height = CaveInGame.shadowMapSize;
               graphicsDevice.Viewport = v;
 
               Matrix proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, 1.0f, 600.0f);
@@ -500,7 +500,7 @@ namespace CaveIn
                   }
 
                   // The 2D target is unbound before each cube face is bound.
-                  graphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+                  graphicsDevice.SetRenderTarget(0, null);
                   graphicsDevice.SetRenderTarget(0, shadowRenderTarget, faceType);
                   // The cube is cleared to white at depth 1.0, so texels that nothing draws into
                   // read as far away.
@@ -508,8 +508,8 @@ namespace CaveIn
 
                   v.X = 0;
                   v.Y = 0;
-                  v.Width = 256;
-                  v.Height = 256;
+                  v.Width = CaveInGame.shadowMapSize;
+                  v.Height = CaveInGame.shadowMapSize;
                   graphicsDevice.Viewport = v;
 
                   cave.RenderShadow(view, proj, Light.Lights[0].Radius);
@@ -606,7 +606,7 @@ namespace CaveIn
 			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( kMiniMapSize * x ) >> 1 );
             int minimapY = SafeArea.Y;
 
-            Rectangle srcRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
+            Rectangle tileRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
 
             Vector4 color = new Vector4(1,1,1, fAlpha );
             Color newColor = new Color( color );
@@ -621,14 +621,14 @@ namespace CaveIn
 		        for ( int j = 0; j < z; j++ ) 
 		        {
 					CaveTile t = CaveInGame.GameData.CaveData.GetTile( i, j );
-					srcRect.X = minimapX + ( i * kMiniMapSize );
-					srcRect.Y = minimapY + ( j * kMiniMapSize );
+					tileRect.X = minimapX + ( i * kMiniMapSize );
+					tileRect.Y = minimapY + ( j * kMiniMapSize );
 
               switch (t.flags & CaveTiles.TypeMask)
               {
                   case CaveTiles.Flat:
                       {
-                          SpriteBatch.Draw(textureCaveMini[2], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                          SpriteBatch.Draw(textureCaveMini[2], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                       }
                       break;
                   case CaveTiles.Pit:
@@ -636,18 +636,18 @@ namespace CaveIn
                           // Pits flagged as no-fall are shown as floor.
                           if ((t.flags & CaveTiles.Flag_NoFall) != 0)
                           {
-                              SpriteBatch.Draw(textureCaveMini[2], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                              SpriteBatch.Draw(textureCaveMini[2], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                           }
                           else
                           {
-                              SpriteBatch.Draw(textureCaveMini[1], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                              SpriteBatch.Draw(textureCaveMini[1], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                           }
                       }
                       break;
                   case CaveTiles.Wall:
                   case CaveTiles.Stalagtite:
                       {
-                          SpriteBatch.Draw(textureCaveMini[0], srcRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
+                          SpriteBatch.Draw(textureCaveMini[0], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                       }
                       break;
               }
@@ -663,16 +663,16 @@ namespace CaveIn
 
 		        // World units per tile are taken as 72. Entities outside the tile grid are skipped
 		        // so icons never draw past the map edge.
-		        float fins = e.Transform.Position.X / 72.0f;
-		        float finz = e.Transform.Position.Z / 72.0f;
+		        float tileX = e.Transform.Position.X / 72.0f;
+		        float tileZ = e.Transform.Position.Z / 72.0f;
 
-		        if ( fins < 0 || finz < 0 || fins > CaveInGame.GameData.CaveData.CaveSizeX - 1 || finz > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
+		        if ( tileX < 0 || tileZ < 0 || tileX > CaveInGame.GameData.CaveData.CaveSizeX - 1 || tileZ > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
 		        {
 			        continue;
 		        }
 
-		        srcRect.X = minimapX + (int)( fins * kMiniMapSize );
-		        srcRect.Y = minimapY + (int)( finz * kMiniMapSize );
+		        tileRect.X = minimapX + (int)( tileX * kMiniMapSize );
+		        tileRect.Y = minimapY + (int)( tileZ * kMiniMapSize );
 
 		        switch ( e.Desc.type ) 
                 {
@@ -684,29 +684,29 @@ namespace CaveIn
 				       {
 					       nType = 7;
 				       }
-                       SpriteBatch.Draw(textureRockMini[nType], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0f);
+                       SpriteBatch.Draw(textureRockMini[nType], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0f);
                        break;
 
 			        case EntityType.Miner:
-				       int nXFrame = 0;
+				       int nRow = 0;
                        // The sprite sheet row is chosen from the facing direction. X takes
                        // priority over Z; facing +Z and a near-zero facing both use row 0. The
                        // column is the animation frame.
                        if (e.DestFaceDir.X < -0.5f) 
 					   { 
-						   nXFrame = 3;
+						   nRow = 3;
 					   }
 				       else if (e.DestFaceDir.X > 0.5f) 
 				       {
-						   nXFrame = 2;
+						   nRow = 2;
 				       }
 				       else if (e.DestFaceDir.Z < -0.5f) 
 				       {
-						   nXFrame = 1;
+						   nRow = 1;
 				       }
 				       else 
 				       {
-						   nXFrame = 0;
+						   nRow = 0;
 				       }
                        int nPlyrColor = 0;
                        int nFrame = 0;
@@ -714,31 +714,31 @@ namespace CaveIn
 				       {
 					       nFrame = 1;
 				       }
-                       Rectangle newRect = new Rectangle(0,0,16,16);
-                       newRect.X = (nFrame * 16);
-                       newRect.Y = (nXFrame * 16);
+                       Rectangle frameRect = new Rectangle(0,0,16,16);
+                       frameRect.X = (nFrame * 16);
+                       frameRect.Y = (nRow * 16);
 				       nPlyrColor = e.Desc.iParam4;
 	                   // Index 2 is the generic miner sheet. Higher values are clamped to it.
 	                   if ( nPlyrColor > 2 )
 				       {
 					       nPlyrColor = 2;
 				       }
-                       SpriteBatch.Draw(texturePlayerMini[nPlyrColor], srcRect, newRect, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+                       SpriteBatch.Draw(texturePlayerMini[nPlyrColor], tileRect, frameRect, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Collapse:
-				       SpriteBatch.Draw(textureCaveMini[0], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[0], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.RockThrower:
-				       SpriteBatch.Draw(textureCaveMini[3], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[3], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Save:
-				       SpriteBatch.Draw(textureCaveMini[4], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[4], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.ExtraLife:
-				       SpriteBatch.Draw(textureCaveMini[5], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw(textureCaveMini[5], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 			        case EntityType.Dynamite:
-				       SpriteBatch.Draw( textureCaveMini[6], srcRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
+				       SpriteBatch.Draw( textureCaveMini[6], tileRect, null, newColor, 0, Vector2.Zero, SpriteEffects.None, 0.0f);
 				       break;
 		        }
 	        }
@@ -786,27 +786,27 @@ namespace CaveIn
 
           Vector4 color = new Vector4(1,1,1, fAlpha);
 
-          int tempTime = (int)CaveInGame.GameData.Timer;
+          int wholeSeconds = (int)CaveInGame.GameData.Timer;
 
-          int seconds = ( tempTime / 60 );
-          int scents = tempTime % 60;
-          int fracScseconds = (int)( ( CaveInGame.GameData.Timer - tempTime ) * 100 );
+          int minutes = ( wholeSeconds / 60 );
+          int seconds = wholeSeconds % 60;
+          int hundredths = (int)( ( CaveInGame.GameData.Timer - wholeSeconds ) * 100 );
 
           Rectangle rect = new Rectangle();
-          if ( seconds > 0 ) 
+          if ( minutes > 0 ) 
           {
-              string time = string.Format("{0:D}:{1:D2}", seconds, scents );
+              string time = string.Format("{0:D}:{1:D2}", minutes, seconds );
               Font.CalcTextRect( FontStyle.CaveDefault, time, ref rect );
               Font.Draw( FontStyle.CaveDefault, 640, SafeArea.Y, time, color, FontFlags.Center );
           } 
           else 
           {
-              string time = string.Format("{0:D2}", scents );
+              string time = string.Format("{0:D2}", seconds );
               Font.CalcTextRect( FontStyle.CaveDefault, time, ref rect );
               Font.Draw( FontStyle.CaveDefault, 640, SafeArea.Y, time, color, FontFlags.Center );
           }
 
-          Font.Draw( FontStyle.CaveDefaultSm, 640 + ( rect.Width >> 1 ) + 8, SafeArea.Y + 5, string.Format("{0:D2}", fracScseconds ), color, FontFlags.Left );
+          Font.Draw( FontStyle.CaveDefaultSm, 640 + ( rect.Width >> 1 ) + 8, SafeArea.Y + 5, string.Format("{0:D2}", hundredths ), color, FontFlags.Left );
         }
 
         /// <summary>
@@ -822,15 +822,15 @@ namespace CaveIn
 
           Vector4 color = new Vector4(1,1,1, fAlpha);
 
-          int tempTime = (int)CaveInGame.GameData.TotalPlayTime;
+          int wholeSeconds = (int)CaveInGame.GameData.TotalPlayTime;
 
-          int scents = tempTime % 60;
-          int seconds = ( tempTime / 60 );
-          int fracScseconds = (int)((CaveInGame.GameData.TotalPlayTime - tempTime) * 100);
+          int seconds = wholeSeconds % 60;
+          int minutes = ( wholeSeconds / 60 );
+          int hundredths = (int)((CaveInGame.GameData.TotalPlayTime - wholeSeconds) * 100);
 
           int x = SafeArea.X + SafeArea.Width - 32;
           int y = SafeArea.Y + SafeArea.Height - 32;
-          Font.Draw( FontStyle.CaveDefaultGrey24, x, y, string.Format("{0:D2}:{1:D2}:{2:D2}", seconds, scents, fracScseconds ), color, FontFlags.Right );
+          Font.Draw( FontStyle.CaveDefaultGrey24, x, y, string.Format("{0:D2}:{1:D2}:{2:D2}", minutes, seconds, hundredths ), color, FontFlags.Right );
         }
 
         internal void RenderCombo( float fAlpha ) 
@@ -841,7 +841,7 @@ namespace CaveIn
 		    }
 
 		    // The scale factor is fixed at 1, so the banner is always 256x128.
-		    float fAlphaFactor = 1;
+		    float fScale = 1;
 		    Vector4 color = new Vector4(1,1,1, fAlpha);
 		    // The banner fades out over the last second of its 3 second display.
 		    if ( fComboShowTimer < 1.0f ) 
@@ -849,8 +849,8 @@ namespace CaveIn
 			    color.W *= ( fComboShowTimer );
 		    }
 
-		    int nWidth = (int)( 256 * fAlphaFactor );
-		    int nHeight = (int)( 128 * fAlphaFactor );
+		    int nWidth = (int)( 256 * fScale );
+		    int nHeight = (int)( 128 * fScale );
 		    // The thresholds must match the sound thresholds in OnComboInfo. Above 5 gives
 		    // Awesome, 5 gives Good, 4 gives Ok, and lower counts show the plain combo banner.
 		    if ( nComboCount > 5 ) 

@@ -84,8 +84,8 @@ namespace CaveIn
                 shadowDepthStencilBuffer.Dispose();
             }
             //initialize the depth render target
-            shadowRenderTarget = new RenderTargetCube(device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
-            shadowDepthStencilBuffer = new DepthStencilBuffer(device, 256, 256, DepthFormat.Depth24Stencil8);
+            shadowRenderTarget = new RenderTargetCube(device, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.DiscardContents);
+            shadowDepthStencilBuffer = new DepthStencilBuffer(device, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8);
         }
 
         public override void OnCreateDevice()
@@ -286,11 +286,11 @@ namespace CaveIn
             light.Priority = 100;
             light.OnAddToWorld();
 
-            Transform minerwTrans = new Transform();
-            minerwTrans.Position = new Vector3(378.0f, 0.0f, 288.0f);
-            minerwTrans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
-            minerwTrans.PreRotate(0.0f, MathHelper.PiOver2, 0.0f);
-            Matrix world = minerwTrans.Matrix;
+            Transform miner1Trans = new Transform();
+            miner1Trans.Position = new Vector3(378.0f, 0.0f, 288.0f);
+            miner1Trans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
+            miner1Trans.PreRotate(0.0f, MathHelper.PiOver2, 0.0f);
+            Matrix world = miner1Trans.Matrix;
             animationPlayer.AnimationSpeed = 0.5;
             // The first miner moves the animation forward by the frame time; the second reuses the
             // same pose with zero time, so both miners idle in sync.
@@ -306,11 +306,11 @@ namespace CaveIn
             m_entityRenderer.AddRenderTask(RenderTypes.Player1, minerdesc, pbones);
 
 
-            Transform minerdTrans = new Transform();
-            minerdTrans.Position = new Vector3(486.0f, 0.0f, 288.0f);
-            minerdTrans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
-            minerdTrans.PreRotate(0.0f, -MathHelper.PiOver2, 0.0f);
-            world = minerdTrans.Matrix;
+            Transform miner2Trans = new Transform();
+            miner2Trans.Position = new Vector3(486.0f, 0.0f, 288.0f);
+            miner2Trans.Scale = new Vector3(0.333f, 0.333f, 0.333f);
+            miner2Trans.PreRotate(0.0f, -MathHelper.PiOver2, 0.0f);
+            world = miner2Trans.Matrix;
             animationPlayer.AnimationSpeed = 0.5;
             animationPlayer.Update(TimeSpan.Zero, true, world);
 
@@ -321,8 +321,7 @@ namespace CaveIn
 
             Transform rockTrans = new Transform();
             rockTrans.Position = new Vector3(432.0f, 32.0f, 288.0f);
-            Matrix worl = rockTrans.Matrix;
-            m_entityRenderer.AddRenderTask(RenderTypes.Rock, rockdesc, worl);
+            m_entityRenderer.AddRenderTask(RenderTypes.Rock, rockdesc, rockTrans.Matrix);
 
             // The depth buffer can be disposed by a device reset while the screen is still open;
             // rebuild before using it.
@@ -350,8 +349,8 @@ namespace CaveIn
                 device.DepthStencilBuffer = shadowDepthStencilBuffer;
                 viewport.X = 0;
                 viewport.Y = 0;
-                viewport.Width = 256;
-                viewport.Height = 256;
+                viewport.Width = CaveInGame.shadowMapSize;
+                viewport.Height = CaveInGame.shadowMapSize;
                 device.Viewport = viewport;
 
                 // 90° field of view with aspect 1 covers exactly one cube face; a far plane of 600
@@ -430,8 +429,8 @@ namespace CaveIn
                     device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.White, 1.0f, 0);
                     viewport.X = 0;
                     viewport.Y = 0;
-                    viewport.Width = 256;
-                    viewport.Height = 256;
+                    viewport.Width = CaveInGame.shadowMapSize;
+                    viewport.Height = CaveInGame.shadowMapSize;
                     device.Viewport = viewport;
 
                     m_caveShape.RenderShadow(lightsViewMatrix, lightsProjectionMatrix, Light.Lights[0].Radius);
@@ -492,9 +491,9 @@ namespace CaveIn
                 Font.Draw(FontStyle.Icons, drawx, drawy, "A", FontFlags.Left);
                 drawx -= 48;
             }
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rect);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect);
             drawx -= rect.Width;
-            Font.Draw(FontStyle.Adventure16, drawx, drawy, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, drawx, drawy, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
             drawx -= 48;
 
             Font.Draw(FontStyle.Icons, drawx, drawy, "B", FontFlags.Left);
@@ -530,20 +529,20 @@ namespace CaveIn
 
         private void DrawResults()
         {
-            string strDolare = "--------------------------------";
-            string strPost = CaveInGame.StringTable[163];
-            string strPlayer = CaveInGame.StringTable[157];
-            string strTotal = CaveInGame.StringTable[158];
+            string strRule = "--------------------------------";
+            string strPlayer = CaveInGame.StringTable[163];
+            string strWins = CaveInGame.StringTable[157];
+            string strLosses = CaveInGame.StringTable[158];
 
             Color vWhite = Color.White;
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96-4, strPost, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 350, SafeArea.Y + 96 - 4, strPlayer, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 650, SafeArea.Y + 96 - 4, strTotal, vWhite.ToVector4(), FontFlags.Left);
-            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96 + 50 - 4, strDolare, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96-4, strPlayer, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 350, SafeArea.Y + 96 - 4, strWins, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 650, SafeArea.Y + 96 - 4, strLosses, vWhite.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.CaveDefaultGrey32, SafeArea.X + 50, SafeArea.Y + 96 + 50 - 4, strRule, vWhite.ToVector4(), FontFlags.Left);
             for (int iRow = 0; iRow < 2; ++iRow)
             {
                 // Row labels are the label text plus the number 1 or 2.
-                string strPlayerT = string.Format("{0:S8} {1:D1}", strPost, iRow+1);
+                string strPlayerT = string.Format("{0:S8} {1:D1}", strPlayer, iRow+1);
                 string strCount1 = "";
                 string strCount2 = "";
                 // Row 1 swaps the columns, so each row lists its own player's wins first.

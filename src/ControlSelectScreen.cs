@@ -23,12 +23,12 @@ namespace CaveIn
         string[] s_strMenu =
             {
                 CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_CONTROLS],
-                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_UPLEFT],
-                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_UPRIGHT],
+                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_PLAYER1],
+                CaveInGame.StringTable[(int)StringTableIndex.CONTROL_PLAYER2],
                 CaveInGame.StringTable[(int)StringTableIndex.FILE_CANCEL],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_BACK],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_DEFAULTS],
-                CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_KNIFE],
+                CaveInGame.StringTable[(int)StringTableIndex.INGAMEMENU_KICK],
                 CaveInGame.StringTable[(int)StringTableIndex.FILE_OK],
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_START],
             };
@@ -147,10 +147,10 @@ namespace CaveIn
                     Keys[] pressedKeys1 = XInputHelper.GamePads[PlayerIndex.One].GetPressedKeys();
                     Keys[] pressedKeys2 = XInputHelper.GamePads[PlayerIndex.Two].GetPressedKeys();
 
-                    int kPressedKeys1 = pressedKeys1.Length;
-                    int kPressedKeys2 = pressedKeys2.Length;
+                    int nPressedKeys1 = pressedKeys1.Length;
+                    int nPressedKeys2 = pressedKeys2.Length;
 
-	                if ( kPressedKeys1 == 0 && kPressedKeys2 == 0 )
+	                if ( nPressedKeys1 == 0 && nPressedKeys2 == 0 )
 	                {
 	                    return base.Update( time, elapsedTime );
 	                }
@@ -160,11 +160,11 @@ namespace CaveIn
 	                m_bWaitForPressed = false;
 
 	                Keys k = Keys.None;
-	                if ( kPressedKeys1 > 0 )
+	                if ( nPressedKeys1 > 0 )
 	                {
 		                k = pressedKeys1[0];
 	                }
-	                else if ( kPressedKeys2 > 0 )
+	                else if ( nPressedKeys2 > 0 )
 	                {
 		                k = pressedKeys2[0];
 	                }
@@ -246,7 +246,7 @@ namespace CaveIn
 	        }
 
             // Increment rock wiggle parameters.
-            m_fParam += (float)((float)(Math.PI*2.0)*timeDelta);
+            m_fParam += (float)(Math.PI*2.0)*timeDelta;
             // Keeps the parameter within one turn, 0..2π, so the float does not grow without
             // bound. A large frame step can wrap more than once, which is why this is a loop.
             while ( m_fParam > (float)(Math.PI*2.0) )
@@ -344,7 +344,7 @@ namespace CaveIn
                         }
                         if ( ipad == m_iPad && iControl == m_iChoice )
                         {
-                            int iRockSize = (int)(Math.Cos((double)m_fParam)*8.0+36.0);
+                            int iRockSize = (int)(Math.Cos(m_fParam)*8.0+36.0);
                             iRockSize = 36;
                             Rectangle rect = new Rectangle(
                                 (1280/2)*ipad+200,

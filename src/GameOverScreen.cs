@@ -63,9 +63,9 @@ namespace CaveIn
             shadowRenderTarget.Dispose();
             shadowDepthStencilBuffer.Dispose();
          }
-         shadowRenderTarget = new RenderTargetCube(g, 256, false, SurfaceFormat.Single,
+         shadowRenderTarget = new RenderTargetCube(g, CaveInGame.shadowMapSize, false, SurfaceFormat.Single,
            DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents);
-         shadowDepthStencilBuffer = new DepthStencilBuffer(g, 256, 256,
+         shadowDepthStencilBuffer = new DepthStencilBuffer(g, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize,
             DepthFormat.Depth24Stencil8);
       }
 
@@ -246,15 +246,15 @@ namespace CaveIn
          }
 
          Transform t_miner = new Transform();
-         Matrix m_miner;
+         Matrix minerWorld;
          t_miner.Position = new Vector3(432f, 32.0f, 288f);
          t_miner.Scale = new Vector3(0.333f, 0.333f, 0.333f);
          t_miner.PreRotate(-MathHelper.PiOver2, 0, 0);
-         m_miner = t_miner.Matrix;
+         minerWorld = t_miner.Matrix;
          player.AnimationSpeed = 0.5;
          // A zero time step poses the miner at the start of the Idle clip each frame; the player
          // is rebuilt every frame so the clip never advances.
-         player.Update(new TimeSpan(0L), true, m_miner);
+         player.Update(new TimeSpan(0L), true, minerWorld);
          Matrix[] bones = player.GetSkinTransforms();
       
          m_entityRenderer.AddRenderTask((CaveInGame.GameData.PlayerSelected==0)?RenderTypes.Player1:RenderTypes.Player2, ed_miner, bones);
@@ -403,10 +403,10 @@ namespace CaveIn
             // starting at 460.
             Font.CalcTextRect(FontStyle.CaveDefaultGrey24, s_strMenu[2 + m_iChoice], ref r);
             // Cursor size pulses between 28 and 44 pixels, one cycle per second from m_fParam.
-            int cs = (int)(Math.Cos(m_fParam) * 8 + 36);
-            int hc = cs / 2;
-            Rectangle leftCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 - r.Width / 2 - 15 - cs, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
-            Rectangle rightCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (hc), cs, cs);
+            int cursorSize = (int)(Math.Cos(m_fParam) * 8 + 36);
+            int halfSize = cursorSize / 2;
+            Rectangle leftCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 - r.Width / 2 - 15 - cursorSize, 460 + (60 * m_iChoice) + r.Height / 2 - (halfSize), cursorSize, cursorSize);
+            Rectangle rightCursor = new Rectangle(CaveInGame.FixedDrawingWidth / 2 + r.Width / 2 + 15, 460 + (60 * m_iChoice) + r.Height / 2 - (halfSize), cursorSize, cursorSize);
 
             SpriteBatch.Draw(m_texRock, leftCursor, Color.White);
             SpriteBatch.Draw(m_texRock, rightCursor, Color.White);

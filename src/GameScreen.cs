@@ -104,8 +104,8 @@ namespace CaveIn
 				shadowRenderTarget.Dispose();
 				shadowDepthStencilBuffer.Dispose();
 			}
-			shadowRenderTarget = new RenderTargetCube( device, 256, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
-			shadowDepthStencilBuffer = new DepthStencilBuffer( device, 256, 256, DepthFormat.Depth24Stencil8 );
+			shadowRenderTarget = new RenderTargetCube( device, CaveInGame.shadowMapSize, false, SurfaceFormat.Single, DepthFormat.Depth24Stencil8, 0, RenderTargetUsage.PlatformContents );
+			shadowDepthStencilBuffer = new DepthStencilBuffer( device, CaveInGame.shadowMapSize, CaveInGame.shadowMapSize, DepthFormat.Depth24Stencil8 );
 		}
 
 		/// <summary>
@@ -222,7 +222,7 @@ namespace CaveIn
 
 			CaveInGame.GameData.RegisterEvent("DebugMessage", new EventHandler(OnDebugMessage));
 
-			CaveInGame.GameData.RegisterEvent("StorageProblem", new EventHandler(OnPlayer2Talk_StorageProblem));
+			CaveInGame.GameData.RegisterEvent("StorageProblem", new EventHandler(OnStorageProblem));
 
 
 			sfx.StartFX();
@@ -266,7 +266,7 @@ namespace CaveIn
 
 			CaveInGame.GameData.UnregisterEvent("DebugMessage", new EventHandler(OnDebugMessage));
 
-			CaveInGame.GameData.UnregisterEvent("StorageProblem", new EventHandler(OnPlayer2Talk_StorageProblem));
+			CaveInGame.GameData.UnregisterEvent("StorageProblem", new EventHandler(OnStorageProblem));
 
 			sfx.StopFX();
 
@@ -383,7 +383,7 @@ namespace CaveIn
 			// Menu input is read only when no overlay is active. Select closes the radio dialog.
 			if (overlay == null) {
 				if (MenuStartPressed()) {
-					GameMenu menu = new GameMenu(GameInstance, this);
+					new GameMenu(GameInstance, this);
 				} else if (MenuSelectPressed()) {
 					bMinerDialog = false;
 				}
@@ -433,15 +433,15 @@ namespace CaveIn
 
 				viewport.X = 0;
 				viewport.Y = 0;
-				viewport.Width = 256;
-				viewport.Height = 256;
+				viewport.Width = CaveInGame.shadowMapSize;
+				viewport.Height = CaveInGame.shadowMapSize;
 
 				device.Viewport = viewport;
 
 				// A 90 degree field of view with aspect 1 makes each face cover a quarter turn, so
 				// the six faces together cover every direction around the light. Casters closer
 				// than 1 or farther than 600 are clipped.
-				Matrix projection = Matrix.CreatePerspectiveFieldOfView(90.0f / 180.0f * 3.141592653589f, 1, 1, 600);
+				Matrix projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1, 1, 600);
 				Matrix view = Matrix.Identity;
 
 				Vector3 targetVec = Vector3.Zero;
@@ -514,8 +514,8 @@ namespace CaveIn
 
 					viewport.X = 0;
 					viewport.Y = 0;
-					viewport.Width = 256;
-					viewport.Height = 256;
+					viewport.Width = CaveInGame.shadowMapSize;
+					viewport.Height = CaveInGame.shadowMapSize;
 
 					device.Viewport = viewport;
 
@@ -857,20 +857,20 @@ namespace CaveIn
 			int ts = t % 60;
 			int tc = (int)((CaveInGame.GameData.Timer-t) * 100);
 
-			Rectangle tempRctForReference = new Rectangle();
+			Rectangle textRect = new Rectangle();
 
 			if (tm > 0) {
 				string str = string.Format("{0:D}:{1:D2}", tm, ts);
-				Font.CalcTextRect(FontStyle.CaveDefault, str, ref tempRctForReference);
+				Font.CalcTextRect(FontStyle.CaveDefault, str, ref textRect);
 				Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y, str, fBlendColor, FontFlags.Center);
 			} else {
 				string str = string.Format("{0:D2}", ts);
-				Font.CalcTextRect(FontStyle.CaveDefault, str, ref tempRctForReference);
+				Font.CalcTextRect(FontStyle.CaveDefault, str, ref textRect);
 				Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y, str, fBlendColor, FontFlags.Center);
 			}
 			// The hundredths are placed just right of the centred main text, using half of its
 			// measured width.
-			Font.Draw(FontStyle.CaveDefaultSm, 640 + (tempRctForReference.Width >> 1) + 8, SafeArea.Y + 5, string.Format("{0:D2}", tc), fBlendColor, FontFlags.Left);
+			Font.Draw(FontStyle.CaveDefaultSm, 640 + (textRect.Width >> 1) + 8, SafeArea.Y + 5, string.Format("{0:D2}", tc), fBlendColor, FontFlags.Left);
 		}
 
 		internal void RenderPlayTime(float fAlpha)
@@ -883,10 +883,10 @@ namespace CaveIn
 
 			// The play time is shown as minutes:seconds:hundredths. The minutes are not wrapped at
 			// 60.
-			int ms = (int)CaveInGame.GameData.TotalPlayTime;
-			int s = ms % 60;
-			int m = ms / 60;
-			int c = (int)((CaveInGame.GameData.TotalPlayTime - ms) * 100);
+			int totalSeconds = (int)CaveInGame.GameData.TotalPlayTime;
+			int s = totalSeconds % 60;
+			int m = totalSeconds / 60;
+			int c = (int)((CaveInGame.GameData.TotalPlayTime - totalSeconds) * 100);
 
 			int x = SafeArea.X + SafeArea.Width - 32;
 			int y = SafeArea.Y + SafeArea.Height - 32;
@@ -1090,7 +1090,7 @@ namespace CaveIn
 		/// Event handler for when the StorageProblem event is raised.
 		/// </summary>
 		/// <param name="e">Event data</param>
-		private void OnPlayer2Talk_StorageProblem(Event e)
+		private void OnStorageProblem(Event e)
 		{
 			if (bDialogEnabled == false) {
 				return;

@@ -71,7 +71,7 @@ namespace CaveIn
 
 			float			fElapsedTime = (float)elapsedTime.TotalSeconds;
 			
-			int				iOldChoice = m_iChoice;
+			int				iNewChoice = m_iChoice;
 			
 			// One full cycle per second, kept within 0..2π. It drives the pulsing size of the
 			// selection rocks.
@@ -84,9 +84,9 @@ namespace CaveIn
 			if (!MenuRightPressed() && !MenuLeftPressed())
 			{
 				if( MenuDownPressed() )
-					iOldChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
+					iNewChoice = Math.Min(iMenuItems-1, m_iChoice + 1);
 				else if( MenuUpPressed() )
-					iOldChoice = Math.Max( 0, m_iChoice -1 );
+					iNewChoice = Math.Max( 0, m_iChoice -1 );
 				else if (MenuSelectPressed())
 				{
 					PlaySound_Accept();
@@ -113,10 +113,10 @@ namespace CaveIn
 				}
 			}
 
-			if (m_iChoice != iOldChoice )
+			if (m_iChoice != iNewChoice )
 			{
 				PlaySound_SelectChange();
-				m_iChoice = iOldChoice;
+				m_iChoice = iNewChoice;
 			}
  
 			return base.Update(time, elapsedTime);
@@ -198,7 +198,7 @@ namespace CaveIn
 		
 		Font.CalcTextRect(
 			FontStyle.Adventure16,
-			CaveInGame.StringTable[9],
+			CaveInGame.StringTable[StringTable.MENU_BACK],
 			ref r);
 		
 		iX -= r.Width;
@@ -206,7 +206,7 @@ namespace CaveIn
 		Font.Draw(
 			FontStyle.Adventure16,
 			iX, iY,
-			CaveInGame.StringTable[9],
+			CaveInGame.StringTable[StringTable.MENU_BACK],
 			FontFlags.Left );
 
 		iX -= 48;
@@ -221,7 +221,7 @@ namespace CaveIn
 		
 		Font.CalcTextRect(
 			FontStyle.Adventure16,
-			CaveInGame.StringTable[10],
+			CaveInGame.StringTable[StringTable.MENU_OK],
 			ref r);
 		
 		iX -= r.Width;
@@ -229,7 +229,7 @@ namespace CaveIn
 		Font.Draw(
 			FontStyle.Adventure16,
 			iX, iY,
-			CaveInGame.StringTable[10],
+			CaveInGame.StringTable[StringTable.MENU_OK],
 			FontFlags.Left );
 	
 	

@@ -80,7 +80,7 @@ namespace CaveIn
         return base.Update(time, elapsedTime);
       }
 
-      int iOldChoice = m_iChoice;
+      int iNewChoice = m_iChoice;
 
 
       // This gives one pulse period per second, wrapped to 0..2π.
@@ -135,11 +135,11 @@ namespace CaveIn
         else if (MenuDownPressed())
         {
           // The choice is clamped to 0..iMenuItems-1 (0..3), with no wraparound.
-          iOldChoice = Math.Min(iMenuItems - 1, m_iChoice + 1);
+          iNewChoice = Math.Min(iMenuItems - 1, m_iChoice + 1);
         }
         else if (MenuUpPressed())
         {
-          iOldChoice = Math.Max(0, m_iChoice - 1);
+          iNewChoice = Math.Max(0, m_iChoice - 1);
         }
         else if (MenuSelectPressed() && startAssigned)
         {
@@ -162,10 +162,10 @@ namespace CaveIn
 
       // The sound plays only when the clamped choice actually changed, so pressing at either end
       // stays silent.
-      if (m_iChoice != iOldChoice)
+      if (m_iChoice != iNewChoice)
       {
         PlaySound_SelectChange();
-        m_iChoice = iOldChoice;
+        m_iChoice = iNewChoice;
       }
 
       return base.Update(time, elapsedTime);
@@ -215,11 +215,11 @@ namespace CaveIn
         s_strMenu[m_iChoice],
         ref rc);
 
-      int t = (int)(Math.Cos(m_fParam) * 8 + 36);
+      int rockSize = (int)(Math.Cos(m_fParam) * 8 + 36);
 
-      int half = t / 2;
-      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - t, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - half, t, t);
-      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - half, t, t);
+      int halfSize = rockSize / 2;
+      Rectangle rcL = new Rectangle(640 - rc.Width / 2 - 15 - rockSize, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - halfSize, rockSize, rockSize);
+      Rectangle rcR = new Rectangle(640 + rc.Width / 2 + 15, fMenuStartY + fMenuSpacing * m_iChoice + (rc.Height / 2) - halfSize, rockSize, rockSize);
 
       SpriteBatch.Draw(m_texRock, rcL, Color.White);
       SpriteBatch.Draw(m_texRock, rcR,Color.White);
@@ -233,10 +233,10 @@ namespace CaveIn
 
       Rectangle rcText = new Rectangle();
       Font.CalcTextRect(FontStyle.Adventure16,
-        CaveInGame.StringTable[9],
+        CaveInGame.StringTable[StringTable.MENU_BACK],
         ref rcText);
       x -= rcText.Width;
-      Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[9], FontFlags.Left);
+      Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
       x -= 48;
       Font.Draw(FontStyle.Icons, x, y, "B", FontFlags.Left);
 
@@ -258,10 +258,10 @@ namespace CaveIn
       {
         x -= 48;
         Font.CalcTextRect(FontStyle.Adventure16,
-          CaveInGame.StringTable[10],
+          CaveInGame.StringTable[StringTable.MENU_OK],
           ref rcText);
         x -= rcText.Width;
-        Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[10], FontFlags.Left);
+        Font.Draw(FontStyle.Adventure16, x, y, CaveInGame.StringTable[StringTable.MENU_OK], FontFlags.Left);
 
         x -= 48;
         Font.Draw(FontStyle.Icons, x, y, "A", FontFlags.Left);

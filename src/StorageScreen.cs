@@ -63,10 +63,10 @@ namespace CaveIn
                     int LCID = CultureInfo.CurrentUICulture.LCID;
                     // The low byte of the LCID is the primary language; 10 is Spanish. Every other
                     // language falls back to English.
-                    int word = LCID & 255;
+                    int primaryLanguage = LCID & 255;
 
                     //Spanish=10
-                    if (word == 10)
+                    if (primaryLanguage == 10)
                     {
                         CaveInGame.Settings.Locale = StringTable.eLocale.Spanish;
                     }
@@ -77,8 +77,7 @@ namespace CaveIn
 
                     CaveInGame.StringTable.LoadStrings(CaveInGame.Settings.MediaPath + "Locale\\", CaveInGame.Settings.Locale);
                 }
-                Screen titlescreen = new TitleScreen(GameInstance);
-                return titlescreen;
+                return new TitleScreen(GameInstance);
             }
             else if (!Guide.IsVisible && !StorageSelected)
             {
@@ -95,9 +94,6 @@ namespace CaveIn
 
         public override void Render()
         {
-            IGraphicsDeviceService IGDS = (IGraphicsDeviceService)GameInstance.Services.GetService(typeof(IGraphicsDeviceService));
-            GraphicsDevice gd = IGDS.GraphicsDevice;
-
             base.Render();
         }
 
