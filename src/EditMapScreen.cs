@@ -492,13 +492,13 @@ namespace CaveIn
                                 // Bits 16..19 of the template flags select which of P1..P4 prompt
                                 // for input. Each set bit queues one keyboard request, and the
                                 // requests run in order 0..3.
-                                uint uuParamMask = 0x000F0000 & template.flags; // grab these bits only for user params
+                                uint uuParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
                                 if (uuParamMask != 0)
                                 {
-                                    if ((uuParamMask & 0x00010000) != 0) OnUserParam(0, newInstance);
-                                    if ((uuParamMask & 0x00020000) != 0) OnUserParam(1, newInstance);
-                                    if ((uuParamMask & 0x00040000) != 0) OnUserParam(2, newInstance);
-                                    if ((uuParamMask & 0x00080000) != 0) OnUserParam(3, newInstance);
+                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, newInstance);
+                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, newInstance);
+                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, newInstance);
+                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, newInstance);
 
                                     // create a user param button for this instance
                                     CreateUserParamButton(newInstance);
@@ -543,7 +543,7 @@ namespace CaveIn
 
                             EntityTemplate template = m_Templates.TemplateList[instance.Template];
                             uint flags = template.flags;
-                            if ((flags & 0x000F0000) != 0) // user param mask
+                            if ((flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0) // user param mask
                             {
                                 foreach (EditorButton button in m_UserParams)
                                 {
@@ -790,16 +790,16 @@ namespace CaveIn
             EntityTemplate template = m_Templates.TemplateList[t.Template];
             string buffer = "";
 
-            if ((template.flags & 0x00010000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param1) != 0)
                 buffer += string.Format(" {0:F2}", (float)t.P1);
 
-            if ((template.flags & 0x00020000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param2) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P2);
 
-            if ((template.flags & 0x00040000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param3) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P3);
 
-            if ((template.flags & 0x00080000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param4) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P4);
 
             return buffer;
@@ -869,7 +869,7 @@ namespace CaveIn
 
                     EntityTemplate template = m_Templates.TemplateList[instance.Template];
                     uint flags = template.flags;
-                    if ((flags & 0x000F0000) != 0) // user param mask
+                    if ((flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0) // user param mask
                     {
                         foreach (EditorButton button in m_UserParams)
                         {
@@ -960,7 +960,7 @@ namespace CaveIn
             {
                 EntityTemplate template = m_Templates.TemplateList[instance.Template];
 
-                if ((template.flags & 0x000F0000) != 0)
+                if ((template.flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0)
                 {
                     CreateUserParamButton(instance);
                 }
@@ -1130,13 +1130,13 @@ namespace CaveIn
             TemplateInstance inst = button.UserData as TemplateInstance;
             EntityTemplate template = m_Templates.TemplateList[inst.Template];
 
-            uint uuParamMask = 0x000F0000 & template.flags; // grab these bits only for user params
+            uint uuParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
             if (uuParamMask != 0)
             {
-                if ((uuParamMask & 0x00010000) != 0) OnUserParam(0, inst);
-                if ((uuParamMask & 0x00020000) != 0) OnUserParam(1, inst);
-                if ((uuParamMask & 0x00040000) != 0) OnUserParam(2, inst);
-                if ((uuParamMask & 0x00080000) != 0) OnUserParam(3, inst);
+                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, inst);
+                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, inst);
+                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, inst);
+                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, inst);
             }
         }
         // ========================================================================================
