@@ -161,13 +161,13 @@ namespace CaveIn
             int x = k_ToolKitX + SafeArea.X;
             int y = k_ToolKitY + SafeArea.Y;
 
-            int i2 = 0;
+            int iTemplate = 0;
             foreach (EntityTemplate template in m_Templates.TemplateList)
             {
-                EditorButton button = new EditorButton( m_StartTemplateIcons + i2,
+                EditorButton button = new EditorButton( m_StartTemplateIcons + iTemplate,
                                                         new Rectangle(x, y, k_ToolkitIconSize, k_ToolkitIconSize),
                                                         new gxCursorClick(OnClickTemplateButton),
-                                                        Convert.ToString(i2));
+                                                        Convert.ToString(iTemplate));
                 button.ToolTip = template.tooltip;
 
                 Rectangle toolRect = new Rectangle(x, y, k_ToolkitIconSize, k_ToolkitIconSize);
@@ -176,11 +176,11 @@ namespace CaveIn
                 m_ButtonIcons.Add(toolIcon);
                 m_Buttons.Add(button);
 
-                i2++;
+                iTemplate++;
 
                 // Wraps to a new row after every 12 icons, stepping 33 pixels. For example,
                 // template 12 starts row 2 at the toolkit's left edge.
-                if ((i2 % k_MaxToolkitIconsPerRow) == 0)
+                if ((iTemplate % k_MaxToolkitIconsPerRow) == 0)
                 {
                     x = k_ToolKitX + SafeArea.X;
                     y += k_ToolkitIconSize + k_ToolkitIconSpacing;
@@ -191,7 +191,7 @@ namespace CaveIn
                 }
             }
 
-            m_NumTemplateButtons = i2;
+            m_NumTemplateButtons = iTemplate;
 
             // add any user parameter buttons
             AddUserParamButtons();
@@ -492,13 +492,13 @@ namespace CaveIn
                                 // Bits 16..19 of the template flags select which of P1..P4 prompt
                                 // for input. Each set bit queues one keyboard request, and the
                                 // requests run in order 0..3.
-                                uint uuParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
-                                if (uuParamMask != 0)
+                                uint userParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
+                                if (userParamMask != 0)
                                 {
-                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, newInstance);
-                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, newInstance);
-                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, newInstance);
-                                    if ((uuParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, newInstance);
 
                                     // create a user param button for this instance
                                     CreateUserParamButton(newInstance);
@@ -699,8 +699,8 @@ namespace CaveIn
             //////////////////////////////////////////////////////////////////////////
             // render user parameter buttons
             {
-                int centerX = (SafeArea.X + k_MapPosX + k_MapTileSize);
-                int centerY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
+                int regionX = (SafeArea.X + k_MapPosX + k_MapTileSize);
+                int regionY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
 
                 if (m_UserParams.Count > 0)
                 {
@@ -726,8 +726,8 @@ namespace CaveIn
                              m_CursorPos.Y >= button.Rect.Top && m_CursorPos.Y <= button.Rect.Bottom)
                         {
                             m_OverlaySprites.Draw(m_ButtonIcons[1], button.Rect, null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 1);
-                            m_OverlaySprites.Draw(m_ButtonIcons[0], new Rectangle(centerX + (instance.X * (k_MapTileSize + k_MapTileSpacing)),
-                                                                                  centerY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)),
+                            m_OverlaySprites.Draw(m_ButtonIcons[0], new Rectangle(regionX + (instance.X * (k_MapTileSize + k_MapTileSpacing)),
+                                                                                  regionY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)),
                                                                                   k_MapTileSize,
                                                                                   k_MapTileSize), 
                                                                                   null, Color.Yellow, 0.0f, Vector2.Zero, SpriteEffects.None, 0.0f);
@@ -743,14 +743,14 @@ namespace CaveIn
         // ========================================================================================
         internal void RenderInstances()
         {
-            int centerX = (SafeArea.X + k_MapPosX + k_MapTileSize);
-            int centerY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
+            int regionX = (SafeArea.X + k_MapPosX + k_MapTileSize);
+            int regionY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
 
             foreach (TemplateInstance instance in m_CaveData.TemplateInstances)
             {
                 SpriteBatch.Draw(m_ButtonIcons[instance.Template + m_StartTemplateIcons],
-                    new Rectangle(centerX + (instance.X * (k_MapTileSize + k_MapTileSpacing)), 
-                                  centerY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)), 
+                    new Rectangle(regionX + (instance.X * (k_MapTileSize + k_MapTileSpacing)), 
+                                  regionY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)), 
                                   k_MapTileSize, 
                                   k_MapTileSize),
                     null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 1);
@@ -819,7 +819,7 @@ namespace CaveIn
                     return false;
             }
 
-            int iLevelOneCount = 0;
+            int iTileInstanceCount = 0;
 
             foreach (TemplateInstance instance in m_CaveData.TemplateInstances)
             {
@@ -830,7 +830,7 @@ namespace CaveIn
 
                 if (instance.X == TileX && instance.Z == TileY)
                 {
-                    iLevelOneCount++;
+                    iTileInstanceCount++;
 
                     // don't overlap a neighbor
                     uint thisFlags = template.flags;
@@ -842,7 +842,7 @@ namespace CaveIn
                         return false;
 
                     // Placement is refused once the tile already holds 4 instances.
-                    if (iLevelOneCount >= k_MaxInstancesPerTile)
+                    if (iTileInstanceCount >= k_MaxInstancesPerTile)
                         return false;
                 }
             }
@@ -1130,13 +1130,13 @@ namespace CaveIn
             TemplateInstance inst = button.UserData as TemplateInstance;
             EntityTemplate template = m_Templates.TemplateList[inst.Template];
 
-            uint uuParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
-            if (uuParamMask != 0)
+            uint userParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
+            if (userParamMask != 0)
             {
-                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, inst);
-                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, inst);
-                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, inst);
-                if ((uuParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, inst);
             }
         }
         // ========================================================================================
