@@ -154,10 +154,6 @@ namespace CaveIn
                     if (x > 0) { w = this.tiles[x - 1, z]; }
                     if (x < this.sizeX - 1) { e = this.tiles[x + 1, z]; }
 
-                    // This is the same tile object, not a copy. The flags set below land in the
-                    // grid.
-                    CaveTile ret = t;
-
                     // Old corner bits are cleared first so they never build up from earlier calls.
                     t.flags &= ~CaveTiles.SubTypeMask;
                     // Only the low four bits are compared. A tile that differs from the one at z-1
@@ -165,22 +161,22 @@ namespace CaveIn
                     // Corner_W and Corner_E.
                     if (((int)t.flags & 0xf) != ((int)n.flags & 0xf))
                     {
-                        ret.flags |= CaveTiles.Corner_S;
+                        t.flags |= CaveTiles.Corner_S;
                     }
                     if (((int)t.flags & 0xf) != ((int)s.flags & 0xf))
                     {
-                        ret.flags |= CaveTiles.Corner_N;
+                        t.flags |= CaveTiles.Corner_N;
                     }
                     if (((int)t.flags & 0xf) != ((int)w.flags & 0xf))
                     {
-                        ret.flags |= CaveTiles.Corner_W;
+                        t.flags |= CaveTiles.Corner_W;
                     }
                     if (((int)t.flags & 0xf) != ((int)e.flags & 0xf))
                     {
-                        ret.flags |= CaveTiles.Corner_E;
+                        t.flags |= CaveTiles.Corner_E;
                     }
 
-                    return ret;
+                    return t;
                 }
             }
 
@@ -432,9 +428,9 @@ namespace CaveIn
         }
         public void GetWorldPosition(float x, float z, ref Vector3 world)
         {
-            world.X = (float)x * sizeTile;
+            world.X = x * sizeTile;
             world.Y = 0.0f;
-            world.Z = (float)z * sizeTile;
+            world.Z = z * sizeTile;
         }
 
         /// <summary>

@@ -129,8 +129,8 @@ namespace CaveIn
                         CaveTile tile = caveData.GetTile(i, j);
 
                         // For example with tile 6 and spacing 2, column 3 starts at nMX + 24.
-                        dstRect.X = nMX + i * (int)(iTileSize + iSpacing);
-                        dstRect.Y = nMZ + j * (int)(iTileSize + iSpacing);
+                        dstRect.X = nMX + i * (iTileSize + iSpacing);
+                        dstRect.Y = nMZ + j * (iTileSize + iSpacing);
 
                         // Tile types other than wall, stalactite, flat and pit draw nothing and
                         // leave a gap.

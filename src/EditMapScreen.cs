@@ -170,7 +170,6 @@ namespace CaveIn
                                                         Convert.ToString(iTemplate));
                 button.ToolTip = template.tooltip;
 
-                Rectangle toolRect = new Rectangle(x, y, k_ToolkitIconSize, k_ToolkitIconSize);
                 Texture2D toolIcon = CaveInGame.ContentManager.Load<Texture2D>(CaveInGame.Settings.MediaPath + "Textures\\Editor\\" + template.icon);
 
                 m_ButtonIcons.Add(toolIcon);
@@ -375,10 +374,10 @@ namespace CaveIn
 
                 //////////////////////////////////////////////////////////////////////////
                 // see which tile is selected
-                float tileX = ((float)m_CursorPos.X - (SafeArea.X + k_MapPosX)) / ((float)k_MapTileSize + (float)k_MapTileSpacing);
+                float tileX = (m_CursorPos.X - (SafeArea.X + k_MapPosX)) / (k_MapTileSize + k_MapTileSpacing);
                 // Each map cell spans 25 pixels (a 24-pixel tile plus 1 pixel of spacing). For
                 // example, a cursor 36 + 50 pixels right of the safe area gives tileX = 2.0.
-                float tileY = ((float)m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / ((float)k_MapTileSize + (float)k_MapTileSpacing);
+                float tileY = (m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / (k_MapTileSize + k_MapTileSpacing);
 
                 // Accepts 21 cells, one border column/row plus up to 20 cave cells, matching the
                 // 5..20 clamp on cave size. Anything outside leaves TileX/TileY at the invalid
