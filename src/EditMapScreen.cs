@@ -112,13 +112,13 @@ namespace CaveIn
             // Button order matters: ToolTip assignment below uses indices 0..6, and the color and
             // template buttons are appended after. The first number is an index into m_ButtonIcons
             // in load order (8 = width2, 9 = height2, and so on).
-            m_Buttons.Add(new EditorButton(8, new Rectangle(SafeArea.X + 36,                       SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseWidth)));
-            m_Buttons.Add(new EditorButton(9, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseHeight)));
-            m_Buttons.Add(new EditorButton(4, new Rectangle(SafeArea.X + 36 + 36,                  SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseWidth)));
-            m_Buttons.Add(new EditorButton(5, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36 + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseHeight)));
+            m_Buttons.Add(new EditorButton(8, new Rectangle(SafeArea.X + k_MapPosX,                SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseWidth)));
+            m_Buttons.Add(new EditorButton(9, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseHeight)));
+            m_Buttons.Add(new EditorButton(4, new Rectangle(SafeArea.X + k_MapPosX + 36,           SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseWidth)));
+            m_Buttons.Add(new EditorButton(5, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseHeight)));
             m_Buttons.Add(new EditorButton(2, new Rectangle(SafeArea.X + SafeArea.Width - 64,      SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, 64, k_ToolkitIconSize), new gxCursorClick(OnClickExit)));
             m_Buttons.Add(new EditorButton(3, new Rectangle(SafeArea.X + SafeArea.Width - 130,     SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, 64, k_ToolkitIconSize), new gxCursorClick(OnClickSave)));
-            m_Buttons.Add(new EditorButton(7, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickClearMap)));
+            m_Buttons.Add(new EditorButton(7, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickClearMap)));
 
             m_Buttons[0].ToolTip = 139;
             m_Buttons[1].ToolTip = 140;
@@ -145,7 +145,7 @@ namespace CaveIn
                 // Color swatches sit in a row at the top, 33 pixels apart, starting 111 pixels in.
                 // Each button carries its color, which OnClickMapColor copies into the cave.
                 m_Buttons.Add(new EditorButton( 6,
-                                                new Rectangle(SafeArea.X + 36 + 75 + (i * (k_ToolkitIconSize + 1)), SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize),
+                                                new Rectangle(SafeArea.X + k_MapPosX + 75 + (i * (k_ToolkitIconSize + k_ToolkitIconSpacing)), SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize),
                                                 new gxCursorClick(OnClickMapColor),
                                                 0,
                                                 m_ColorArray[i]));
@@ -196,7 +196,7 @@ namespace CaveIn
             AddUserParamButtons();
 
             // Starts the cursor at the centre of a 1280x720 screen.
-            m_CursorPos = new Vector2(1280 / 2, 720 / 2);
+            m_CursorPos = new Vector2(CaveInGame.FixedDrawingWidth / 2, CaveInGame.FixedDrawingHeight / 2);
         }
 
         // ========================================================================================
@@ -662,7 +662,7 @@ namespace CaveIn
                 Color overlayColor = new Color(Color.Black, 0.75f);
 
                 SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                SpriteBatch.Draw(m_White, new Rectangle(0, 0, 1280, 720), overlayColor);
+                SpriteBatch.Draw(m_White, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), overlayColor);
                 SpriteBatch.End();
             }
 

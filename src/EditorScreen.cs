@@ -171,7 +171,7 @@ namespace CaveIn
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             Font.Begin();           
-            Font.Draw(FontStyle.CaveDefault, 640, SafeArea.Y, CaveInGame.StringTable[(int)LS.EDITORTITLE], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault, CaveInGame.FixedDrawingWidth / 2, SafeArea.Y, CaveInGame.StringTable[(int)LS.EDITORTITLE], FontFlags.Center);
 
             if (null != m_MiniMap)
             {

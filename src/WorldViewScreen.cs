@@ -224,16 +224,16 @@ int centerY = SafeArea.Y + SafeArea.Height - 32;
 
 Rectangle measureRect = new Rectangle();
 
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref measureRect);
+Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_BACK], ref measureRect);
 centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[9], FontFlags.Left);
+Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_BACK], FontFlags.Left);
 centerX -= 48;
 Font.Draw(FontStyle.Icons, centerX, centerY, "B", FontFlags.Left);
 
 centerX -= 36;
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[10], ref measureRect);
+Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_SELECT], ref measureRect);
 centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[10], FontFlags.Left);
+Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_SELECT], FontFlags.Left);
 centerX -= 48;
 Font.Draw(FontStyle.Icons, centerX, centerY, "A", FontFlags.Left);
 
@@ -247,9 +247,9 @@ centerX -= 36;
 Font.Draw(FontStyle.Icons, centerX, centerY, "D", FontFlags.Left);
 
 centerX -= 36;
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[94], ref measureRect);
+Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], ref measureRect);
 centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[94], FontFlags.Left);
+Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
 centerX -= 48;
 Font.Draw(FontStyle.Icons, centerX, centerY, "L", FontFlags.Left);
 centerX -= 36;
