@@ -92,10 +92,10 @@ namespace CaveIn
                     // 2*10+3+1 = 24, file "Maps/Map024.txt".
                     int iMap = (m_iWorld * 10) + i + 1;
 
-                    string kMap = string.Format("Maps/Map{0:D3}.txt", iMap);
+                    string filename = string.Format("Maps/Map{0:D3}.txt", iMap);
 
                     CaveData cave = new CaveData();
-                    cave.Load(kMap, false);
+                    cave.Load(filename, false);
 
                     m_CaveDataList.Add(cave);
                 }
@@ -175,8 +175,8 @@ base
             if ( m_MiniMap != null )
             {
                 int iIndex = 0;
-                int yx = SafeArea.X;
-                int yy = SafeArea.Y + 64;
+                int x = SafeArea.X;
+                int y = SafeArea.Y + 64;
 
                 int maxHeight = 0;
 
@@ -188,7 +188,7 @@ base
                     {
                         // The highlight is a 7-pixel border around the miniature, which is cave
                         // size * 8 wide.
-                        this.SpriteBatch.Draw(textureSelect, new Rectangle(yx - 7, yy - 7, (cave.CaveSizeX * 8) + 14, (cave.CaveSizeZ * 8) + 14), Color.White);
+                        this.SpriteBatch.Draw(textureSelect, new Rectangle(x - 7, y - 7, (cave.CaveSizeX * 8) + 14, (cave.CaveSizeZ * 8) + 14), Color.White);
 
                         string title = cave.CaveTitle;
                         title += " - ";
@@ -197,9 +197,9 @@ base
                         Font.DrawWrap(FontStyle.Adventure16, SafeArea.X, SafeArea.Y, SafeArea.Width, SafeArea.Height, title, Color.White.ToVector4(), FontFlags.Left);
                     }
 
-                    m_MiniMap.Render(yx, yy, 8, 0, cave, null, 1.0f);
+                    m_MiniMap.Render(x, y, 8, 0, cave, null, 1.0f);
 
-                    yx += 8 * (cave.CaveSizeX + 2);
+                    x += 8 * (cave.CaveSizeX + 2);
 
                     maxHeight = Math.Max(maxHeight, cave.CaveSizeZ);
 
@@ -207,8 +207,8 @@ base
                     // first row; only one row break ever occurs.
                     if ( ++iIndex == 5 )
                     {
-                        yx = SafeArea.X;
-                        yy += 8 * (maxHeight + 2);
+                        x = SafeArea.X;
+                        y += 8 * (maxHeight + 2);
                     }
                 }
             }
@@ -219,41 +219,41 @@ base
 
 // Button hints are laid out right to left from the bottom-right of the safe area: each label is
 // measured then drawn, its icon 48 pixels further left, then a 36-pixel gap.
-int centerX = SafeArea.X + SafeArea.Width - 16;
-int centerY = SafeArea.Y + SafeArea.Height - 32;
+int iX = SafeArea.X + SafeArea.Width - 16;
+int iY = SafeArea.Y + SafeArea.Height - 32;
 
 Rectangle measureRect = new Rectangle();
 
 Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_BACK], ref measureRect);
-centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_BACK], FontFlags.Left);
-centerX -= 48;
-Font.Draw(FontStyle.Icons, centerX, centerY, "B", FontFlags.Left);
+iX -= measureRect.Width;
+Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_BACK], FontFlags.Left);
+iX -= 48;
+Font.Draw(FontStyle.Icons, iX, iY, "B", FontFlags.Left);
 
-centerX -= 36;
+iX -= 36;
 Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_SELECT], ref measureRect);
-centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_SELECT], FontFlags.Left);
-centerX -= 48;
-Font.Draw(FontStyle.Icons, centerX, centerY, "A", FontFlags.Left);
+iX -= measureRect.Width;
+Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_SELECT], FontFlags.Left);
+iX -= 48;
+Font.Draw(FontStyle.Icons, iX, iY, "A", FontFlags.Left);
 
-centerX -= 36;
+iX -= 36;
 Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[93], ref measureRect);
-centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[93], FontFlags.Left);
-centerX -= 48;
-Font.Draw(FontStyle.Icons, centerX, centerY, "U", FontFlags.Left);
-centerX -= 36;
-Font.Draw(FontStyle.Icons, centerX, centerY, "D", FontFlags.Left);
+iX -= measureRect.Width;
+Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[93], FontFlags.Left);
+iX -= 48;
+Font.Draw(FontStyle.Icons, iX, iY, "U", FontFlags.Left);
+iX -= 36;
+Font.Draw(FontStyle.Icons, iX, iY, "D", FontFlags.Left);
 
-centerX -= 36;
+iX -= 36;
 Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], ref measureRect);
-centerX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, centerX, centerY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
-centerX -= 48;
-Font.Draw(FontStyle.Icons, centerX, centerY, "L", FontFlags.Left);
-centerX -= 36;
-Font.Draw(FontStyle.Icons, centerX, centerY, "R", FontFlags.Left);
+iX -= measureRect.Width;
+Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
+iX -= 48;
+Font.Draw(FontStyle.Icons, iX, iY, "L", FontFlags.Left);
+iX -= 36;
+Font.Draw(FontStyle.Icons, iX, iY, "R", FontFlags.Left);
 
             }
 
