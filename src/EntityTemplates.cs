@@ -73,9 +73,9 @@ namespace CaveIn
 		    EntityTemplateFileSection currSection = EntityTemplateFileSection.Templates;
 
 		    
-            System.IO.StreamReader file2 = new System.IO.StreamReader(filename);
+            System.IO.StreamReader file = new System.IO.StreamReader(filename);
 
-            while((str = file2.ReadLine()) != null)
+            while((str = file.ReadLine()) != null)
 		    {
 			    for(int count = 0; count < str.Length; count++)
 			    {
@@ -123,23 +123,23 @@ namespace CaveIn
 
                 iLine++;
 		    }
-            file2.Close();
+            file.Close();
 
             // Old templates are cleared only after the file is read, so a read error throws before
             // the list is emptied.
             ClearData();
 
 		    // check data
-		    List<string> Templates = tokens[(int)EntityTemplateFileSection.Templates];
+		    List<string> templateTokens = tokens[(int)EntityTemplateFileSection.Templates];
 
 		    // version, if it exists
-		    if(Templates.Count > 1 && Templates[0] == "VERSION")
+		    if(templateTokens.Count > 1 && templateTokens[0] == "VERSION")
 		    {
-                Version = Int32.Parse(Templates[1], System.Globalization.CultureInfo.InvariantCulture);
+                Version = Int32.Parse(templateTokens[1], System.Globalization.CultureInfo.InvariantCulture);
 
 			    // erase version
-                Templates.RemoveAt(0);
-                Templates.RemoveAt(0);
+                templateTokens.RemoveAt(0);
+                templateTokens.RemoveAt(0);
 		    }
 
 		    // parse templates
@@ -294,10 +294,10 @@ namespace CaveIn
             CaveTiles tileAdj = CaveTiles.Flat;
             UInt32 flag = 0;
 
-            bool bLoop = false;
+            bool bEndOfKeywords = false;
             // Reads keywords until the first token it does not know, which begins the entity
             // description.
-            while (!bLoop && entityTokens.Count != 0)
+            while (!bEndOfKeywords && entityTokens.Count != 0)
             {
                 string token = entityTokens[0]; // TOKEN
 
@@ -315,7 +315,7 @@ namespace CaveIn
                 else if (token == "UserParam2") { flag |= (UInt32)EntityTemplateFlag.User_Param2; e.param2Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
                 else if (token == "UserParam3") { flag |= (UInt32)EntityTemplateFlag.User_Param3; e.param3Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
                 else if (token == "UserParam4") { flag |= (UInt32)EntityTemplateFlag.User_Param4; e.param4Name = ParseStringToInt(entityTokens[1]); entityTokens.RemoveAt(0); }
-                else { bLoop = true; continue; }
+                else { bEndOfKeywords = true; continue; }
 
                 entityTokens.RemoveAt(0);
             }
