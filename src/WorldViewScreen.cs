@@ -156,9 +156,7 @@ namespace CaveIn
                 m_MiniMap.Update(elapsedSeconds);
             }
 
-            return
-base
-.Update(time, elapsedTime);
+            return base.Update(time, elapsedTime);
         }
 
         public override void Render()
@@ -217,43 +215,44 @@ base
 
             {
 
-// Button hints are laid out right to left from the bottom-right of the safe area: each label is
-// measured then drawn, its icon 48 pixels further left, then a 36-pixel gap.
-int iX = SafeArea.X + SafeArea.Width - 16;
-int iY = SafeArea.Y + SafeArea.Height - 32;
+                // Button hints are laid out right to left from the bottom-right of the safe area:
+                // each label is measured then drawn, its icon 48 pixels further left, then a
+                // 36-pixel gap.
+                int iX = SafeArea.X + SafeArea.Width - 16;
+                int iY = SafeArea.Y + SafeArea.Height - 32;
 
-Rectangle measureRect = new Rectangle();
+                Rectangle measureRect = new Rectangle();
 
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_BACK], ref measureRect);
-iX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_BACK], FontFlags.Left);
-iX -= 48;
-Font.Draw(FontStyle.Icons, iX, iY, "B", FontFlags.Left);
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_BACK], ref measureRect);
+                iX -= measureRect.Width;
+                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_BACK], FontFlags.Left);
+                iX -= 48;
+                Font.Draw(FontStyle.Icons, iX, iY, "B", FontFlags.Left);
 
-iX -= 36;
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_SELECT], ref measureRect);
-iX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_SELECT], FontFlags.Left);
-iX -= 48;
-Font.Draw(FontStyle.Icons, iX, iY, "A", FontFlags.Left);
+                iX -= 36;
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_SELECT], ref measureRect);
+                iX -= measureRect.Width;
+                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_SELECT], FontFlags.Left);
+                iX -= 48;
+                Font.Draw(FontStyle.Icons, iX, iY, "A", FontFlags.Left);
 
-iX -= 36;
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[93], ref measureRect);
-iX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[93], FontFlags.Left);
-iX -= 48;
-Font.Draw(FontStyle.Icons, iX, iY, "U", FontFlags.Left);
-iX -= 36;
-Font.Draw(FontStyle.Icons, iX, iY, "D", FontFlags.Left);
+                iX -= 36;
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[93], ref measureRect);
+                iX -= measureRect.Width;
+                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[93], FontFlags.Left);
+                iX -= 48;
+                Font.Draw(FontStyle.Icons, iX, iY, "U", FontFlags.Left);
+                iX -= 36;
+                Font.Draw(FontStyle.Icons, iX, iY, "D", FontFlags.Left);
 
-iX -= 36;
-Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], ref measureRect);
-iX -= measureRect.Width;
-Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
-iX -= 48;
-Font.Draw(FontStyle.Icons, iX, iY, "L", FontFlags.Left);
-iX -= 36;
-Font.Draw(FontStyle.Icons, iX, iY, "R", FontFlags.Left);
+                iX -= 36;
+                Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], ref measureRect);
+                iX -= measureRect.Width;
+                Font.Draw(FontStyle.Adventure16, iX, iY, CaveInGame.StringTable[(int)LS.TEXT_ADJUST], FontFlags.Left);
+                iX -= 48;
+                Font.Draw(FontStyle.Icons, iX, iY, "L", FontFlags.Left);
+                iX -= 36;
+                Font.Draw(FontStyle.Icons, iX, iY, "R", FontFlags.Left);
 
             }
 
@@ -269,9 +268,7 @@ Font.Draw(FontStyle.Icons, iX, iY, "R", FontFlags.Left);
 
         public override void OnCreateDevice()
         {
-            
-base
-.OnCreateDevice();
+            base.OnCreateDevice();
         }
 
     }
