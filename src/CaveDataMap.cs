@@ -20,7 +20,7 @@ namespace CaveIn
             Floor,
             Floor_NoDrop,
             Floor_Worn,
-            Floot_NoDrop_Worn,
+            Floor_NoDrop_Worn,
         }
 
         protected SpriteBatch m_batch;

@@ -919,17 +919,16 @@ namespace CaveIn
         // ========================================================================================
         internal void WallupMap()
         {
-            // Loop variable y runs over CaveSizeX and x over CaveSizeZ, so GetTile receives (X,
-            // Z). The outer ring becomes Wall and everything inside becomes Flat.
-            for (int y=0; y < m_CaveData.CaveSizeX; y++)
-            for (int x=0; x < m_CaveData.CaveSizeZ; x++)
+            // The outer ring becomes Wall and everything inside becomes Flat.
+            for (int x=0; x < m_CaveData.CaveSizeX; x++)
+            for (int z=0; z < m_CaveData.CaveSizeZ; z++)
             {
-                if (m_CaveData.GetTile(y, x) != null)
+                if (m_CaveData.GetTile(x, z) != null)
                 {
-                    if (y == 0 || x == 0 || y == m_CaveData.CaveSizeX-1 || x == m_CaveData.CaveSizeZ-1)
-                        m_CaveData.GetTile(y, x).flags = CaveTiles.Wall;
+                    if (x == 0 || z == 0 || x == m_CaveData.CaveSizeX-1 || z == m_CaveData.CaveSizeZ-1)
+                        m_CaveData.GetTile(x, z).flags = CaveTiles.Wall;
                     else
-                        m_CaveData.GetTile(y, x).flags = CaveTiles.Flat;
+                        m_CaveData.GetTile(x, z).flags = CaveTiles.Flat;
                 }
             }
         }
