@@ -52,8 +52,8 @@ namespace CaveIn
         Texture2D m_White;
         SpriteBatch m_OverlaySprites;
 
-        int TileX = k_InvalidTile;
-        int TileY = k_InvalidTile;
+        int m_TileX = k_InvalidTile;
+        int m_TileZ = k_InvalidTile;
 
         int m_CurrentTool       = k_InvalidTool;
         EditorButton m_CurrentToolButton;
@@ -380,12 +380,12 @@ namespace CaveIn
                 float tileY = (m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / (k_MapTileSize + k_MapTileSpacing);
 
                 // Accepts 21 cells, one border column/row plus up to 20 cave cells, matching the
-                // 5..20 clamp on cave size. Anything outside leaves TileX/TileY at the invalid
+                // 5..20 clamp on cave size. Anything outside leaves m_TileX/m_TileZ at the invalid
                 // sentinel.
                 if (tileX < 0 || tileX >= 21 || tileY < 0 || tileY >= 21)
                 {
-                    TileX = k_InvalidTile;
-                    TileY = k_InvalidTile;
+                    m_TileX = k_InvalidTile;
+                    m_TileZ = k_InvalidTile;
                 }
                 else
                 {
@@ -393,8 +393,8 @@ namespace CaveIn
                     // starting one tile in (see regionX in Render). A raw index of 0 therefore
                     // becomes -1, which ValidateTile rejects unless the template ignores tile
                     // bounds.
-                    TileX = (int)tileX - 1;
-                    TileY = (int)tileY - 1;
+                    m_TileX = (int)tileX - 1;
+                    m_TileZ = (int)tileY - 1;
                 }
 
                 //////////////////////////////////////////////////////////////////////////
@@ -445,7 +445,7 @@ namespace CaveIn
 
                 // A tile hit takes priority. Selecting a template from the toolkit only happens
                 // when the cursor is off the map.
-                if (TileX != k_InvalidTile)
+                if (m_TileX != k_InvalidTile)
                 {
                     //////////////////////////////////////////////////////////////////////////
                     // place stuff on tile!
@@ -458,17 +458,17 @@ namespace CaveIn
                             EntityTemplate template = m_Templates.TemplateList[m_CurrentTemplate];
 
                             // modify the tiles for this template
-                            if (m_CaveData.GetTile(TileX, TileY) != null)
+                            if (m_CaveData.GetTile(m_TileX, m_TileZ) != null)
                             {
                                 // A tile-type template replaces the whole flag set. Other
                                 // templates keep the existing flags apart from WallTypeA and OR in
                                 // their own tile bits.
                                 if (template.desc.type == EntityType.Tile)
-                                    m_CaveData.GetTile(TileX, TileY).flags = template.tile;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags = template.tile;
                                 else
                                 {
-                                    m_CaveData.GetTile(TileX, TileY).flags &= ~CaveTiles.TypeMask;
-                                    m_CaveData.GetTile(TileX, TileY).flags |= template.tile;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags &= ~CaveTiles.TypeMask;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags |= template.tile;
                                 }
                             }
 
@@ -478,7 +478,7 @@ namespace CaveIn
                             {
                                 // create a new template instance
                                 TemplateInstance newInstance = new TemplateInstance(template.hash,
-                                                                                    TileX, TileY,
+                                                                                    m_TileX, m_TileZ,
                                                                                     m_CurrentTemplate,
                                                                                     template.desc.param1,
                                                                                     template.desc.param2,
@@ -534,9 +534,9 @@ namespace CaveIn
                     // enumerated.
                     foreach(TemplateInstance instance in m_CaveData.TemplateInstances)
                     {
-                        // When TileX is the invalid sentinel, nothing matches and this only plays
+                        // When m_TileX is the invalid sentinel, nothing matches and this only plays
                         // the accept sound.
-                        if(instance.X == TileX && instance.Z == TileY)
+                        if(instance.X == m_TileX && instance.Z == m_TileZ)
                         {
                             removeList.Add(instance);
 
@@ -625,10 +625,10 @@ namespace CaveIn
                 SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 m_MiniMap.Render(regionX, regionY, k_MapTileSize, k_MapTileSpacing, m_CaveData, null, 1.0f);
 
-                if (TileX != k_InvalidTile)
+                if (m_TileX != k_InvalidTile)
                 {
                     m_OverlaySprites.Draw(m_ButtonIcons[0],
-                                            new Rectangle(regionX + (TileX * (k_MapTileSize + k_MapTileSpacing)), regionY + (TileY * (k_MapTileSize + k_MapTileSpacing)), k_MapTileSize, k_MapTileSize),
+                                            new Rectangle(regionX + (m_TileX * (k_MapTileSize + k_MapTileSpacing)), regionY + (m_TileZ * (k_MapTileSize + k_MapTileSpacing)), k_MapTileSize, k_MapTileSize),
                                             null,
                                             Color.White,
                                             0.0f,
@@ -760,16 +760,16 @@ namespace CaveIn
         // ========================================================================================
         internal void RenderTile()
         {
-            if (TileX == k_InvalidTile)
+            if (m_TileX == k_InvalidTile)
                 return;
 
             int i = 0;
 
-            Font.Draw(FontStyle.Adventure16, SafeArea.X, SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, string.Format("X{0:D2}, Y{1:D2}", TileX, TileY), Color.White.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, SafeArea.X, SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, string.Format("X{0:D2}, Y{1:D2}", m_TileX, m_TileZ), Color.White.ToVector4(), FontFlags.Left);
 
             foreach (TemplateInstance inst in m_CaveData.TemplateInstances)
             {
-                if (inst.X == TileX && inst.Z == TileY)
+                if (inst.X == m_TileX && inst.Z == m_TileZ)
                 {
                     // Lists up to the per-tile instances in the bottom bar, 24 pixels apart,
                     // starting 200 pixels in.
@@ -814,7 +814,7 @@ namespace CaveIn
             // border cell at -1.
             if ((template.flags & (uint)EntityTemplateFlag.IgnoreTile) == 0)
             {
-                if (TileX < 0 || TileX >= m_CaveData.CaveSizeX || TileY < 0 || TileY >= m_CaveData.CaveSizeZ)
+                if (m_TileX < 0 || m_TileX >= m_CaveData.CaveSizeX || m_TileZ < 0 || m_TileZ >= m_CaveData.CaveSizeZ)
                     return false;
             }
 
@@ -827,7 +827,7 @@ namespace CaveIn
                 if ((m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlag.AffectsNeighbors) != 0 && instance.Template == m_CurrentTemplate)
                     return false;
 
-                if (instance.X == TileX && instance.Z == TileY)
+                if (instance.X == m_TileX && instance.Z == m_TileZ)
                 {
                     iTileInstanceCount++;
 
