@@ -137,7 +137,7 @@ namespace CaveIn
                 {
                     // The level number 5000 + 10 * world + level + 1 marks custom maps; e.g. world
                     // 2 level 0 gives 5021, and LastLevel is 5020.
-                    CaveInGame.GameData.NewGame(4); // medium
+                    CaveInGame.GameData.NewGame(4); // save slot 4 (Game4.xml), apart from the game select slots 0..2
                     CaveInGame.GameData.Level = 5000 + (10 * m_iWorld) + (m_iLevel + 1);
                     CaveInGame.GameData.LastLevel = Math.Max(0, CaveInGame.GameData.Level - 1);
                     CaveInGame.GameData.CustomLevels = true;
