@@ -52,8 +52,8 @@ namespace CaveIn
         Texture2D m_White;
         SpriteBatch m_OverlaySprites;
 
-        int TileX = k_InvalidTile;
-        int TileY = k_InvalidTile;
+        int m_TileX = k_InvalidTile;
+        int m_TileZ = k_InvalidTile;
 
         int m_CurrentTool       = k_InvalidTool;
         EditorButton m_CurrentToolButton;
@@ -112,13 +112,13 @@ namespace CaveIn
             // Button order matters: ToolTip assignment below uses indices 0..6, and the color and
             // template buttons are appended after. The first number is an index into m_ButtonIcons
             // in load order (8 = width2, 9 = height2, and so on).
-            m_Buttons.Add(new EditorButton(8, new Rectangle(SafeArea.X + 36,                       SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseWidth)));
-            m_Buttons.Add(new EditorButton(9, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseHeight)));
-            m_Buttons.Add(new EditorButton(4, new Rectangle(SafeArea.X + 36 + 36,                  SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseWidth)));
-            m_Buttons.Add(new EditorButton(5, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36 + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseHeight)));
+            m_Buttons.Add(new EditorButton(8, new Rectangle(SafeArea.X + k_MapPosX,                SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseWidth)));
+            m_Buttons.Add(new EditorButton(9, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickDecreaseHeight)));
+            m_Buttons.Add(new EditorButton(4, new Rectangle(SafeArea.X + k_MapPosX + 36,           SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseWidth)));
+            m_Buttons.Add(new EditorButton(5, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY + 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickIncreaseHeight)));
             m_Buttons.Add(new EditorButton(2, new Rectangle(SafeArea.X + SafeArea.Width - 64,      SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, 64, k_ToolkitIconSize), new gxCursorClick(OnClickExit)));
             m_Buttons.Add(new EditorButton(3, new Rectangle(SafeArea.X + SafeArea.Width - 130,     SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, 64, k_ToolkitIconSize), new gxCursorClick(OnClickSave)));
-            m_Buttons.Add(new EditorButton(7, new Rectangle(SafeArea.X + 36 - 36,                  SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickClearMap)));
+            m_Buttons.Add(new EditorButton(7, new Rectangle(SafeArea.X + k_MapPosX - 36,           SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize), new gxCursorClick(OnClickClearMap)));
 
             m_Buttons[0].ToolTip = 139;
             m_Buttons[1].ToolTip = 140;
@@ -145,7 +145,7 @@ namespace CaveIn
                 // Color swatches sit in a row at the top, 33 pixels apart, starting 111 pixels in.
                 // Each button carries its color, which OnClickMapColor copies into the cave.
                 m_Buttons.Add(new EditorButton( 6,
-                                                new Rectangle(SafeArea.X + 36 + 75 + (i * (k_ToolkitIconSize + 1)), SafeArea.Y + 36 - 36, k_ToolkitIconSize, k_ToolkitIconSize),
+                                                new Rectangle(SafeArea.X + k_MapPosX + 75 + (i * (k_ToolkitIconSize + k_ToolkitIconSpacing)), SafeArea.Y + k_MapPosY - 36, k_ToolkitIconSize, k_ToolkitIconSize),
                                                 new gxCursorClick(OnClickMapColor),
                                                 0,
                                                 m_ColorArray[i]));
@@ -161,26 +161,25 @@ namespace CaveIn
             int x = k_ToolKitX + SafeArea.X;
             int y = k_ToolKitY + SafeArea.Y;
 
-            int i2 = 0;
+            int iTemplate = 0;
             foreach (EntityTemplate template in m_Templates.TemplateList)
             {
-                EditorButton button = new EditorButton( m_StartTemplateIcons + i2,
+                EditorButton button = new EditorButton( m_StartTemplateIcons + iTemplate,
                                                         new Rectangle(x, y, k_ToolkitIconSize, k_ToolkitIconSize),
                                                         new gxCursorClick(OnClickTemplateButton),
-                                                        Convert.ToString(i2));
+                                                        Convert.ToString(iTemplate));
                 button.ToolTip = template.tooltip;
 
-                Rectangle toolRect = new Rectangle(x, y, k_ToolkitIconSize, k_ToolkitIconSize);
                 Texture2D toolIcon = CaveInGame.ContentManager.Load<Texture2D>(CaveInGame.Settings.MediaPath + "Textures\\Editor\\" + template.icon);
 
                 m_ButtonIcons.Add(toolIcon);
                 m_Buttons.Add(button);
 
-                i2++;
+                iTemplate++;
 
                 // Wraps to a new row after every 12 icons, stepping 33 pixels. For example,
                 // template 12 starts row 2 at the toolkit's left edge.
-                if ((i2 % k_MaxToolkitIconsPerRow) == 0)
+                if ((iTemplate % k_MaxToolkitIconsPerRow) == 0)
                 {
                     x = k_ToolKitX + SafeArea.X;
                     y += k_ToolkitIconSize + k_ToolkitIconSpacing;
@@ -191,13 +190,13 @@ namespace CaveIn
                 }
             }
 
-            m_NumTemplateButtons = i2;
+            m_NumTemplateButtons = iTemplate;
 
             // add any user parameter buttons
             AddUserParamButtons();
 
             // Starts the cursor at the centre of a 1280x720 screen.
-            m_CursorPos = new Vector2(1280 / 2, 720 / 2);
+            m_CursorPos = new Vector2(CaveInGame.FixedDrawingWidth / 2, CaveInGame.FixedDrawingHeight / 2);
         }
 
         // ========================================================================================
@@ -375,18 +374,18 @@ namespace CaveIn
 
                 //////////////////////////////////////////////////////////////////////////
                 // see which tile is selected
-                float tileX = ((float)m_CursorPos.X - (SafeArea.X + k_MapPosX)) / ((float)k_MapTileSize + (float)k_MapTileSpacing);
+                float tileX = (m_CursorPos.X - (SafeArea.X + k_MapPosX)) / (k_MapTileSize + k_MapTileSpacing);
                 // Each map cell spans 25 pixels (a 24-pixel tile plus 1 pixel of spacing). For
                 // example, a cursor 36 + 50 pixels right of the safe area gives tileX = 2.0.
-                float tileY = ((float)m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / ((float)k_MapTileSize + (float)k_MapTileSpacing);
+                float tileY = (m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / (k_MapTileSize + k_MapTileSpacing);
 
                 // Accepts 21 cells, one border column/row plus up to 20 cave cells, matching the
-                // 5..20 clamp on cave size. Anything outside leaves TileX/TileY at the invalid
+                // 5..20 clamp on cave size. Anything outside leaves m_TileX/m_TileZ at the invalid
                 // sentinel.
                 if (tileX < 0 || tileX >= 21 || tileY < 0 || tileY >= 21)
                 {
-                    TileX = k_InvalidTile;
-                    TileY = k_InvalidTile;
+                    m_TileX = k_InvalidTile;
+                    m_TileZ = k_InvalidTile;
                 }
                 else
                 {
@@ -394,8 +393,8 @@ namespace CaveIn
                     // starting one tile in (see regionX in Render). A raw index of 0 therefore
                     // becomes -1, which ValidateTile rejects unless the template ignores tile
                     // bounds.
-                    TileX = (int)tileX - 1;
-                    TileY = (int)tileY - 1;
+                    m_TileX = (int)tileX - 1;
+                    m_TileZ = (int)tileY - 1;
                 }
 
                 //////////////////////////////////////////////////////////////////////////
@@ -446,7 +445,7 @@ namespace CaveIn
 
                 // A tile hit takes priority. Selecting a template from the toolkit only happens
                 // when the cursor is off the map.
-                if (TileX != k_InvalidTile)
+                if (m_TileX != k_InvalidTile)
                 {
                     //////////////////////////////////////////////////////////////////////////
                     // place stuff on tile!
@@ -459,17 +458,17 @@ namespace CaveIn
                             EntityTemplate template = m_Templates.TemplateList[m_CurrentTemplate];
 
                             // modify the tiles for this template
-                            if (m_CaveData.GetTile(TileX, TileY) != null)
+                            if (m_CaveData.GetTile(m_TileX, m_TileZ) != null)
                             {
                                 // A tile-type template replaces the whole flag set. Other
                                 // templates keep the existing flags apart from WallTypeA and OR in
                                 // their own tile bits.
                                 if (template.desc.type == EntityType.Tile)
-                                    m_CaveData.GetTile(TileX, TileY).flags = template.tile;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags = template.tile;
                                 else
                                 {
-                                    m_CaveData.GetTile(TileX, TileY).flags &= ~CaveTiles.TypeMask;
-                                    m_CaveData.GetTile(TileX, TileY).flags |= template.tile;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags &= ~CaveTiles.TypeMask;
+                                    m_CaveData.GetTile(m_TileX, m_TileZ).flags |= template.tile;
                                 }
                             }
 
@@ -479,7 +478,7 @@ namespace CaveIn
                             {
                                 // create a new template instance
                                 TemplateInstance newInstance = new TemplateInstance(template.hash,
-                                                                                    TileX, TileY,
+                                                                                    m_TileX, m_TileZ,
                                                                                     m_CurrentTemplate,
                                                                                     template.desc.param1,
                                                                                     template.desc.param2,
@@ -492,13 +491,13 @@ namespace CaveIn
                                 // Bits 16..19 of the template flags select which of P1..P4 prompt
                                 // for input. Each set bit queues one keyboard request, and the
                                 // requests run in order 0..3.
-                                uint uuParamMask = 0x000F0000 & template.flags; // grab these bits only for user params
-                                if (uuParamMask != 0)
+                                uint userParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
+                                if (userParamMask != 0)
                                 {
-                                    if ((uuParamMask & 0x00010000) != 0) OnUserParam(0, newInstance);
-                                    if ((uuParamMask & 0x00020000) != 0) OnUserParam(1, newInstance);
-                                    if ((uuParamMask & 0x00040000) != 0) OnUserParam(2, newInstance);
-                                    if ((uuParamMask & 0x00080000) != 0) OnUserParam(3, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, newInstance);
+                                    if ((userParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, newInstance);
 
                                     // create a user param button for this instance
                                     CreateUserParamButton(newInstance);
@@ -535,15 +534,15 @@ namespace CaveIn
                     // enumerated.
                     foreach(TemplateInstance instance in m_CaveData.TemplateInstances)
                     {
-                        // When TileX is the invalid sentinel, nothing matches and this only plays
+                        // When m_TileX is the invalid sentinel, nothing matches and this only plays
                         // the accept sound.
-                        if(instance.X == TileX && instance.Z == TileY)
+                        if(instance.X == m_TileX && instance.Z == m_TileZ)
                         {
                             removeList.Add(instance);
 
                             EntityTemplate template = m_Templates.TemplateList[instance.Template];
                             uint flags = template.flags;
-                            if ((flags & 0x000F0000) != 0) // user param mask
+                            if ((flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0) // user param mask
                             {
                                 foreach (EditorButton button in m_UserParams)
                                 {
@@ -626,10 +625,10 @@ namespace CaveIn
                 SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 m_MiniMap.Render(regionX, regionY, k_MapTileSize, k_MapTileSpacing, m_CaveData, null, 1.0f);
 
-                if (TileX != k_InvalidTile)
+                if (m_TileX != k_InvalidTile)
                 {
                     m_OverlaySprites.Draw(m_ButtonIcons[0],
-                                            new Rectangle(regionX + (TileX * (k_MapTileSize + k_MapTileSpacing)), regionY + (TileY * (k_MapTileSize + k_MapTileSpacing)), k_MapTileSize, k_MapTileSize),
+                                            new Rectangle(regionX + (m_TileX * (k_MapTileSize + k_MapTileSpacing)), regionY + (m_TileZ * (k_MapTileSize + k_MapTileSpacing)), k_MapTileSize, k_MapTileSize),
                                             null,
                                             Color.White,
                                             0.0f,
@@ -663,7 +662,7 @@ namespace CaveIn
                 Color overlayColor = new Color(Color.Black, 0.75f);
 
                 SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                SpriteBatch.Draw(m_White, new Rectangle(0, 0, 1280, 720), overlayColor);
+                SpriteBatch.Draw(m_White, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), overlayColor);
                 SpriteBatch.End();
             }
 
@@ -699,8 +698,8 @@ namespace CaveIn
             //////////////////////////////////////////////////////////////////////////
             // render user parameter buttons
             {
-                int centerX = (SafeArea.X + k_MapPosX + k_MapTileSize);
-                int centerY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
+                int regionX = (SafeArea.X + k_MapPosX + k_MapTileSize);
+                int regionY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
 
                 if (m_UserParams.Count > 0)
                 {
@@ -726,8 +725,8 @@ namespace CaveIn
                              m_CursorPos.Y >= button.Rect.Top && m_CursorPos.Y <= button.Rect.Bottom)
                         {
                             m_OverlaySprites.Draw(m_ButtonIcons[1], button.Rect, null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 1);
-                            m_OverlaySprites.Draw(m_ButtonIcons[0], new Rectangle(centerX + (instance.X * (k_MapTileSize + k_MapTileSpacing)),
-                                                                                  centerY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)),
+                            m_OverlaySprites.Draw(m_ButtonIcons[0], new Rectangle(regionX + (instance.X * (k_MapTileSize + k_MapTileSpacing)),
+                                                                                  regionY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)),
                                                                                   k_MapTileSize,
                                                                                   k_MapTileSize), 
                                                                                   null, Color.Yellow, 0.0f, Vector2.Zero, SpriteEffects.None, 0.0f);
@@ -743,14 +742,14 @@ namespace CaveIn
         // ========================================================================================
         internal void RenderInstances()
         {
-            int centerX = (SafeArea.X + k_MapPosX + k_MapTileSize);
-            int centerY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
+            int regionX = (SafeArea.X + k_MapPosX + k_MapTileSize);
+            int regionY = (SafeArea.Y + k_MapPosY + k_MapTileSize);
 
             foreach (TemplateInstance instance in m_CaveData.TemplateInstances)
             {
                 SpriteBatch.Draw(m_ButtonIcons[instance.Template + m_StartTemplateIcons],
-                    new Rectangle(centerX + (instance.X * (k_MapTileSize + k_MapTileSpacing)), 
-                                  centerY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)), 
+                    new Rectangle(regionX + (instance.X * (k_MapTileSize + k_MapTileSpacing)), 
+                                  regionY + (instance.Z * (k_MapTileSize + k_MapTileSpacing)), 
                                   k_MapTileSize, 
                                   k_MapTileSize),
                     null, Color.White, 0.0f, Vector2.Zero, SpriteEffects.None, 1);
@@ -761,16 +760,16 @@ namespace CaveIn
         // ========================================================================================
         internal void RenderTile()
         {
-            if (TileX == k_InvalidTile)
+            if (m_TileX == k_InvalidTile)
                 return;
 
             int i = 0;
 
-            Font.Draw(FontStyle.Adventure16, SafeArea.X, SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, string.Format("X{0:D2}, Y{1:D2}", TileX, TileY), Color.White.ToVector4(), FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, SafeArea.X, SafeArea.Y + SafeArea.Height - k_ToolkitIconSize, string.Format("X{0:D2}, Y{1:D2}", m_TileX, m_TileZ), Color.White.ToVector4(), FontFlags.Left);
 
             foreach (TemplateInstance inst in m_CaveData.TemplateInstances)
             {
-                if (inst.X == TileX && inst.Z == TileY)
+                if (inst.X == m_TileX && inst.Z == m_TileZ)
                 {
                     // Lists up to the per-tile instances in the bottom bar, 24 pixels apart,
                     // starting 200 pixels in.
@@ -790,16 +789,16 @@ namespace CaveIn
             EntityTemplate template = m_Templates.TemplateList[t.Template];
             string buffer = "";
 
-            if ((template.flags & 0x00010000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param1) != 0)
                 buffer += string.Format(" {0:F2}", (float)t.P1);
 
-            if ((template.flags & 0x00020000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param2) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P2);
 
-            if ((template.flags & 0x00040000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param3) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P3);
 
-            if ((template.flags & 0x00080000) != 0)
+            if ((template.flags & (uint)EntityTemplateFlag.User_Param4) != 0)
                 buffer += string.Format("  {0:F2}", (float)t.P4);
 
             return buffer;
@@ -815,11 +814,11 @@ namespace CaveIn
             // border cell at -1.
             if ((template.flags & (uint)EntityTemplateFlag.IgnoreTile) == 0)
             {
-                if (TileX < 0 || TileX >= m_CaveData.CaveSizeX || TileY < 0 || TileY >= m_CaveData.CaveSizeZ)
+                if (m_TileX < 0 || m_TileX >= m_CaveData.CaveSizeX || m_TileZ < 0 || m_TileZ >= m_CaveData.CaveSizeZ)
                     return false;
             }
 
-            int iLevelOneCount = 0;
+            int iTileInstanceCount = 0;
 
             foreach (TemplateInstance instance in m_CaveData.TemplateInstances)
             {
@@ -828,9 +827,9 @@ namespace CaveIn
                 if ((m_Templates.TemplateList[instance.Template].flags & (uint)EntityTemplateFlag.AffectsNeighbors) != 0 && instance.Template == m_CurrentTemplate)
                     return false;
 
-                if (instance.X == TileX && instance.Z == TileY)
+                if (instance.X == m_TileX && instance.Z == m_TileZ)
                 {
-                    iLevelOneCount++;
+                    iTileInstanceCount++;
 
                     // don't overlap a neighbor
                     uint thisFlags = template.flags;
@@ -842,7 +841,7 @@ namespace CaveIn
                         return false;
 
                     // Placement is refused once the tile already holds 4 instances.
-                    if (iLevelOneCount >= k_MaxInstancesPerTile)
+                    if (iTileInstanceCount >= k_MaxInstancesPerTile)
                         return false;
                 }
             }
@@ -869,7 +868,7 @@ namespace CaveIn
 
                     EntityTemplate template = m_Templates.TemplateList[instance.Template];
                     uint flags = template.flags;
-                    if ((flags & 0x000F0000) != 0) // user param mask
+                    if ((flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0) // user param mask
                     {
                         foreach (EditorButton button in m_UserParams)
                         {
@@ -920,17 +919,16 @@ namespace CaveIn
         // ========================================================================================
         internal void WallupMap()
         {
-            // Loop variable y runs over CaveSizeX and x over CaveSizeZ, so GetTile receives (X,
-            // Z). The outer ring becomes Wall and everything inside becomes Flat.
-            for (int y=0; y < m_CaveData.CaveSizeX; y++)
-            for (int x=0; x < m_CaveData.CaveSizeZ; x++)
+            // The outer ring becomes Wall and everything inside becomes Flat.
+            for (int x=0; x < m_CaveData.CaveSizeX; x++)
+            for (int z=0; z < m_CaveData.CaveSizeZ; z++)
             {
-                if (m_CaveData.GetTile(y, x) != null)
+                if (m_CaveData.GetTile(x, z) != null)
                 {
-                    if (y == 0 || x == 0 || y == m_CaveData.CaveSizeX-1 || x == m_CaveData.CaveSizeZ-1)
-                        m_CaveData.GetTile(y, x).flags = CaveTiles.Wall;
+                    if (x == 0 || z == 0 || x == m_CaveData.CaveSizeX-1 || z == m_CaveData.CaveSizeZ-1)
+                        m_CaveData.GetTile(x, z).flags = CaveTiles.Wall;
                     else
-                        m_CaveData.GetTile(y, x).flags = CaveTiles.Flat;
+                        m_CaveData.GetTile(x, z).flags = CaveTiles.Flat;
                 }
             }
         }
@@ -960,7 +958,7 @@ namespace CaveIn
             {
                 EntityTemplate template = m_Templates.TemplateList[instance.Template];
 
-                if ((template.flags & 0x000F0000) != 0)
+                if ((template.flags & (uint)EntityTemplateFlag.User_Param_Mask) != 0)
                 {
                     CreateUserParamButton(instance);
                 }
@@ -1130,13 +1128,13 @@ namespace CaveIn
             TemplateInstance inst = button.UserData as TemplateInstance;
             EntityTemplate template = m_Templates.TemplateList[inst.Template];
 
-            uint uuParamMask = 0x000F0000 & template.flags; // grab these bits only for user params
-            if (uuParamMask != 0)
+            uint userParamMask = (uint)EntityTemplateFlag.User_Param_Mask & template.flags; // grab these bits only for user params
+            if (userParamMask != 0)
             {
-                if ((uuParamMask & 0x00010000) != 0) OnUserParam(0, inst);
-                if ((uuParamMask & 0x00020000) != 0) OnUserParam(1, inst);
-                if ((uuParamMask & 0x00040000) != 0) OnUserParam(2, inst);
-                if ((uuParamMask & 0x00080000) != 0) OnUserParam(3, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param1) != 0) OnUserParam(0, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param2) != 0) OnUserParam(1, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param3) != 0) OnUserParam(2, inst);
+                if ((userParamMask & (uint)EntityTemplateFlag.User_Param4) != 0) OnUserParam(3, inst);
             }
         }
         // ========================================================================================
