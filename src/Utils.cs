@@ -69,8 +69,6 @@ namespace CaveIn
             }
         }
 
-        private static void Swap<T>(ref T lhs, ref T rhs) { }
-
         /// <summary>
         /// If min &gt; max, a value below min returns min.
         /// </summary>
