@@ -101,7 +101,7 @@ namespace CaveIn
 
     public enum IndicatorType
     {
-        Exclaimation,
+        Exclamation,
         Sick1,
         Sick2,
         Sick3,

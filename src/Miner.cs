@@ -371,7 +371,7 @@ namespace CaveIn
 			    }
 			    else if(fInDanger > 0)
 			    {
-			        renderer.Indicators.Render(IndicatorType.Exclaimation, position);
+			        renderer.Indicators.Render(IndicatorType.Exclamation, position);
 			    }
 			}
 		}
