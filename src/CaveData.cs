@@ -618,7 +618,7 @@ namespace CaveIn
             stream.WriteLine(Convert.ToString(this.color, 16));
             stream.WriteLine();
 
-            for (int y = 0; y < this.CaveSizeZ; y++)
+            for (int z = 0; z < this.CaveSizeZ; z++)
             {
                 stream.Write("\"");
                 for (int x = 0; x < this.CaveSizeX; x++)
@@ -626,7 +626,7 @@ namespace CaveIn
                     // Types other than Flat, Wall, Stalagtite and Pit are written as a space.
                     // Entities placed by map symbols are not written here, only through the
                     // [ENTITY] section.
-                    switch (GetTile(x, y).flags & CaveTiles.TypeMask)
+                    switch (GetTile(x, z).flags & CaveTiles.TypeMask)
                     {
                         default:
                             stream.Write(" ");
@@ -650,18 +650,18 @@ namespace CaveIn
             stream.WriteLine();
 
             stream.WriteLine("[TILEFLAGS]");
-            for (int y = 0; y < this.CaveSizeZ; y++)
+            for (int z = 0; z < this.CaveSizeZ; z++)
             {
                 stream.Write("\"");
                 for (int x = 0; x < this.CaveSizeX; x++)
                 {
                     // NoDrop takes priority over AltColor, because one character can hold only one
                     // of the two.
-                    if ((GetTile(x, y).flags & CaveTiles.Flag_NoDrop) != 0)
+                    if ((GetTile(x, z).flags & CaveTiles.Flag_NoDrop) != 0)
                     {
                         stream.Write("N");
                     }
-                    else if ((GetTile(x, y).flags & CaveTiles.Flag_AltColor) != 0)
+                    else if ((GetTile(x, z).flags & CaveTiles.Flag_AltColor) != 0)
                     {
                         stream.Write("#");
                     }
