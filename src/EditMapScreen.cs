@@ -377,12 +377,12 @@ namespace CaveIn
                 float tileX = (m_CursorPos.X - (SafeArea.X + k_MapPosX)) / (k_MapTileSize + k_MapTileSpacing);
                 // Each map cell spans 25 pixels (a 24-pixel tile plus 1 pixel of spacing). For
                 // example, a cursor 36 + 50 pixels right of the safe area gives tileX = 2.0.
-                float tileY = (m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / (k_MapTileSize + k_MapTileSpacing);
+                float tileZ = (m_CursorPos.Y - (SafeArea.Y + k_MapPosY)) / (k_MapTileSize + k_MapTileSpacing);
 
                 // Accepts 21 cells, one border column/row plus up to 20 cave cells, matching the
                 // 5..20 clamp on cave size. Anything outside leaves m_TileX/m_TileZ at the invalid
                 // sentinel.
-                if (tileX < 0 || tileX >= 21 || tileY < 0 || tileY >= 21)
+                if (tileX < 0 || tileX >= 21 || tileZ < 0 || tileZ >= 21)
                 {
                     m_TileX = k_InvalidTile;
                     m_TileZ = k_InvalidTile;
@@ -394,7 +394,7 @@ namespace CaveIn
                     // becomes -1, which ValidateTile rejects unless the template ignores tile
                     // bounds.
                     m_TileX = (int)tileX - 1;
-                    m_TileZ = (int)tileY - 1;
+                    m_TileZ = (int)tileZ - 1;
                 }
 
                 //////////////////////////////////////////////////////////////////////////
