@@ -492,7 +492,6 @@ namespace CaveIn
             // This is true while inside a quoted string. Inside quotes, spaces, tabs and ';' are
             // kept, which lets map rows hold spaces.
             bool bBuildString = false;
-            int lineNumber = 0;
 
             String line = String.Empty;
             String strToken = String.Empty;
@@ -558,8 +557,6 @@ namespace CaveIn
                     strToken = String.Empty;
                     bBuildString = false;
                 }
-
-                ++lineNumber;
             }
             stream.Close();
 

@@ -58,8 +58,6 @@ namespace CaveIn
 
 		    // tokenizer information
 		    bool bInToken = false;
-		    // Counts lines read but is not used in the parsing itself.
-		    int iLine = 0;
 		    string str;
 		    string token = string.Empty;
 
@@ -120,8 +118,6 @@ namespace CaveIn
                     token = string.Empty;
                     bInToken = false;
 			    }
-
-                iLine++;
 		    }
             file.Close();
 
