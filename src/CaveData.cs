@@ -1177,7 +1177,7 @@ namespace CaveIn
         /// </summary>
         internal void ProcessEntityTokens(ref List<String> entityTokens)
         {
-            //remove section marker token
+            //remove the leading count token (Save writes 0)
             entityTokens.RemoveAt(0);
 
             while (entityTokens.Count > 7)
@@ -1393,7 +1393,7 @@ namespace CaveIn
 
         internal void ProcessStringTokens(ref List<String> stringTokens)
         {
-            //remove section marker token
+            //remove the leading count token (Save writes 0)
             stringTokens.RemoveAt(0);
 
             // Each remaining token becomes one string, in file order.
