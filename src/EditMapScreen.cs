@@ -461,7 +461,7 @@ namespace CaveIn
                             if (m_CaveData.GetTile(m_TileX, m_TileZ) != null)
                             {
                                 // A tile-type template replaces the whole flag set. Other
-                                // templates keep the existing flags apart from WallTypeA and OR in
+                                // templates keep the existing flags apart from TypeMask and OR in
                                 // their own tile bits.
                                 if (template.desc.type == EntityType.Tile)
                                     m_CaveData.GetTile(m_TileX, m_TileZ).flags = template.tile;
