@@ -7,9 +7,6 @@ using System.Collections.Generic;
     // Compares two tiles in the cavegen algorithm
     public class CaveTileCompare : IComparer<CaveTile>
     {
-        /// <summary>
-        /// Neither x nor y may be null, since their neighbour links are read without a check.
-        /// </summary>
         public CaveTileCompare()
         {
         }
@@ -20,6 +17,7 @@ using System.Collections.Generic;
 
         // Compares the number of filled neighbours 
         // of tile x and tile y in that order
+        // Neither x nor y may be null, since their neighbour links are read without a check.
         public int Compare(CaveTile x, CaveTile y)
         {
             // calculate neighbour fills for x
