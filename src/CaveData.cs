@@ -205,8 +205,8 @@ namespace CaveIn
             if (bAnyRand)
             {
                 // Random.Next(n) returns values below n, so any tile in the list can be picked.
-                int cnt = CaveInGame.GameData.Random.Next(freeTileList.Count);
-                return freeTileList[cnt];
+                int index = CaveInGame.GameData.Random.Next(freeTileList.Count);
+                return freeTileList[index];
             }
             freeTileList.Sort(new CaveTileCompare());
             freeTileList[0].rand = CaveInGame.GameData.Random.Next();
