@@ -159,19 +159,19 @@ namespace CaveIn
                     // Only the low four bits are compared. A tile that differs from the one at z-1
                     // gets Corner_S, one that differs from z+1 gets Corner_N, and x-1 and x+1 give
                     // Corner_W and Corner_E.
-                    if (((int)t.flags & 0xf) != ((int)n.flags & 0xf))
+                    if ((t.flags & CaveTiles.TypeMask) != (n.flags & CaveTiles.TypeMask))
                     {
                         t.flags |= CaveTiles.Corner_S;
                     }
-                    if (((int)t.flags & 0xf) != ((int)s.flags & 0xf))
+                    if ((t.flags & CaveTiles.TypeMask) != (s.flags & CaveTiles.TypeMask))
                     {
                         t.flags |= CaveTiles.Corner_N;
                     }
-                    if (((int)t.flags & 0xf) != ((int)w.flags & 0xf))
+                    if ((t.flags & CaveTiles.TypeMask) != (w.flags & CaveTiles.TypeMask))
                     {
                         t.flags |= CaveTiles.Corner_W;
                     }
-                    if (((int)t.flags & 0xf) != ((int)e.flags & 0xf))
+                    if ((t.flags & CaveTiles.TypeMask) != (e.flags & CaveTiles.TypeMask))
                     {
                         t.flags |= CaveTiles.Corner_E;
                     }
