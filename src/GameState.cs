@@ -13,7 +13,7 @@ public class GameState
     public virtual void EnterState( GameState lastState )
     {
     }
-    public virtual void ExitState( GameState lastState )
+    public virtual void ExitState( GameState nextState )
     {
     }
     /// <summary>
@@ -40,7 +40,7 @@ public class GameState_StartLevel : GameState
         fTimer = 3f;
         CaveInGame.GameData.LoadMap();
     }
-    public override void ExitState( GameState lastState )
+    public override void ExitState( GameState nextState )
     {
     }
     public override GameState Update( TimeSpan time, TimeSpan elapsedTime )
@@ -67,7 +67,7 @@ public class GameState_GameOver : GameState
         // itself.
         CaveInGame.GameData.GameOver = true;
     }
-    public override void ExitState( GameState lastState )
+    public override void ExitState( GameState nextState )
     {
     }
     public override GameState Update( TimeSpan time, TimeSpan elapsedTime )

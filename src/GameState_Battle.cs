@@ -41,7 +41,7 @@ namespace CaveIn
             ResetQuakeTimer();
         }
 
-        public override void ExitState(GameState lastState)
+        public override void ExitState(GameState nextState)
         {
             // Fire game ended event
             CaveInGame.GameData.Event(new Event("PlayEnded"));

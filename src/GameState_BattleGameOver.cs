@@ -25,7 +25,7 @@ namespace CaveIn
             CaveInGame.GameData.GameOver = true;
         }
 
-        public override void ExitState(GameState lastState)
+        public override void ExitState(GameState nextState)
         {
             // EMPTY
         }

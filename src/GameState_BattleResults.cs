@@ -23,7 +23,7 @@ namespace CaveIn
          fTimer = 5;
       }
 
-      public override void ExitState(GameState lastState)
+      public override void ExitState(GameState nextState)
       {
       }
 

@@ -27,7 +27,7 @@ namespace CaveIn
 			fTimer = 1.0f;
 		}
 
-		public override void ExitState(GameState lastState)
+		public override void ExitState(GameState nextState)
 		{
 		}
 

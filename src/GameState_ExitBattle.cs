@@ -32,7 +32,7 @@ namespace CaveIn
 			fTimer = 3.0f;
 		}
 
-		public override void ExitState(GameState lastState)
+		public override void ExitState(GameState nextState)
 		{
 		}
 

@@ -41,7 +41,7 @@ namespace CaveIn
          }
       }
 
-      public override void ExitState(GameState lastState)
+      public override void ExitState(GameState nextState)
       {
       }
 

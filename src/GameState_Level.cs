@@ -37,10 +37,10 @@ namespace CaveIn {
         /// <summary>
         /// Called when we exit this state.
         /// </summary>
-        /// <param name="lastState">
+        /// <param name="nextState">
         /// The state that we are ENTERING.
         /// </param>
-        public override void ExitState(GameState lastState) {
+        public override void ExitState(GameState nextState) {
             // LightsOff and PlayEnded are raised while the handlers are still connected, mirroring
             // EnterState.
             CaveInGame.GameData.Event(new Event("LightsOff"));

@@ -26,7 +26,7 @@ namespace CaveIn
             CaveInGame.GameData.LoadMap();
         }
 
-        public override void ExitState(GameState lastState)
+        public override void ExitState(GameState nextState)
         {
         }
 

@@ -46,7 +46,7 @@ namespace CaveIn
     }
 
     //--------------------------------------------------------------------------------
-    public override void ExitState(GameState lastState)
+    public override void ExitState(GameState nextState)
     {
       // The events here are the reverse of the ones EnterState raises, closing lights and play in
       // the opposite order.

@@ -20,7 +20,7 @@ namespace CaveIn
 			CaveInGame.GameData.GameOver = true;
 		}
 
-		public override void ExitState(GameState lastState)
+		public override void ExitState(GameState nextState)
 		{
 		}
 
