@@ -70,17 +70,17 @@ namespace CaveIn
 		}
         internal void CreateKillTrigger()
         {
-            EntityDesc entity = new EntityDesc();
-            entity.type = EntityType.Trigger_Kill;
+            EntityDesc trigger = new EntityDesc();
+            trigger.type = EntityType.Trigger_Kill;
             // The trigger is snapped to the cart's tile, not its exact position.
-            CaveInGame.GameData.CaveData.GetTilePosition(ref entity.x, ref entity.z,Transform.Position);
-            entity.y = 0;
-            entity.fParam1 = 36.0f; //radius
-            entity.fParam2 = 1.0f;  // damage
-            entity.fParam3 = 0.0f;  //initial timer
-            entity.fParam4 = 0.0f;
+            CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z,Transform.Position);
+            trigger.y = 0;
+            trigger.fParam1 = 36.0f; //radius
+            trigger.fParam2 = 1.0f;  // damage
+            trigger.fParam3 = 0.0f;  //initial timer
+            trigger.fParam4 = 0.0f;
 
-            CaveInGame.GameData.CreateEntity(entity);
+            CaveInGame.GameData.CreateEntity(trigger);
         }
 
     }
