@@ -13,7 +13,7 @@ namespace CaveIn
         public Beaker(EntityDesc entityDesc)
             : base(entityDesc)
         {
-            Life = 12; // special beaker lives a bit longer
+            Life = StandardItemLife;
         }
 
         public override void OnFlickerFromWorld()
