@@ -81,8 +81,8 @@ public class Entity : List<Entity>
     {
         desc = entityDesc;
         // Grid coordinates become world units: 72 per tile on X and Z, 32 per step on Y.
-        this.Transform.Position = new Vector3( (float)entityDesc.x * 72f, (float)entityDesc.y * 32f,
-            (float)entityDesc.z * 72f );
+        this.Transform.Position = new Vector3( (float)entityDesc.x * CaveData.sizeTile, (float)entityDesc.y * 32f,
+            (float)entityDesc.z * CaveData.sizeTile );
     }
 
     ~Entity()

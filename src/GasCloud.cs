@@ -31,7 +31,7 @@ namespace CaveIn
         Desc.fParam4 = 3f;
 
       // The radius is fParam4 × 0.5 × 72; for the default of 3 that gives 108.
-      collider = Collider.CreateSphereCollider(this, (Desc.fParam4) * 0.5f * 72f);
+      collider = Collider.CreateSphereCollider(this, (Desc.fParam4) * 0.5f * CaveData.sizeTile);
       // A zero or negative life means the cloud never expires on its own.
       m_fLife = Desc.fParam3;
     }
@@ -68,7 +68,7 @@ namespace CaveIn
       {
         // This is the same half-extent as the collider radius, so the smoke covers a square of ±fr
         // around the cloud.
-        float fr = 72f * Desc.fParam4 * 0.5f;
+        float fr = CaveData.sizeTile * Desc.fParam4 * 0.5f;
         Vector3 pos = Transform.Position;
 
         Particle particleStart = new Particle(
