@@ -180,7 +180,7 @@ namespace CaveIn
             trigger.type = EntityType.Trigger_Explosion;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, this.Transform.Position);
             trigger.y = 0;
-            trigger.fParam1 = 36;
+            trigger.fParam1 = Behavior.FullSize;
             trigger.fParam2 = 1.0f;
             trigger.fParam3 = 2.0f;
             trigger.fParam4 = 1.0f;
@@ -195,7 +195,7 @@ namespace CaveIn
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, this.Transform.Position);
             trigger.y = 0;
             // The danger area covers 4 tiles of 36 units, wider than the 36-unit explosion.
-            trigger.fParam1 = 36 * 4;
+            trigger.fParam1 = Behavior.FullSize * 4;
             trigger.fParam2 = 1.0f;
             trigger.fParam3 = 5.0f; // match with explosion trigger
             trigger.fParam4 = 1.0f;
