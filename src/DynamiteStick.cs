@@ -12,10 +12,10 @@ namespace CaveIn
         private bool m_bLit;
 
         public DynamiteStick(EntityDesc entityDesc)
-            : base(entityDesc, entityDesc.iParam4 == 1 ? false : true)
+            : base(entityDesc, entityDesc.iParam4 != 1)
         {
             Life = StandardItemLife;
-            m_bLit = entityDesc.iParam4 == 1 ? true : false;
+            m_bLit = entityDesc.iParam4 == 1;
         }
 
         public override void OnFlickerFromWorld()

@@ -38,7 +38,7 @@ public class Item : Entity
     }
     public bool             SkipDraw
     {
-        get { return m_fSkipDraw > 0f ? true : false; }
+        get { return m_fSkipDraw > 0f; }
     }
     public bool             Touched
     {
