@@ -63,7 +63,7 @@ namespace CaveIn
 
             ParticleEmitter pe = new ParticleEmitter(null,
                                             ParticleType.Ring,
-                                            9.999999E+6f,
+                                            9999999.0f,
                                             .025f,
                                             pmin,
                                             pmax);

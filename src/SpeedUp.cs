@@ -66,7 +66,7 @@ namespace CaveIn
 
                 ParticleEmitter pe = new ParticleEmitter(null,
                                                 ParticleType.Smoke,
-                                                9.999999E+6f,
+                                                9999999.0f,
                                                 .25f,
                                                 pmin,
                                                 pmax);
@@ -104,7 +104,7 @@ namespace CaveIn
 
             ParticleEmitter pe = new ParticleEmitter(null,
                                             ParticleType.Fuzz,
-                                            9.999999E+6f,
+                                            9999999.0f,
                                             .025f,
                                             pmin,
                                             pmax);
