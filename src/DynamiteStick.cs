@@ -194,7 +194,7 @@ namespace CaveIn
             trigger.type = EntityType.Trigger_Danger;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, this.Transform.Position);
             trigger.y = 0;
-            // The danger area covers 4 tiles of 36 units, wider than the 36-unit explosion.
+            // The danger area is four times the explosion trigger's radius.
             trigger.fParam1 = Behavior.FullSize * 4;
             trigger.fParam2 = 1.0f;
             trigger.fParam3 = 5.0f; // match with explosion trigger
