@@ -395,17 +395,17 @@ namespace CaveIn
 			}
 			// Keeps only the axis with the smallest overlap, so the result is a single-axis
 			// separation vector.
-			float fAXResult = Math.Abs(vResult.X);
-			if (Math.Abs(vResult.Y) < fAXResult)
+			float fLeastOverlap = Math.Abs(vResult.X);
+			if (Math.Abs(vResult.Y) < fLeastOverlap)
 			{
-				fAXResult = Math.Abs(vResult.Y);
+				fLeastOverlap = Math.Abs(vResult.Y);
 				vResult.X = 0.0f;
 			}
 			else
 			{
 				vResult.Y = 0.0f;
 			}
-			if (Math.Abs(vResult.Z) < fAXResult)
+			if (Math.Abs(vResult.Z) < fLeastOverlap)
 			{
 				vResult.X = vResult.Y = 0.0f;
 			}
