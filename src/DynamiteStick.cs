@@ -12,10 +12,10 @@ namespace CaveIn
         private bool m_bLit;
 
         public DynamiteStick(EntityDesc entityDesc)
-            : base(entityDesc, entityDesc.iParam4 == 1 ? false : true)
+            : base(entityDesc, entityDesc.iParam4 != 1)
         {
             Life = StandardItemLife;
-            m_bLit = entityDesc.iParam4 == 1 ? true : false;
+            m_bLit = entityDesc.iParam4 == 1;
         }
 
         public override void OnFlickerFromWorld()
@@ -180,7 +180,7 @@ namespace CaveIn
             trigger.type = EntityType.Trigger_Explosion;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, this.Transform.Position);
             trigger.y = 0;
-            trigger.fParam1 = 36;
+            trigger.fParam1 = Behavior.FullSize;
             trigger.fParam2 = 1.0f;
             trigger.fParam3 = 2.0f;
             trigger.fParam4 = 1.0f;
@@ -194,8 +194,8 @@ namespace CaveIn
             trigger.type = EntityType.Trigger_Danger;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, this.Transform.Position);
             trigger.y = 0;
-            // The danger area covers 4 tiles of 36 units, wider than the 36-unit explosion.
-            trigger.fParam1 = 36 * 4;
+            // The danger area is four times the explosion trigger's radius.
+            trigger.fParam1 = Behavior.FullSize * 4;
             trigger.fParam2 = 1.0f;
             trigger.fParam3 = 5.0f; // match with explosion trigger
             trigger.fParam4 = 1.0f;
