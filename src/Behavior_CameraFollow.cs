@@ -49,13 +49,13 @@ namespace CaveIn
 			CameraMan cman = ( this.Entity as CameraMan );			
 			Microsoft.Xna.Framework.Vector3 pos = new Microsoft.Xna.Framework.Vector3( m_AttachedEntity.Transform.Position.X, m_AttachedEntity.Transform.Position.Y, m_AttachedEntity.Transform.Position.Z );			
 			// Horizontal clamp range in world units, 72 per tile. With CaveSizeX = 20, fLimit =
-			// 720, fMax = 216 and fMin = max(1224, 720) = 1224, so the look-at X stays within
+			// 720, fXMin = 216 and fXMax = max(1224, 720) = 1224, so the look-at X stays within
 			// 216..1224.
 			float fLimit = ((float)CaveInGame.GameData.CaveData.CaveSizeX * CaveData.sizeTile *0.5f);
-			float fMax = Math.Min( CaveData.sizeTile * 3.0f, fLimit );
-			// When the cave is narrow, fLimit wins both Min and Max; for CaveSizeX = 4, fMax =
-			// fMin = 144, which pins the camera to the cave's centre column.
-			float fMin = Math.Max( (float)(CaveInGame.GameData.CaveData.CaveSizeX-3) * CaveData.sizeTile, fLimit );
+			float fXMin = Math.Min( CaveData.sizeTile * 3.0f, fLimit );
+			// When the cave is narrow, fLimit wins both Min and Max; for CaveSizeX = 4, fXMin =
+			// fXMax = 144, which pins the camera to the cave's centre column.
+			float fXMax = Math.Max( (float)(CaveInGame.GameData.CaveData.CaveSizeX-3) * CaveData.sizeTile, fLimit );
 	
 				
 			// Rock-thrower mode takes priority over third-person mode, and the event handlers
@@ -86,7 +86,7 @@ namespace CaveIn
 			else
 			{
 				// Clamp Look At to play area
-				pos.X = Math.Min( Math.Max( fMax, pos.X ), fMin );
+				pos.X = Math.Min( Math.Max( fXMin, pos.X ), fXMax );
 				pos.Y = 0;
 				// The look-at Z stops four tiles short of the far edge. The camera position below
 				// is then allowed up to the full cave depth, because it sits m_Dist behind the
@@ -98,7 +98,7 @@ namespace CaveIn
 				// Clamp camera position to bounds			
 				pos += new Microsoft.Xna.Framework.Vector3( 0, m_Height, m_Dist );
 				
-				pos.X = Math.Min( Math.Max( fMax, pos.X ), fMin );
+				pos.X = Math.Min( Math.Max( fXMin, pos.X ), fXMax );
 				pos.Z = Math.Min( Math.Max( 0.0f, pos.Z ), (CaveInGame.GameData.CaveData.CaveSizeZ) * CaveData.sizeTile );
 				cman.Transform.Position = pos;
 			}
