@@ -11,7 +11,7 @@ namespace CaveIn
 	public class Behavior_CameraPlayerWin : Behavior
 	{
 		Entity m_EntityAttached = null;
-		float m_Param = 0;
+		float m_fOrbitPhase = 0;
         float m_fBlend = 0;
         float m_Dist = 70;
         float m_Height = 350;
@@ -52,10 +52,10 @@ namespace CaveIn
 
             // One full orbit takes 20 seconds (0.05 turns per second). The value wraps back into 0
             // to 1.
-            m_Param += elapsedSeconds * .05f;
-            if (m_Param > 1.0f)
+            m_fOrbitPhase += elapsedSeconds * .05f;
+            if (m_fOrbitPhase > 1.0f)
             {
-                m_Param--;
+                m_fOrbitPhase--;
             }
 
             // With nothing attached, only the orbit angle advances, and the camera is left where
@@ -76,7 +76,7 @@ namespace CaveIn
 
             Vector3 lookAt = mp;
             Vector3 diff = new Vector3(0, 0, m_Dist);
-            diff = Vector3.Transform(diff, Matrix.CreateFromYawPitchRoll(MathHelper.TwoPi * m_Param, 0, 0));
+            diff = Vector3.Transform(diff, Matrix.CreateFromYawPitchRoll(MathHelper.TwoPi * m_fOrbitPhase, 0, 0));
 
             mp += diff;
             mp.Y = m_Height;

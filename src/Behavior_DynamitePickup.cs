@@ -9,7 +9,7 @@ namespace CaveIn
     /// </summary>
     public class Behavior_DynamitePickup : Behavior
     {
-        float m_fParam = 0;
+        float m_fBobPhase = 0;
 
         public Behavior_DynamitePickup(Entity e)
             : base(e) { }
@@ -30,15 +30,15 @@ namespace CaveIn
         {
             float fElapsedSec = (float)elapsedTime.TotalSeconds;
 
-            m_fParam += fElapsedSec * 4;
+            m_fBobPhase += fElapsedSec * 4;
             // Keeps the phase within 0..2π so the float value stays precise over long play.
-            while (m_fParam > MathHelper.TwoPi)
+            while (m_fBobPhase > MathHelper.TwoPi)
             {
-                m_fParam -= MathHelper.TwoPi;
+                m_fBobPhase -= MathHelper.TwoPi;
             }
 
             // Bobs 8 units either side of height 18, a full cycle roughly every 1.57 s (2π / 4).
-            float fOffset = (float)(Math.Cos(m_fParam) * 8.0);
+            float fOffset = (float)(Math.Cos(m_fBobPhase) * 8.0);
             Vector3 vPos = Entity.Transform.Position;
             vPos.Y = 18.0f + fOffset;
 

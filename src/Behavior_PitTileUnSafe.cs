@@ -30,7 +30,7 @@ namespace CaveIn
         /// </summary>
         int m_iStableCount = k_iDefaultStableMin;
 
-        float m_fParam = 0f;
+        float m_fShakePhase = 0f;
 
         Vector3 m_vOriginalPos;
         Vector3 m_vOffset;
@@ -123,17 +123,17 @@ namespace CaveIn
                 // linearly to zero as the time left runs out, so the tile ends exactly back at its
                 // original position. For example, with 0.125 s of 0.25 s left the offset is at
                 // most (1, 2, 1).
-                m_fParam += (float)elapsedTime.TotalSeconds * 16f;
-                if (m_fParam >= 1.0f)
+                m_fShakePhase += (float)elapsedTime.TotalSeconds * 16f;
+                if (m_fShakePhase >= 1.0f)
                 {
-                    m_fParam -= 1.0f;
+                    m_fShakePhase -= 1.0f;
                 }
 
                 m_fShakeTimeLeft -= (float)elapsedTime.TotalSeconds;
                 m_fShakeTimeLeft = Math.Max(0f, m_fShakeTimeLeft);
 
                 Entity.Transform.Position = m_vOriginalPos +
-                    (m_vOffset * (float)Math.Cos(m_fParam * 2.0f * (float)Math.PI) * m_fShakeTimeLeft / k_fDefaultShakeTime);
+                    (m_vOffset * (float)Math.Cos(m_fShakePhase * 2.0f * (float)Math.PI) * m_fShakeTimeLeft / k_fDefaultShakeTime);
             }
             else
             {
