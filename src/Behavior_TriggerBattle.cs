@@ -17,7 +17,7 @@ namespace CaveIn
         private const float DynamiteStick_Radius = 3.0f;
         private const float ClockStopTime = 20.0f;
         
-        private float m_fTimerSurvival = 60.0f;
+        private float m_fSpeedUpTimer = 60.0f;
         private float m_fDropRate = 5.0f;
 
         private List<EntityDesc> m_CollapseEntities = null;
@@ -55,13 +55,13 @@ namespace CaveIn
 
             base.Update(time, elapsedTime);
 
-            m_fTimerSurvival -= (float)elapsedTime.TotalSeconds;
+            m_fSpeedUpTimer -= (float)elapsedTime.TotalSeconds;
 
             // Each 60 seconds the drop interval shrinks by 0.5 until it is no longer above 2, so
             // it goes 5, 4.5, 4 and so on down to 2.
-            if (m_fTimerSurvival <= 0.0f)
+            if (m_fSpeedUpTimer <= 0.0f)
             {
-                m_fTimerSurvival = 60.0f;
+                m_fSpeedUpTimer = 60.0f;
 
                 if (m_fDropRate > 2)
                 {
