@@ -59,8 +59,8 @@ namespace CaveIn
 
 
                 Entity.SetBehavior(new Behavior_DynamiteCountdown(Entity));
-                BasicEvent Sound = new BasicEvent("Dynamite Placement", Entity.Transform.Position, "");
-                CaveInGame.GameData.Event(Sound);
+                BasicEvent placementEvent = new BasicEvent("Dynamite Placement", Entity.Transform.Position, "");
+                CaveInGame.GameData.Event(placementEvent);
 
             }
 

@@ -110,10 +110,10 @@ namespace CaveIn
                     }
                     else
                     {
-                        BasicEventColor color = new BasicEventColor("RockDropped", this.Entity.Transform.Position,
+                        BasicEventColor droppedEvent = new BasicEventColor("RockDropped", this.Entity.Transform.Position,
                             EntityRenderer.ColorById[Entity.Desc.iParam4]);
 
-                        CaveInGame.GameData.Event(color);
+                        CaveInGame.GameData.Event(droppedEvent);
 
                         Entity.SetBehavior(new Behavior_RockBounce(Entity));
                     }

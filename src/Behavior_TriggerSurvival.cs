@@ -451,7 +451,7 @@ namespace CaveIn
 		void OnRockBlastTouched(Event ev)
 		{
 			Behavior rock_behavior;
-			BasicEvent ev_BasicEvent = (BasicEvent)ev;
+			BasicEvent blastEvent = (BasicEvent)ev;
 			
 			Vector3 vDir;
 				
@@ -463,7 +463,7 @@ namespace CaveIn
 				{
 					Rock r = e as Rock;
 
-					vDir = r.Transform.Position - ev_BasicEvent.Position;
+					vDir = r.Transform.Position - blastEvent.Position;
 					vDir.Y = 0;
 					vDir.Normalize();
 						
@@ -492,12 +492,12 @@ namespace CaveIn
 		
 		void OnPlaceDynamite(Event ev)
 		{
-			BasicEvent bEvent = ev as BasicEvent;
+			BasicEvent dynamiteEvent = ev as BasicEvent;
 			
 			EntityDesc desc = new EntityDesc();
 			desc.type = EntityType.DynamiteStick;
 			// Snaps the event position to its tile coordinates.
-			CaveInGame.GameData.CaveData.GetTilePosition(ref desc.x, ref desc.z, bEvent.Position);
+			CaveInGame.GameData.CaveData.GetTilePosition(ref desc.x, ref desc.z, dynamiteEvent.Position);
 			desc.y = 0;
 			desc.fParam1 = 0;
 			desc.fParam2 = 0;
