@@ -66,13 +66,13 @@ namespace CaveIn
 
       public override void Update(TimeSpan time, TimeSpan elapsedTime)
       {
-         Vector3 spawnPos = new Vector3();
+         Vector3 lightPos = new Vector3();
 
          // stay at rock
-         spawnPos = m_Attached.Transform.Position;
-         spawnPos += m_Attached.FaceDir * k_fLightOffsetZ;
-         spawnPos.Y += k_fLightOffsetY;
-         this.Entity.Transform.Position = spawnPos;
+         lightPos = m_Attached.Transform.Position;
+         lightPos += m_Attached.FaceDir * k_fLightOffsetZ;
+         lightPos.Y += k_fLightOffsetY;
+         this.Entity.Transform.Position = lightPos;
          this.Entity.FaceDir = m_Attached.FaceDir;
 
          // update states
@@ -105,8 +105,8 @@ namespace CaveIn
 
          if (m_ParticleEmitter != null)
          {
-            m_ParticleEmitter.MinParticle.Position = spawnPos;
-            m_ParticleEmitter.MaxParticle.Position = spawnPos;
+            m_ParticleEmitter.MinParticle.Position = lightPos;
+            m_ParticleEmitter.MaxParticle.Position = lightPos;
          }
 
       }
