@@ -104,7 +104,7 @@ namespace CaveIn
                 // If this is a pitfall don't try to do any of this!
                 if (m_bPitfall == false && Entity.Transform.Position.Y < Entity.Collider.Radius)
                 {
-                    if (Entity.Desc.iParam4 == 8 || CaveInGame.GameData.CaveData.IsOccupied(Entity.Desc.x, Entity.Desc.z))
+                    if (Entity.Desc.iParam4 == (int)RockType.Mineral || CaveInGame.GameData.CaveData.IsOccupied(Entity.Desc.x, Entity.Desc.z))
                     {
                         Entity.SetBehavior(new Behavior_RockCrumble(Entity));
                     }
@@ -142,7 +142,7 @@ namespace CaveIn
             {
                 CreateKillTrigger();
 
-                if (Entity.Desc.iParam4 == 8)
+                if (Entity.Desc.iParam4 == (int)RockType.Mineral)
                 {
                     Entity.SetBehavior(new Behavior_RockCrumble(Entity));
                 }

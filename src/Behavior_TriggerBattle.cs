@@ -237,7 +237,7 @@ namespace CaveIn
             foreach(Entity e in CaveInGame.GameData.EntityList)
             {
                 // Rocks with colour 8 or above keep their colour.
-                if(e is Rock && e.Desc.iParam4 < 8)
+                if(e is Rock && e.Desc.iParam4 < (int)RockType.Mineral)
                 {
                     e.Desc.iParam4 = colors[CaveInGame.GameData.Random.Next(3)];
                     BasicEvent ev1 =

@@ -45,7 +45,7 @@ namespace CaveIn
                 if ((tile.flags & CaveTiles.FlagMask_CanDrop) == 0)
                 {
                     Entity entity = CaveInGame.GameData.CreateRock(
-                        tile.tileX, tile.tileZ, 8, 1);
+                        tile.tileX, tile.tileZ, (int)RockType.Mineral, 1);
                 
                     Vector3 pos = entity.Transform.Position;
 
@@ -157,7 +157,7 @@ namespace CaveIn
                 if (Entity.Desc.iParam4 != 0)
                 {
                     entity = CaveInGame.GameData.CreateRock(
-                        tile.tileX, tile.tileZ, 8, 1);
+                        tile.tileX, tile.tileZ, (int)RockType.Mineral, 1);
                 }
                 else
                 {

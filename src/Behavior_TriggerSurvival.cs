@@ -428,7 +428,7 @@ namespace CaveIn
 			foreach (Entity e in CaveInGame.GameData.EntityList)
 			{
 				// Rocks with iParam4 of 8 or more are left alone.
-				if (e is Rock && e.Desc.iParam4 < 8)
+				if (e is Rock && e.Desc.iParam4 < (int)RockType.Mineral)
 				{
 					e.Desc.iParam4 = color[CaveInGame.GameData.Random.Next(3)];
 					
