@@ -68,7 +68,7 @@ namespace CaveIn
       {
          Vector3 lightPos = new Vector3();
 
-         // stay at rock
+         // stay above the ray
          lightPos = m_Attached.Transform.Position;
          lightPos += m_Attached.FaceDir * k_fLightOffsetZ;
          lightPos.Y += k_fLightOffsetY;

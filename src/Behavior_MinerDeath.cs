@@ -4,7 +4,8 @@ using Microsoft.Xna.Framework;
 namespace CaveIn
 {
 	/// <summary>
-	/// Lays the miner down after a fall; it plays the death, or when invincible, returns control.
+	/// Lays a killed miner down (hit by a rock, steam or a blast, or out of air; a fall into a pit is
+	/// Behavior_MinerFalling); it plays the death, or when invincible, returns control.
 	/// </summary>
 	public class Behavior_MinerDeath : Behavior
 	{

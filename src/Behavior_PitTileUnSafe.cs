@@ -98,9 +98,9 @@ namespace CaveIn
 		}
 	
 		/// <summary>
-        /// This deals with he ending of the behavior
+        /// This deals with the ending of the behavior
         /// </summary>
-        /// <param name="nextBehavior">This is the next behavior if nei this will be null</param>
+        /// <param name="nextBehavior">This is the next behavior, or null if there is none</param>
 		public override void End(Behavior nextBehavior)
 		{		
 			// unlock
@@ -111,7 +111,7 @@ namespace CaveIn
 		}
 
         /// <summary>
-        /// This update attempts to offset the entity so is does not overlap with any other entity
+        /// Shakes the tile while a shake runs, and crumbles it once its hits are used up
         /// </summary>
         /// <param name="time">This is the time in game time</param>
         /// <param name="elapsedTime">This is the elapsedtime to last update</param>

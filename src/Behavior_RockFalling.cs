@@ -6,7 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 namespace CaveIn
 {
     /// <summary>
-    /// If use case colliding with ground, change behavior to colliding with rock
+    /// A rock dropping onto its tile: near the floor it bounces, or crumbles when the tile is taken;
+    /// over a pit it sinks and shrinks until it is removed.
     /// </summary>
     public class Behavior_RockFalling : Behavior
     {
