@@ -64,7 +64,7 @@ namespace CaveIn
                 }
                 else
                 {
-                    yaw = xAxis; ;
+                    yaw = xAxis;
                 }
             }
             else if (Math.Abs(XInputHelper.GamePads[playerIndex].ThumbStickLeftY) > 0.25f)

@@ -171,7 +171,7 @@ namespace CaveIn
         {
             // Create the minor threat for the aprons falling off the edge. DIE MINERS DIE
             EntityDesc trigger = new EntityDesc();
-            trigger.type = EntityType.Trigger_Kill; ;
+            trigger.type = EntityType.Trigger_Kill;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, Entity.Transform.Position);
             trigger.y = 0;
             trigger.fParam1 = 36;
@@ -185,7 +185,7 @@ namespace CaveIn
         {
             // Create a danger trigger on the tile the rock is falling onto.
             EntityDesc trigger = new EntityDesc();
-            trigger.type = EntityType.Trigger_Danger; ;
+            trigger.type = EntityType.Trigger_Danger;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, Entity.Transform.Position);
             trigger.y = 0;
             trigger.fParam1 = 36;
