@@ -259,7 +259,6 @@ namespace CaveIn
         }
         private void OnRockCrystalizeTouched(Event ev)
         {
-            BasicEvent e = (BasicEvent)ev;
             foreach (Entity entity in CaveInGame.GameData.EntityList)
             {
                 if (entity is Rock && entity.Behavior is Behavior_RockIdle)

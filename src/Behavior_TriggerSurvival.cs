@@ -450,7 +450,6 @@ namespace CaveIn
 		
 		void OnRockBlastTouched(Event ev)
 		{
-			Behavior rock_behavior;
 			BasicEvent blastEvent = (BasicEvent)ev;
 			
 			Vector3 vDir;
@@ -469,16 +468,13 @@ namespace CaveIn
 						
 					// Clears the owner so the kicked rock is credited to no player.
 					r.OwnerID = 0;
-					rock_behavior = new Behavior_RockKicked(r, vDir);
-					r.SetBehavior(rock_behavior);
+					r.SetBehavior(new Behavior_RockKicked(r, vDir));
 				}
 			}
 		}
 
 		void OnRockCrystalizeTouched(Event ev)
 		{
-			BasicEvent ev_BasicEvent = (BasicEvent)ev;
-			
 			foreach (Entity e in CaveInGame.GameData.EntityList)
 			{
 				if (e is Rock && e.Behavior is Behavior_RockIdle)
