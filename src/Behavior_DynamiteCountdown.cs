@@ -47,8 +47,8 @@ namespace CaveIn
                 BasicEvent msg = new BasicEvent("Dynamite Explode", Entity.Transform.Position, "");
                 CaveInGame.GameData.Event(msg);
 
-                Event m = new Event("CameraShake");
-                CaveInGame.GameData.Event(m);
+                Event shakeEvent = new Event("CameraShake");
+                CaveInGame.GameData.Event(shakeEvent);
 
                 Event cavequake = new Event("CaveQuake");
                 CaveInGame.GameData.Event(cavequake);

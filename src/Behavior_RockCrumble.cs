@@ -60,8 +60,8 @@ namespace CaveIn
             Entity.SetBehavior(null);
 
 			// Event "RockCrumble"
-			BasicEventColor m = new BasicEventColor("RockCrumble", Entity.Transform.Position, EntityRenderer.ColorById[Entity.Desc.iParam4]);
-		    CaveInGame.GameData.Event(m);
+			BasicEventColor crumbleEvent = new BasicEventColor("RockCrumble", Entity.Transform.Position, EntityRenderer.ColorById[Entity.Desc.iParam4]);
+		    CaveInGame.GameData.Event(crumbleEvent);
 		}
 
         public override void HandleCollision(Collider collider, Vector3 pt1, Vector3 pt2) { }

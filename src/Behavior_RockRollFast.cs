@@ -81,8 +81,8 @@ namespace CaveIn
 				Entity.SetBehavior(new Behavior_RockIdle(Entity));
 
                 // Event "RockHit"
-                BasicEventColor m = new BasicEventColor("RockHit", newPos, EntityRenderer.ColorById[Entity.Desc.iParam4]);
-                CaveInGame.GameData.Event(m);
+                BasicEventColor hitEvent = new BasicEventColor("RockHit", newPos, EntityRenderer.ColorById[Entity.Desc.iParam4]);
+                CaveInGame.GameData.Event(hitEvent);
 			}
 			else
 			{
