@@ -6,7 +6,8 @@ using Microsoft.Xna.Framework.Graphics;
 namespace CaveIn
 {
     /// <summary>
-    /// If use case colliding with ground, change behavior to colliding with rock
+    /// A rock dropping onto its tile: near the floor it bounces, or crumbles when the tile is taken;
+    /// over a pit it sinks and shrinks until it is removed.
     /// </summary>
     public class Behavior_RockFalling : Behavior
     {
@@ -104,16 +105,16 @@ namespace CaveIn
                 // If this is a pitfall don't try to do any of this!
                 if (m_bPitfall == false && Entity.Transform.Position.Y < Entity.Collider.Radius)
                 {
-                    if (Entity.Desc.iParam4 == 8 || CaveInGame.GameData.CaveData.IsOccupied(Entity.Desc.x, Entity.Desc.z))
+                    if (Entity.Desc.iParam4 == (int)RockType.Mineral || CaveInGame.GameData.CaveData.IsOccupied(Entity.Desc.x, Entity.Desc.z))
                     {
                         Entity.SetBehavior(new Behavior_RockCrumble(Entity));
                     }
                     else
                     {
-                        BasicEventColor color = new BasicEventColor("RockDropped", this.Entity.Transform.Position,
+                        BasicEventColor droppedEvent = new BasicEventColor("RockDropped", this.Entity.Transform.Position,
                             EntityRenderer.ColorById[Entity.Desc.iParam4]);
 
-                        CaveInGame.GameData.Event(color);
+                        CaveInGame.GameData.Event(droppedEvent);
 
                         Entity.SetBehavior(new Behavior_RockBounce(Entity));
                     }
@@ -142,7 +143,7 @@ namespace CaveIn
             {
                 CreateKillTrigger();
 
-                if (Entity.Desc.iParam4 == 8)
+                if (Entity.Desc.iParam4 == (int)RockType.Mineral)
                 {
                     Entity.SetBehavior(new Behavior_RockCrumble(Entity));
                 }
@@ -170,7 +171,7 @@ namespace CaveIn
         {
             // Create the minor threat for the aprons falling off the edge. DIE MINERS DIE
             EntityDesc trigger = new EntityDesc();
-            trigger.type = EntityType.Trigger_Kill; ;
+            trigger.type = EntityType.Trigger_Kill;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, Entity.Transform.Position);
             trigger.y = 0;
             trigger.fParam1 = 36;
@@ -184,7 +185,7 @@ namespace CaveIn
         {
             // Create a danger trigger on the tile the rock is falling onto.
             EntityDesc trigger = new EntityDesc();
-            trigger.type = EntityType.Trigger_Danger; ;
+            trigger.type = EntityType.Trigger_Danger;
             CaveInGame.GameData.CaveData.GetTilePosition(ref trigger.x, ref trigger.z, Entity.Transform.Position);
             trigger.y = 0;
             trigger.fParam1 = 36;

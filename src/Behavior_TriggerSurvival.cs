@@ -428,7 +428,7 @@ namespace CaveIn
 			foreach (Entity e in CaveInGame.GameData.EntityList)
 			{
 				// Rocks with iParam4 of 8 or more are left alone.
-				if (e is Rock && e.Desc.iParam4 < 8)
+				if (e is Rock && e.Desc.iParam4 < (int)RockType.Mineral)
 				{
 					e.Desc.iParam4 = color[CaveInGame.GameData.Random.Next(3)];
 					
@@ -450,8 +450,7 @@ namespace CaveIn
 		
 		void OnRockBlastTouched(Event ev)
 		{
-			Behavior rock_behavior;
-			BasicEvent ev_BasicEvent = (BasicEvent)ev;
+			BasicEvent blastEvent = (BasicEvent)ev;
 			
 			Vector3 vDir;
 				
@@ -463,22 +462,19 @@ namespace CaveIn
 				{
 					Rock r = e as Rock;
 
-					vDir = r.Transform.Position - ev_BasicEvent.Position;
+					vDir = r.Transform.Position - blastEvent.Position;
 					vDir.Y = 0;
 					vDir.Normalize();
 						
 					// Clears the owner so the kicked rock is credited to no player.
 					r.OwnerID = 0;
-					rock_behavior = new Behavior_RockKicked(r, vDir);
-					r.SetBehavior(rock_behavior);
+					r.SetBehavior(new Behavior_RockKicked(r, vDir));
 				}
 			}
 		}
 
 		void OnRockCrystalizeTouched(Event ev)
 		{
-			BasicEvent ev_BasicEvent = (BasicEvent)ev;
-			
 			foreach (Entity e in CaveInGame.GameData.EntityList)
 			{
 				if (e is Rock && e.Behavior is Behavior_RockIdle)
@@ -492,12 +488,12 @@ namespace CaveIn
 		
 		void OnPlaceDynamite(Event ev)
 		{
-			BasicEvent bEvent = ev as BasicEvent;
+			BasicEvent dynamiteEvent = ev as BasicEvent;
 			
 			EntityDesc desc = new EntityDesc();
 			desc.type = EntityType.DynamiteStick;
 			// Snaps the event position to its tile coordinates.
-			CaveInGame.GameData.CaveData.GetTilePosition(ref desc.x, ref desc.z, bEvent.Position);
+			CaveInGame.GameData.CaveData.GetTilePosition(ref desc.x, ref desc.z, dynamiteEvent.Position);
 			desc.y = 0;
 			desc.fParam1 = 0;
 			desc.fParam2 = 0;
