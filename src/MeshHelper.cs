@@ -71,7 +71,7 @@ namespace CaveIn
                     {
                         // Float index of vertex i's position. Example: stream offset 0, stride 32,
                         // position offset 0, i = 3 gives 96 >> 2 = 24.
-                        j = (int)(((iStream + (iPosStride * i)) + iPosOffset) >> 2);    // divid by four because sizeof(float)=4
+                        j = ((iStream + (iPosStride * i)) + iPosOffset) >> 2;    // divide by four because sizeof(float)=4
                         // Every component is multiplied, including the fourth (w) of a Vector4
                         // position.
                         for (int k = 0; k < PositionSize; k++)
