@@ -44,7 +44,7 @@ namespace CaveIn
                 // are scaled.
                 foreach (ModelMeshPart mmp in mesh.MeshParts)
                 {
-                    int iStream = mmp.StreamOffset;
+                    int iStreamOffset = mmp.StreamOffset;
                     int iPosStride = mmp.VertexStride;
                     int iPosOffset = -1;
                     int PositionSize = 0;
@@ -71,7 +71,7 @@ namespace CaveIn
                     {
                         // Float index of vertex i's position. Example: stream offset 0, stride 32,
                         // position offset 0, i = 3 gives 96 >> 2 = 24.
-                        j = ((iStream + (iPosStride * i)) + iPosOffset) >> 2;    // divide by four because sizeof(float)=4
+                        j = ((iStreamOffset + (iPosStride * i)) + iPosOffset) >> 2;    // divide by four because sizeof(float)=4
                         // Every component is multiplied, including the fourth (w) of a Vector4
                         // position.
                         for (int k = 0; k < PositionSize; k++)
