@@ -127,7 +127,7 @@ namespace CaveIn
             {
                 VertexElement element = fromDecl.GetVertexElements()[i];
 
-                bool hadCorrespondingVertex = false;
+                bool hadCorrespondingElement = false;
                 int j = 0;
                 for (j = 0; j < toDecl.GetVertexElements().Length; j++)
                 {
@@ -144,12 +144,12 @@ namespace CaveIn
                         element.UsageIndex == otherElement.UsageIndex &&
                         element.VertexElementFormat == otherElement.VertexElementFormat)
                     {
-                        hadCorrespondingVertex = true;
+                        hadCorrespondingElement = true;
                         break;
                     }
                 }
 
-                if (hadCorrespondingVertex)
+                if (hadCorrespondingElement)
                 {
                     //record the correspondence
                     fromIndexToToIndex.Add(j);
