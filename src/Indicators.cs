@@ -145,10 +145,10 @@ namespace CaveIn
 					// The effect is begun for each icon, one draw call per icon. This cost grows
 					// with the number of queued icons.
 					effect.Begin();
-                    int nPasses;
-					for( nPasses = 0; nPasses < effect.CurrentTechnique.Passes.Count; nPasses++ )
+                    int iPass;
+					for( iPass = 0; iPass < effect.CurrentTechnique.Passes.Count; iPass++ )
 					{
-						effect.CurrentTechnique.Passes[nPasses].Begin();
+						effect.CurrentTechnique.Passes[iPass].Begin();
 						
 						pDevice.RenderState.AlphaBlendEnable = true;
 						pDevice.RenderState.BlendFunction = BlendFunction.Add;
@@ -167,7 +167,7 @@ namespace CaveIn
 
 						pDevice.DrawUserPrimitives<VertexPositionColorTexture>( PrimitiveType.TriangleList, m_VertexArray, 0, 2 );
 
-						effect.CurrentTechnique.Passes[nPasses].End();
+						effect.CurrentTechnique.Passes[iPass].End();
 					}
 					effect.End();
 

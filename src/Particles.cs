@@ -263,14 +263,14 @@ namespace CaveIn
 			{
 				paramAmbient.SetValue( Light.Lights[0].AmbientColor.ToVector4() );
 			}
-            int nPasses;
+            int iPass;
 
             if ( m_ParticleGroups.Count > 0)
             {
                 effect.Begin();
-                    for (nPasses = 0; nPasses < effect.Techniques[0].Passes.Count; nPasses++)
+                    for (iPass = 0; iPass < effect.Techniques[0].Passes.Count; iPass++)
                     {
-                        effect.Techniques[0].Passes[nPasses].Begin();
+                        effect.Techniques[0].Passes[iPass].Begin();
 
                         foreach (ParticleGroup pGroup in m_ParticleGroups)
                         {
@@ -301,7 +301,7 @@ namespace CaveIn
                             }
                         }
 
-                        effect.Techniques[0].Passes[nPasses].End();
+                        effect.Techniques[0].Passes[iPass].End();
                     }
                 effect.End();
 			
