@@ -366,26 +366,26 @@ namespace CaveIn
                     float t2 = w3.Y - w1.Y;
 
                     // Inverse determinant of the 2x2 matrix of texture-coordinate edges. Example:
-                    // s1=1, t1=0, s2=0, t2=1 gives 1/(1*1-0*0) = 1, so tdir equals the first
-                    // position edge and sdir the second. If the three texture coordinates are
-                    // collinear or repeated, the determinant is 0 and r becomes infinite.
+                    // s1=1, t1=0, s2=0, t2=1 gives 1/(1*1-0*0) = 1, so tangentDir equals the first
+                    // position edge and binormalDir the second. If the three texture coordinates
+                    // are collinear or repeated, the determinant is 0 and r becomes infinite.
                     float r = 1.0f / (s1 * t2 - s2 * t1);
                     // Tangent points where the texture U coordinate grows across the triangle;
-                    // sdir points where V grows. Both are solved from the position edges and
+                    // binormalDir points where V grows. Both are solved from the position edges and
                     // texture edges.
-                    Vector3 tdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
-                    Vector3 sdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
+                    Vector3 tangentDir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
+                    Vector3 binormalDir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
 
                     // Each triangle's direction is added to all three of its corners without
                     // normalizing, so larger triangles weigh more in the per-vertex sum. The
                     // arrays start at zero, so vertices no triangle uses keep a zero sum.
-                    tanArray[indexData[i * 3]] += tdir;
-                    tanArray[indexData[i * 3 + 1]] += tdir;
-                    tanArray[indexData[i * 3 + 2]] += tdir;
+                    tanArray[indexData[i * 3]] += tangentDir;
+                    tanArray[indexData[i * 3 + 1]] += tangentDir;
+                    tanArray[indexData[i * 3 + 2]] += tangentDir;
 
-                    binormArray[indexData[i * 3]] += sdir;
-                    binormArray[indexData[i * 3 + 1]] += sdir;
-                    binormArray[indexData[i * 3 + 2]] += sdir;
+                    binormArray[indexData[i * 3]] += binormalDir;
+                    binormArray[indexData[i * 3 + 1]] += binormalDir;
+                    binormArray[indexData[i * 3 + 2]] += binormalDir;
                 }
 
                 int vertices = fromVB.SizeInBytes / fromDecl.GetVertexStrideSize(iStream);
@@ -489,16 +489,16 @@ namespace CaveIn
                     float t2 = w3.Y - w1.Y;
 
                     float r = 1.0f / (s1 * t2 - s2 * t1);
-                    Vector3 tdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
-                    Vector3 sdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
+                    Vector3 tangentDir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
+                    Vector3 binormalDir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
 
-                    tanArray[indexData[i * 3]] += tdir;
-                    tanArray[indexData[i * 3 + 1]] += tdir;
-                    tanArray[indexData[i * 3 + 2]] += tdir;
+                    tanArray[indexData[i * 3]] += tangentDir;
+                    tanArray[indexData[i * 3 + 1]] += tangentDir;
+                    tanArray[indexData[i * 3 + 2]] += tangentDir;
 
-                    binormArray[indexData[i * 3]] += sdir;
-                    binormArray[indexData[i * 3 + 1]] += sdir;
-                    binormArray[indexData[i * 3 + 2]] += sdir;
+                    binormArray[indexData[i * 3]] += binormalDir;
+                    binormArray[indexData[i * 3 + 1]] += binormalDir;
+                    binormArray[indexData[i * 3 + 2]] += binormalDir;
                 }
 
                 int vertices = fromVB.SizeInBytes / fromDecl.GetVertexStrideSize(iStream);
