@@ -171,7 +171,7 @@ namespace CaveIn
 			// span a quad that always faces the camera.
 			Matrix cameraMatrixInverse = Matrix.Invert( cameraMatrix );
 
-			Vector3 facing = CaveInGame.Camera.LookAt;
+			Vector3 lookAt = CaveInGame.Camera.LookAt;
 
 			Color c;
 			int index;
@@ -207,12 +207,12 @@ namespace CaveIn
 							case ParticleAlignment.CameraFacingYawPitchTargetLocked:
 								// Adds the camera's LookAt point, so here Position acts as an
 								// offset from that point, not a world position.
-								m_VertexArray[index    ].Position = facing + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
-								m_VertexArray[index + 1].Position = facing + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
-								m_VertexArray[index + 2].Position = facing + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
-								m_VertexArray[index + 3].Position = facing + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
-								m_VertexArray[index + 4].Position = facing + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
-								m_VertexArray[index + 5].Position = facing + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
+								m_VertexArray[index    ].Position = lookAt + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
+								m_VertexArray[index + 1].Position = lookAt + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
+								m_VertexArray[index + 2].Position = lookAt + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
+								m_VertexArray[index + 3].Position = lookAt + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Up   ) * 0.5f * p.Scale;
+								m_VertexArray[index + 4].Position = lookAt + p.Position + ( cameraMatrixInverse.Left + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
+								m_VertexArray[index + 5].Position = lookAt + p.Position + ( cameraMatrixInverse.Right + cameraMatrixInverse.Down ) * 0.5f * p.Scale;
 								break;
 							
 							case ParticleAlignment.CameraFacingYawYAxis:
