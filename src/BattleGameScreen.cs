@@ -645,7 +645,7 @@ namespace CaveIn
                       }
                       break;
                   case CaveTiles.Wall:
-                  case CaveTiles.Stalagtite:
+                  case CaveTiles.Stalactite:
                       {
                           SpriteBatch.Draw(textureCaveMini[0], tileRect, null, newColor, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
                       }

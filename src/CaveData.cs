@@ -623,7 +623,7 @@ namespace CaveIn
                 stream.Write("\"");
                 for (int x = 0; x < this.CaveSizeX; x++)
                 {
-                    // Types other than Flat, Wall, Stalagtite and Pit are written as a space.
+                    // Types other than Flat, Wall, Stalactite and Pit are written as a space.
                     // Entities placed by map symbols are not written here, only through the
                     // [ENTITY] section.
                     switch (GetTile(x, y).flags & CaveTiles.TypeMask)
@@ -637,7 +637,7 @@ namespace CaveIn
                         case CaveTiles.Wall:
                             stream.Write("X");
                             break;
-                        case CaveTiles.Stalagtite:
+                        case CaveTiles.Stalactite:
                             stream.Write("A");
                             break;
                         case CaveTiles.Pit:
@@ -897,7 +897,7 @@ namespace CaveIn
                     }
                     else if (ch == 'A')
                     {
-                        this.tiles[x, z].flags = CaveTiles.Stalagtite;
+                        this.tiles[x, z].flags = CaveTiles.Stalactite;
                         SetNoDrop(x, z, true);
                         SetOccupied(x, z, true);
                     }
@@ -1450,7 +1450,7 @@ namespace CaveIn
         }
 
         /// <summary>
-        /// Each horizontal run of Wall or Stalagtite tiles in a row becomes one static collider,
+        /// Each horizontal run of Wall or Stalactite tiles in a row becomes one static collider,
         /// 100 units tall and centred 50 units up. Any other tile ends the run.
         /// </summary>
         internal void CreateCollisionObjects()
@@ -1465,7 +1465,7 @@ namespace CaveIn
                 {
                     CaveTile tile = GetTile(x, z);
                     if ((tile.flags & CaveTiles.TypeMask) == CaveTiles.Wall
-                        || (tile.flags & CaveTiles.TypeMask) == CaveTiles.Stalagtite)
+                        || (tile.flags & CaveTiles.TypeMask) == CaveTiles.Stalactite)
                     {
                         if (c == null)
                         {

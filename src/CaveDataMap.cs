@@ -137,7 +137,7 @@ namespace CaveIn
                         switch (tile.flags & CaveTiles.TypeMask)
                         {
                             case CaveTiles.Wall:
-                            case CaveTiles.Stalagtite:
+                            case CaveTiles.Stalactite:
                                 SpriteBatch.Draw(textureCaveMini[(int)TileType.Stone], dstRect, colorFloor);
                                 break;
 

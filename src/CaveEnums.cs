@@ -18,14 +18,14 @@ namespace CaveIn
 
     /// <summary>
     /// Low nibble is the tile type, next nibble the corner bits, high byte the flags. Test the type
-    /// with TypeMask; Stalagtite is 4 and fits within it.
+    /// with TypeMask; Stalactite is 4 and fits within it.
     /// </summary>
     public enum CaveTiles
     {
         Flat = 0,
         Wall = 1,
         Pit = 2,
-        Stalagtite = 4,
+        Stalactite = 4,
 
         Corner_N = 1<<4,
         Corner_E = 1<<5,

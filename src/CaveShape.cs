@@ -114,7 +114,7 @@ namespace CaveIn
 
                                     break;
 
-                                case CaveTiles.Stalagtite: // Stalagtite
+                                case CaveTiles.Stalactite: // Stalactite
                                     Vector2 dir2 = new Vector2(sx, sz);
                                     Vector2 mid2 = new Vector2(segmentsPer * 0.5f, segmentsPer * 0.5f);
 
@@ -146,9 +146,9 @@ namespace CaveIn
 
                             if (bOutside)
                             {
-                                // Stalagtite border points are forced to floor height so the cone
+                                // Stalactite border points are forced to floor height so the cone
                                 // meets the flat floor around it.
-                                if ((baseType & CaveTiles.Stalagtite) != 0)
+                                if ((baseType & CaveTiles.Stalactite) != 0)
                                     miny = maxy = 0;
 
                                 // A corner flag drops that border to floor height and pulls the

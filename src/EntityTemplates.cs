@@ -305,7 +305,7 @@ namespace CaveIn
                 else if (token == "FlatAlt") tile = CaveTiles.Flag_AltColor;
                 else if (token == "Pit") tile = CaveTiles.Pit;
                 else if (token == "Wall") tile = CaveTiles.Wall;
-                else if (token == "Stalagtite") tile = CaveTiles.Stalagtite;
+                else if (token == "Stalagtite") tile = CaveTiles.Stalactite;
                 else if (token == "NoDrop") tile = CaveTiles.Flag_NoDrop;
                 else if (token == "Steam") tileAdj = CaveTiles.Flag_Steam;
                 else if (token == "Solid") flag |= (UInt32)EntityTemplateFlag.Solid;

@@ -719,7 +719,7 @@ namespace CaveIn
 						}
 						break;
 					case CaveTiles.Wall:
-					case CaveTiles.Stalagtite:
+					case CaveTiles.Stalactite:
 						SpriteBatch.Draw(textureCaveMini[0], rc, null, blendColor, 0, Vector2.Zero, SpriteEffects.None, 1);
 						break;
 					}

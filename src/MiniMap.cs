@@ -184,7 +184,7 @@ namespace CaveIn
 
 								break;
 
-							case CaveTiles.Stalagtite:
+							case CaveTiles.Stalactite:
 
 								SpriteBatch.Draw(textureCaveMini[10], r, cA);
 
