@@ -17,10 +17,9 @@ namespace CaveIn
             int r = entityDesc.iParam1;
             int g = entityDesc.iParam2;
             int b = entityDesc.iParam3;
-            int a = entityDesc.iParam4;
 
-            // Only the low byte of each parameter is kept, e.g. 300 becomes 44; iParam4 is read
-            // but never used.
+            // Only the low byte of each parameter is kept, e.g. 300 becomes 44; iParam4 is not
+            // used.
             m_LightColor = new Color((byte)r, (byte)g, (byte)b);
         }
 
