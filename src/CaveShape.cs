@@ -125,20 +125,20 @@ namespace CaveIn
                                     // (2,2) gives 1 and height 100, while (0,2) gives 0.
                                     float val2 = 1.0f - (dir2.LengthSquared() / mid2.LengthSquared());
 
-                                    maxy = 100 * val2;
+                                    maxy = CaveData.maxTileHeight * val2;
                                     miny = maxy * 0.25f;
                                     littlenoise = 0.25f;
                                     break;
 
                                 case CaveTiles.Wall: // Wall
-                                    miny = maxy = 100;
+                                    miny = maxy = CaveData.maxTileHeight;
                                     if (!bOutside)
                                         miny = 97;
                                     littlenoise = 0;
                                     break;
 
                                 case CaveTiles.Pit:
-                                    miny = maxy = -200;
+                                    miny = maxy = CaveData.maxTileDepth;
                                     littlenoise = 0;
                                     break;
 
