@@ -320,8 +320,6 @@ namespace CaveIn
 
         /// <summary>
         /// Renders into the shadowmap depth cubemap used for shadowing
-        /// 
-        /// note: has hard coded skip numbers
         /// </summary>
         public void RenderShadows(Matrix matrixView, Matrix matrixProj, float fMaxDepth )
         {
