@@ -114,7 +114,7 @@ namespace CaveIn
 
                                     break;
 
-                                case CaveTiles.Stalagtite: // Stalagtite
+                                case CaveTiles.Stalactite: // Stalactite
                                     Vector2 dir2 = new Vector2(sx, sz);
                                     Vector2 mid2 = new Vector2(segmentsPer * 0.5f, segmentsPer * 0.5f);
 
@@ -125,20 +125,20 @@ namespace CaveIn
                                     // (2,2) gives 1 and height 100, while (0,2) gives 0.
                                     float val2 = 1.0f - (dir2.LengthSquared() / mid2.LengthSquared());
 
-                                    maxy = 100 * val2;
+                                    maxy = CaveData.maxTileHeight * val2;
                                     miny = maxy * 0.25f;
                                     littlenoise = 0.25f;
                                     break;
 
                                 case CaveTiles.Wall: // Wall
-                                    miny = maxy = 100;
+                                    miny = maxy = CaveData.maxTileHeight;
                                     if (!bOutside)
                                         miny = 97;
                                     littlenoise = 0;
                                     break;
 
                                 case CaveTiles.Pit:
-                                    miny = maxy = -200;
+                                    miny = maxy = CaveData.maxTileDepth;
                                     littlenoise = 0;
                                     break;
 
@@ -146,9 +146,9 @@ namespace CaveIn
 
                             if (bOutside)
                             {
-                                // Stalagtite border points are forced to floor height so the cone
+                                // Stalactite border points are forced to floor height so the cone
                                 // meets the flat floor around it.
-                                if ((baseType & CaveTiles.Stalagtite) != 0)
+                                if ((baseType & CaveTiles.Stalactite) != 0)
                                     miny = maxy = 0;
 
                                 // A corner flag drops that border to floor height and pulls the

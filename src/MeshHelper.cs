@@ -44,7 +44,7 @@ namespace CaveIn
                 // are scaled.
                 foreach (ModelMeshPart mmp in mesh.MeshParts)
                 {
-                    int iStream = mmp.StreamOffset;
+                    int iStreamOffset = mmp.StreamOffset;
                     int iPosStride = mmp.VertexStride;
                     int iPosOffset = -1;
                     int PositionSize = 0;
@@ -71,7 +71,7 @@ namespace CaveIn
                     {
                         // Float index of vertex i's position. Example: stream offset 0, stride 32,
                         // position offset 0, i = 3 gives 96 >> 2 = 24.
-                        j = (int)(((iStream + (iPosStride * i)) + iPosOffset) >> 2);    // divid by four because sizeof(float)=4
+                        j = ((iStreamOffset + (iPosStride * i)) + iPosOffset) >> 2;    // divide by four because sizeof(float)=4
                         // Every component is multiplied, including the fourth (w) of a Vector4
                         // position.
                         for (int k = 0; k < PositionSize; k++)
@@ -127,7 +127,7 @@ namespace CaveIn
             {
                 VertexElement element = fromDecl.GetVertexElements()[i];
 
-                bool hadCorrespondingVertex = false;
+                bool hadCorrespondingElement = false;
                 int j = 0;
                 for (j = 0; j < toDecl.GetVertexElements().Length; j++)
                 {
@@ -144,12 +144,12 @@ namespace CaveIn
                         element.UsageIndex == otherElement.UsageIndex &&
                         element.VertexElementFormat == otherElement.VertexElementFormat)
                     {
-                        hadCorrespondingVertex = true;
+                        hadCorrespondingElement = true;
                         break;
                     }
                 }
 
-                if (hadCorrespondingVertex)
+                if (hadCorrespondingElement)
                 {
                     //record the correspondence
                     fromIndexToToIndex.Add(j);
@@ -366,26 +366,26 @@ namespace CaveIn
                     float t2 = w3.Y - w1.Y;
 
                     // Inverse determinant of the 2x2 matrix of texture-coordinate edges. Example:
-                    // s1=1, t1=0, s2=0, t2=1 gives 1/(1*1-0*0) = 1, so tdir equals the first
-                    // position edge and sdir the second. If the three texture coordinates are
-                    // collinear or repeated, the determinant is 0 and r becomes infinite.
+                    // s1=1, t1=0, s2=0, t2=1 gives 1/(1*1-0*0) = 1, so tangentDir equals the first
+                    // position edge and binormalDir the second. If the three texture coordinates
+                    // are collinear or repeated, the determinant is 0 and r becomes infinite.
                     float r = 1.0f / (s1 * t2 - s2 * t1);
                     // Tangent points where the texture U coordinate grows across the triangle;
-                    // sdir points where V grows. Both are solved from the position edges and
+                    // binormalDir points where V grows. Both are solved from the position edges and
                     // texture edges.
-                    Vector3 tdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
-                    Vector3 sdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
+                    Vector3 tangentDir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
+                    Vector3 binormalDir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
 
                     // Each triangle's direction is added to all three of its corners without
                     // normalizing, so larger triangles weigh more in the per-vertex sum. The
                     // arrays start at zero, so vertices no triangle uses keep a zero sum.
-                    tanArray[indexData[i * 3]] += tdir;
-                    tanArray[indexData[i * 3 + 1]] += tdir;
-                    tanArray[indexData[i * 3 + 2]] += tdir;
+                    tanArray[indexData[i * 3]] += tangentDir;
+                    tanArray[indexData[i * 3 + 1]] += tangentDir;
+                    tanArray[indexData[i * 3 + 2]] += tangentDir;
 
-                    binormArray[indexData[i * 3]] += sdir;
-                    binormArray[indexData[i * 3 + 1]] += sdir;
-                    binormArray[indexData[i * 3 + 2]] += sdir;
+                    binormArray[indexData[i * 3]] += binormalDir;
+                    binormArray[indexData[i * 3 + 1]] += binormalDir;
+                    binormArray[indexData[i * 3 + 2]] += binormalDir;
                 }
 
                 int vertices = fromVB.SizeInBytes / fromDecl.GetVertexStrideSize(iStream);
@@ -489,16 +489,16 @@ namespace CaveIn
                     float t2 = w3.Y - w1.Y;
 
                     float r = 1.0f / (s1 * t2 - s2 * t1);
-                    Vector3 tdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
-                    Vector3 sdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
+                    Vector3 tangentDir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
+                    Vector3 binormalDir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
 
-                    tanArray[indexData[i * 3]] += tdir;
-                    tanArray[indexData[i * 3 + 1]] += tdir;
-                    tanArray[indexData[i * 3 + 2]] += tdir;
+                    tanArray[indexData[i * 3]] += tangentDir;
+                    tanArray[indexData[i * 3 + 1]] += tangentDir;
+                    tanArray[indexData[i * 3 + 2]] += tangentDir;
 
-                    binormArray[indexData[i * 3]] += sdir;
-                    binormArray[indexData[i * 3 + 1]] += sdir;
-                    binormArray[indexData[i * 3 + 2]] += sdir;
+                    binormArray[indexData[i * 3]] += binormalDir;
+                    binormArray[indexData[i * 3 + 1]] += binormalDir;
+                    binormArray[indexData[i * 3 + 2]] += binormalDir;
                 }
 
                 int vertices = fromVB.SizeInBytes / fromDecl.GetVertexStrideSize(iStream);
