@@ -41,7 +41,7 @@ namespace CaveIn
 
             CaveInGame.GameData.Paused = true;
 
-            // Only the options label (slot 2) and the restart prompt (slot 6) depend on the mode;
+            // Only the restart label (slot 2) and the restart prompt (slot 6) depend on the mode;
             // survival is checked first, so it wins if both checks hold.
             if (CaveInGame.GameData.IsSurvivalMode())
             {

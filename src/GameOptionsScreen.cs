@@ -21,7 +21,7 @@ namespace CaveIn
         { 
             CaveInGame.StringTable[7],
             CaveInGame.StringTable[25], // SOUND EFFECTS
-            CaveInGame.StringTable[26], // SONGS
+            CaveInGame.StringTable[26], // MUSIC
             CaveInGame.StringTable[51], // LANGUAGE
             CaveInGame.StringTable[87], // GAMEPLAY
             CaveInGame.StringTable[63],	// GRAPHICS
