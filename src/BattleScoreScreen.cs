@@ -519,13 +519,13 @@ namespace CaveIn
         private string GetScoreString(int iEntry)
         {
             // An out-of-range index returns an empty string instead of throwing.
-            if (iEntry < 0 || iEntry >= m_strEntrys.Length)
+            if (iEntry < 0 || iEntry >= m_strEntries.Length)
                 return "";
 
-            return m_strEntrys[iEntry];
+            return m_strEntries[iEntry];
         }
 
-        private string[] m_strEntrys = { "", "", "", "", "", "", "", "", "", "", "", "" };
+        private string[] m_strEntries = { "", "", "", "", "", "", "", "", "", "", "", "" };
 
         private void DrawResults()
         {
