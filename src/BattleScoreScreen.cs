@@ -557,20 +557,20 @@ namespace CaveIn
                     strCount1 = string.Format("{0:D}", CaveInGame.GameData.Player2Wins);
                 }
 
-                FontStyle Font1 = FontStyle.CaveDefaultGrey32;
+                FontStyle rowFont = FontStyle.CaveDefaultGrey32;
                 // The winner's row blinks by switching font style in time with m_bFlasher.
                 if (CaveInGame.GameData.WinningPlayer == iRow && m_bFlasher)
-                    Font1 = FontStyle.CaveDefault;
+                    rowFont = FontStyle.CaveDefault;
                 int yoffset = SafeArea.Y + 96 + 50 * (iRow + 2);
 
-                Vector4 bColor = new Vector4(0.0f, 0.0f, 0.1f, 0.45f);
+                Vector4 vBkgColor = new Vector4(0.0f, 0.0f, 0.1f, 0.45f);
                 if (iRow == 0)
-                    bColor = new Vector4(0.1f, 0.0f, 0.0f, 0.45f);
-                Color bkgColor = new Color(bColor);
+                    vBkgColor = new Vector4(0.1f, 0.0f, 0.0f, 0.45f);
+                Color bkgColor = new Color(vBkgColor);
                 SpriteBatch.Draw(m_texBkg, new Rectangle(SafeArea.X, yoffset - 9, SafeArea.Width, 50), null, bkgColor);
-                Font.Draw(Font1, SafeArea.X + 50, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strPlayerT, vWhite.ToVector4(), FontFlags.Left);
-                Font.Draw(Font1, SafeArea.X + 350, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount1, vWhite.ToVector4(), FontFlags.Left);
-                Font.Draw(Font1, SafeArea.X + 650, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount2, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 50, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strPlayerT, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 350, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount1, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 650, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount2, vWhite.ToVector4(), FontFlags.Left);
 
                 Rectangle iconRect = new Rectangle(SafeArea.X + 50 - (1 * 15) - 32, yoffset, 32, 32);
                 switch (iRow)
