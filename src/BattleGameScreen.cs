@@ -598,15 +598,15 @@ namespace CaveIn
         /// </summary>
         internal void RenderMiniMap( float fAlpha ) 
         {
-            int kMiniMapSize = 8;
+            int tileSize = 8;
 
 			int x = CaveInGame.GameData.CaveData.CaveSizeX;
 			int z = CaveInGame.GameData.CaveData.CaveSizeZ;
 
-			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( kMiniMapSize * x ) >> 1 );
+			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( tileSize * x ) >> 1 );
             int minimapY = SafeArea.Y;
 
-            Rectangle tileRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
+            Rectangle tileRect = new Rectangle( 0, 0, tileSize, tileSize );
 
             Vector4 color = new Vector4(1,1,1, fAlpha );
             Color newColor = new Color( color );
@@ -621,8 +621,8 @@ namespace CaveIn
 		        for ( int j = 0; j < z; j++ ) 
 		        {
 					CaveTile t = CaveInGame.GameData.CaveData.GetTile( i, j );
-					tileRect.X = minimapX + ( i * kMiniMapSize );
-					tileRect.Y = minimapY + ( j * kMiniMapSize );
+					tileRect.X = minimapX + ( i * tileSize );
+					tileRect.Y = minimapY + ( j * tileSize );
 
               switch (t.flags & CaveTiles.TypeMask)
               {
@@ -671,8 +671,8 @@ namespace CaveIn
 			        continue;
 		        }
 
-		        tileRect.X = minimapX + (int)( tileX * kMiniMapSize );
-		        tileRect.Y = minimapY + (int)( tileZ * kMiniMapSize );
+		        tileRect.X = minimapX + (int)( tileX * tileSize );
+		        tileRect.Y = minimapY + (int)( tileZ * tileSize );
 
 		        switch ( e.Desc.type ) 
                 {
