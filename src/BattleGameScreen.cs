@@ -663,8 +663,8 @@ namespace CaveIn
 
 		        // World units per tile are taken as 72. Entities outside the tile grid are skipped
 		        // so icons never draw past the map edge.
-		        float tileX = e.Transform.Position.X / 72.0f;
-		        float tileZ = e.Transform.Position.Z / 72.0f;
+		        float tileX = e.Transform.Position.X / CaveData.sizeTile;
+		        float tileZ = e.Transform.Position.Z / CaveData.sizeTile;
 
 		        if ( tileX < 0 || tileZ < 0 || tileX > CaveInGame.GameData.CaveData.CaveSizeX - 1 || tileZ > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
 		        {

@@ -731,8 +731,8 @@ namespace CaveIn
 			for (int i = 0; i < CaveInGame.GameData.EntityList.Count; ++i) {
 				Entity entity = CaveInGame.GameData.EntityList[i];
 				// One tile spans 72 world units. Entities outside the cave bounds are not drawn.
-				float ex = entity.Transform.Position.X / 72.0f;
-				float ez = entity.Transform.Position.Z / 72.0f;
+				float ex = entity.Transform.Position.X / CaveData.sizeTile;
+				float ez = entity.Transform.Position.Z / CaveData.sizeTile;
 
 				if (ex < 0 || ez < 0 || ex > CaveInGame.GameData.CaveData.CaveSizeX-1 || ez > CaveInGame.GameData.CaveData.CaveSizeZ-1) {
 					continue;
