@@ -534,8 +534,8 @@ namespace CaveIn
           fullViewPort.X = 0;
           fullViewPort.Y = 0;
           // The main pass viewport is fixed at 1280x720, whatever the size of the saved viewport.
-          fullViewPort.Width = 1280;
-          fullViewPort.Height = 720;
+          fullViewPort.Width = CaveInGame.FixedDrawingWidth;
+          fullViewPort.Height = CaveInGame.FixedDrawingHeight;
           graphicsDevice.Viewport = fullViewPort;
 
           cave.Render(shadowmap);

@@ -448,8 +448,8 @@ namespace CaveIn
             viewport.X = 0;
             viewport.Y = 0;
             // Fixed 1280x720 back buffer; the layout below assumes that resolution.
-            viewport.Width = 1280;
-            viewport.Height = 720;
+            viewport.Width = CaveInGame.FixedDrawingWidth;
+            viewport.Height = CaveInGame.FixedDrawingHeight;
             device.Viewport = viewport;
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
@@ -472,7 +472,7 @@ namespace CaveIn
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             Font.Begin();
 
-            Font.Draw(FontStyle.CaveDefault64, 1280/2, SafeArea.Y, s_strMenu[0], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault64, CaveInGame.FixedDrawingWidth / 2, SafeArea.Y, s_strMenu[0], FontFlags.Center);
 
             DrawResults();
 

@@ -308,8 +308,8 @@ namespace CaveIn
             Rectangle rw;
             rw.X = 0;
             rw.Y = 0;
-            rw.Width = 1280;
-            rw.Height = 720;
+            rw.Width = CaveInGame.FixedDrawingWidth;
+            rw.Height = CaveInGame.FixedDrawingHeight;
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
             // Draw the background image

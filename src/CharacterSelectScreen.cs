@@ -164,8 +164,8 @@ namespace CaveIn
 			Rectangle r = new Rectangle();
 			r.X = 0;
 			r.Y = 0;
-			r.Width = 1280;
-			r.Height = 720;
+			r.Width = CaveInGame.FixedDrawingWidth;
+			r.Height = CaveInGame.FixedDrawingHeight;
 
 			Font.Draw( FontStyle.CaveDefault, 640, SafeArea.Y, s_strMenu[0], FontFlags.Center );
 

@@ -171,8 +171,8 @@ namespace CaveIn
         Rectangle dest;
         dest.X = 0;
         dest.Y = 0;
-        dest.Width = 1280;
-        dest.Height = 720;
+        dest.Width = CaveInGame.FixedDrawingWidth;
+        dest.Height = CaveInGame.FixedDrawingHeight;
         dev.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
         SpriteBatch.Draw(m_texCredits, dest, Color.White);
 

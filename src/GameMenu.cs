@@ -206,7 +206,7 @@ namespace CaveIn
             Font.Begin();
 
             // A dark, partly transparent fill over 1280x720 dims the paused game behind the menu.
-            SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, 1280, 720), new Color(32, 32, 32, 180));
+            SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), new Color(32, 32, 32, 180));
 
             Font.Draw(FontStyle.CaveDefault64, 640, 150, s_strMenu[0], FontFlags.Center);
 

@@ -542,8 +542,8 @@ namespace CaveIn
 			// behind.
 			viewport.X = 0;
 			viewport.Y = 0;
-			viewport.Width = 1280;
-			viewport.Height = 720;
+			viewport.Width = CaveInGame.FixedDrawingWidth;
+			viewport.Height = CaveInGame.FixedDrawingHeight;
 
 			device.Viewport = viewport;
 
