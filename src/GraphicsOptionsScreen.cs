@@ -133,8 +133,8 @@ public class GraphicsOptionsScreen : FrontEndScreen
 
             // Back is the only path that writes and saves the settings; leaving by any other path
             // drops the edits.
-            CaveInGame.Settings.ShadowsEnabled = m_iShadows == 1 ? true : false;
-            CaveInGame.Settings.FPSEnabled = m_iFPS == 1 ? true : false;
+            CaveInGame.Settings.ShadowsEnabled = m_iShadows == 1;
+            CaveInGame.Settings.FPSEnabled = m_iFPS == 1;
             ( GameInstance as CaveInGame ).SaveSettings();
 
             return new GameOptionsScreen( GameInstance );
