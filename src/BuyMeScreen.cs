@@ -69,7 +69,7 @@ namespace CaveIn
         const int fMenuStartY = 450;
         const int fMenuSpacing = 40;
         const int iFirstCreditString = 199;
-        const float fCreditSpeed = 32.0f;
+        const float fLineSpacing = 32.0f;
 
 
 
@@ -173,7 +173,7 @@ namespace CaveIn
                     // Each line sits 32 pixels below the previous one. For example, the fourth
                     // line (index 3) is drawn at SafeArea.Y + 96. One line is added per second, so
                     // the text grows downward and does not scroll.
-                    TXI.fY = (float)((float)SafeArea.Y + (m_iCurrentCredit * fCreditSpeed));
+                    TXI.fY = (float)((float)SafeArea.Y + (m_iCurrentCredit * fLineSpacing));
                     TXI.fA = 0.0f;
                     // Only the first credit line is a header. The flag is class state, so it stays
                     // false for the rest of the screen's life.
