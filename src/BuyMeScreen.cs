@@ -78,10 +78,10 @@ namespace CaveIn
 
         void SnapPhoto()
         {
-            int x = (int)SafeArea.X + 5;
+            int x = SafeArea.X + 5;
             // The photo is 512x288 and placed 5 pixels in from the left of the safe area, with its
             // bottom 10 pixels above the safe area's bottom.
-            int y = ((int)SafeArea.Y + (int)SafeArea.Height) - 288 - 10;
+            int y = (SafeArea.Y + SafeArea.Height) - 288 - 10;
             Rectangle rc = new Rectangle(x, y, 512, 288);
             // Screenshots cycle Try01, Try02, Try03, then back to Try01.
             this.m_iPhoto++;
@@ -173,7 +173,7 @@ namespace CaveIn
                     // Each line sits 32 pixels below the previous one. For example, the fourth
                     // line (index 3) is drawn at SafeArea.Y + 96. One line is added per second, so
                     // the text grows downward and does not scroll.
-                    TXI.fY = (float)((float)SafeArea.Y + (m_iCurrentCredit * fLineSpacing));
+                    TXI.fY = SafeArea.Y + (m_iCurrentCredit * fLineSpacing);
                     TXI.fA = 0.0f;
                     // Only the first credit line is a header. The flag is class state, so it stays
                     // false for the rest of the screen's life.
