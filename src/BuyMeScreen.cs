@@ -358,9 +358,9 @@ namespace CaveIn
 
             Rectangle rc2 = new Rectangle();
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rc2);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rc2);
             iControlX -= rc2.Width;
-            Font.Draw(FontStyle.Adventure16, iControlX, iControlY, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, iControlX, iControlY, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 
             iControlX -= 48;
             Font.Draw(FontStyle.Icons, iControlX, iControlY, "B", FontFlags.Left);
