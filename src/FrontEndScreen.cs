@@ -17,9 +17,9 @@ public class FrontEndScreen : Screen
     protected float         m_fCurZoom = 1280;
     protected float         m_fTimer;
     protected float         m_fCurX;
-    protected float         m_fCurZ;
+    protected float         m_fCurY;
     protected float         m_fDestX;
-    protected float         m_fDestZ;
+    protected float         m_fDestY;
 
     protected Cue           m_Music;
 
@@ -40,17 +40,17 @@ public class FrontEndScreen : Screen
     {
         get { return m_fCurX; }
     }
-    public float            CurZ
+    public float            CurY
     {
-        get { return m_fCurZ; }
+        get { return m_fCurY; }
     }
     public float            DestX
     {
         get { return m_fDestX; }
     }
-    public float            DestZ
+    public float            DestY
     {
-        get { return m_fDestZ; }
+        get { return m_fDestY; }
     }
     public Cue              Music
     {
@@ -71,9 +71,9 @@ public class FrontEndScreen : Screen
             m_fCurZoom = s.CurZoom;
             m_fTimer = s.Timer;
             m_fCurX = s.CurX;
-            m_fCurZ = s.CurZ;
+            m_fCurY = s.CurY;
             m_fDestX = s.DestX;
-            m_fDestZ = s.DestZ;
+            m_fDestY = s.DestY;
             m_Music = s.Music;
         }
         else
@@ -83,7 +83,7 @@ public class FrontEndScreen : Screen
             SetNextState();
             m_fCurZoom = m_fDestZoom;
             m_fCurX = m_fDestX;
-            m_fCurZ = m_fDestZ;
+            m_fCurY = m_fDestY;
         }
 
         // Only starts the track when no live cue was inherited, so the music plays once across the
@@ -125,11 +125,11 @@ public class FrontEndScreen : Screen
         // Centres the square image on 640,360; for zoom 2000 the target is -360,-640 before the
         // random offset.
         m_fDestX = ( -m_fDestZoom * 0.5f + 640f );
-        m_fDestZ = ( -m_fDestZoom * 0.5f + 360f );
+        m_fDestY = ( -m_fDestZoom * 0.5f + 360f );
 
         // Adds up to plus or minus 320 horizontally and 180 vertically around that centre.
         m_fDestX += ( 1f - (float)CaveInGame.GameData.Random.NextDouble() * 2f ) * 320f;
-        m_fDestZ += ( 1f - (float)CaveInGame.GameData.Random.NextDouble() * 2f ) * 180f;
+        m_fDestY += ( 1f - (float)CaveInGame.GameData.Random.NextDouble() * 2f ) * 180f;
     }
     public override Screen Update( TimeSpan time, TimeSpan elapsedTime )
     {          
@@ -145,7 +145,7 @@ public class FrontEndScreen : Screen
         // Exponential easing: each second covers about an eighth of the remaining distance, so the
         // target is never quite reached before it changes.
         m_fCurX += ( m_fDestX - m_fCurX ) * fElapsedTimeSeconds * 0.125f;
-        m_fCurZ += ( m_fDestZ - m_fCurZ ) * fElapsedTimeSeconds * 0.125f;
+        m_fCurY += ( m_fDestY - m_fCurY ) * fElapsedTimeSeconds * 0.125f;
         m_fCurZoom += ( m_fDestZoom - m_fCurZoom ) * fElapsedTimeSeconds * 0.125f;
 
         if ( null != overlay )
@@ -170,7 +170,7 @@ public class FrontEndScreen : Screen
 
         Rectangle               bkgRect = new Rectangle();
         bkgRect.X = (int)m_fCurX;
-        bkgRect.Y = (int)m_fCurZ;
+        bkgRect.Y = (int)m_fCurY;
         // Width and height both use the zoom, so the image is always drawn square.
         bkgRect.Width = (int)m_fCurZoom;
         bkgRect.Height = (int)m_fCurZoom;
