@@ -68,7 +68,7 @@ namespace CaveIn
         bool m_bHeader = true;
         const int fMenuStartY = 450;
         const int fMenuSpacing = 40;
-        const int iFirstCreditString = 199;
+        const int iFirstTextString = 199;
         const float fLineSpacing = 32.0f;
 
 
@@ -108,8 +108,8 @@ namespace CaveIn
         }
         
        
-        float m_fNextCredit = 0.0f;
-        int m_iCurrentCredit = 0;
+        float m_fNextLine = 0.0f;
+        int m_iCurrentLine = 0;
         bool m_bHitEnd = false;
 
         List<TextInfo> m_TextList = new List<TextInfo>();
@@ -164,23 +164,23 @@ namespace CaveIn
 
             if (!m_bHitEnd)
             {
-                m_fNextCredit -= fElapsedTime;
-                if (m_fNextCredit <= 0.0f)
+                m_fNextLine -= fElapsedTime;
+                if (m_fNextLine <= 0.0f)
                 {
-                    m_fNextCredit = 1.0f;
+                    m_fNextLine = 1.0f;
                     TextInfo TXI = new TextInfo();
-                    TXI.iString = m_iCurrentCredit + iFirstCreditString;
+                    TXI.iString = m_iCurrentLine + iFirstTextString;
                     // Each line sits 32 pixels below the previous one. For example, the fourth
                     // line (index 3) is drawn at SafeArea.Y + 96. One line is added per second, so
                     // the text grows downward and does not scroll.
-                    TXI.fY = SafeArea.Y + (m_iCurrentCredit * fLineSpacing);
+                    TXI.fY = SafeArea.Y + (m_iCurrentLine * fLineSpacing);
                     TXI.fA = 0.0f;
-                    // Only the first credit line is a header. The flag is class state, so it stays
+                    // Only the first text line is a header. The flag is class state, so it stays
                     // false for the rest of the screen's life.
                     TXI.bHeader = m_bHeader;
                     m_bHeader = false;
-                    m_iCurrentCredit++;
-                    // The credit lines run from string 199 up to the first entry equal to "*****".
+                    m_iCurrentLine++;
+                    // The text lines run from string 199 up to the first entry equal to "*****".
                     // That sentinel is never drawn, and once it is reached no more lines are
                     // added. A table without the sentinel would make the index run past its end.
                     if (CaveInGame.StringTable[TXI.iString] == "*****")
