@@ -221,9 +221,9 @@ namespace CaveIn
                 Font.Begin();
             }
 
-            int row = SafeArea.Y + 200;
+            int titleY = SafeArea.Y + 200;
 
-            Font.Draw(FontStyle.CaveDefault, 640, row, s_strMenu[0], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault, 640, titleY, s_strMenu[0], FontFlags.Center);
 
             if (overlay == null)
             {
@@ -244,7 +244,7 @@ namespace CaveIn
                     }
                     // Rows are 70 pixels apart, and the first row is one step below the title.
                     rowY += k_MenuSpacingY;
-                    Font.Draw(FontStyle.CaveDefaultGrey24, 640, row+rowY, str, FontFlags.Center);
+                    Font.Draw(FontStyle.CaveDefaultGrey24, 640, titleY+rowY, str, FontFlags.Center);
 
                     if (i == m_iChoice)
                     {
@@ -255,10 +255,10 @@ namespace CaveIn
                         int halfSize = rockSize / 2;
 
                         Rectangle leftRock = new Rectangle(640 - (optionTextRect.Width / 2) - 15 - rockSize,
-                            row + rowY + (optionTextRect.Height / 2) - (halfSize), rockSize, rockSize);
+                            titleY + rowY + (optionTextRect.Height / 2) - (halfSize), rockSize, rockSize);
 
                         Rectangle rightRock = new Rectangle(640 + (optionTextRect.Width / 2) + 15,
-                            row + rowY + (optionTextRect.Height / 2) - (halfSize), rockSize, rockSize);
+                            titleY + rowY + (optionTextRect.Height / 2) - (halfSize), rockSize, rockSize);
                         SpriteBatch.Draw(m_texRock, leftRock, Color.White);
                         SpriteBatch.Draw(m_texRock, rightRock, Color.White);
                     }
