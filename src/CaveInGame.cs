@@ -16,7 +16,7 @@ namespace CaveIn
 	{
 		public const int FixedDrawingWidth = 1280;
 		public const int FixedDrawingHeight = 720;
-		public const string SettingsFiles = "settings.xml";
+		public const string SettingsFile = "settings.xml";
 		
 		public const int shadowMapSize = 256;//256,works could go to 512,1024?,2048
 
@@ -240,7 +240,7 @@ namespace CaveIn
         /// </summary>
         public void LoadSettings()
         {
-            settings = CaveIn.Settings.Load(SettingsFiles);
+            settings = CaveIn.Settings.Load(SettingsFile);
         }
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace CaveIn
 		public void SaveSettings()
 		{
             // save
-            Settings.Save(SettingsFiles);
+            Settings.Save(SettingsFile);
 		}
 
         /// <summary>

@@ -45,8 +45,8 @@ namespace CaveIn.Tests
 
                 screen = Drive.Press(game, screen, Keys.G);                                    // back saves
                 Assert.IsType<HelpOptionsScreen>(screen);
-                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(CaveInGame.StorageContainer.Path, CaveInGame.SettingsFiles)));
-                Settings saved = Settings.Load(CaveInGame.SettingsFiles);
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(CaveInGame.StorageContainer.Path, CaveInGame.SettingsFile)));
+                Settings saved = Settings.Load(CaveInGame.SettingsFile);
                 Assert.Equal(0.9f, saved.SFXVolume, 3);
                 Assert.Equal(0.8f, saved.MusicVolume, 3);
             }

@@ -28,9 +28,9 @@ namespace CaveIn.Tests
         [Fact]
         public void SettingsAreWrittenWithDefaultsKeptAndBrokenFilesGiveDefaults()
         {
-            File.Delete(StoragePath(CaveInGame.SettingsFiles));
+            File.Delete(StoragePath(CaveInGame.SettingsFile));
             game.LoadSettings();
-            Assert.True(File.Exists(StoragePath(CaveInGame.SettingsFiles)));
+            Assert.True(File.Exists(StoragePath(CaveInGame.SettingsFile)));
             Assert.Equal(Keys.V, CaveInGame.Settings.Player1A);
 
             CaveInGame.Settings.SFXVolume = 0.3f;
@@ -41,12 +41,12 @@ namespace CaveIn.Tests
             Assert.Equal(0.3f, Sound.SFXVolume);
             Assert.Equal(Keys.J, CaveInGame.Settings.Player1A);
 
-            File.WriteAllText(StoragePath(CaveInGame.SettingsFiles), "<Settings><SFXVolume>");
+            File.WriteAllText(StoragePath(CaveInGame.SettingsFile), "<Settings><SFXVolume>");
             game.LoadSettings();
             Assert.Equal(1.0f, CaveInGame.Settings.SFXVolume);
             Assert.Equal(Keys.V, CaveInGame.Settings.Player1A);
             // A good file takes the broken one's place for the other tests.
-            File.Delete(StoragePath(CaveInGame.SettingsFiles));
+            File.Delete(StoragePath(CaveInGame.SettingsFile));
             game.SaveSettings();
         }
 
