@@ -534,8 +534,8 @@ namespace CaveIn
           fullViewPort.X = 0;
           fullViewPort.Y = 0;
           // The main pass viewport is fixed at 1280x720, whatever the size of the saved viewport.
-          fullViewPort.Width = 1280;
-          fullViewPort.Height = 720;
+          fullViewPort.Width = CaveInGame.FixedDrawingWidth;
+          fullViewPort.Height = CaveInGame.FixedDrawingHeight;
           graphicsDevice.Viewport = fullViewPort;
 
           cave.Render(shadowmap);
@@ -598,15 +598,15 @@ namespace CaveIn
         /// </summary>
         internal void RenderMiniMap( float fAlpha ) 
         {
-            int kMiniMapSize = 8;
+            int tileSize = 8;
 
 			int x = CaveInGame.GameData.CaveData.CaveSizeX;
 			int z = CaveInGame.GameData.CaveData.CaveSizeZ;
 
-			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( kMiniMapSize * x ) >> 1 );
+			int minimapX = (SafeArea.X + (SafeArea.Width >> 1)) - ( ( tileSize * x ) >> 1 );
             int minimapY = SafeArea.Y;
 
-            Rectangle tileRect = new Rectangle( 0, 0, kMiniMapSize, kMiniMapSize );
+            Rectangle tileRect = new Rectangle( 0, 0, tileSize, tileSize );
 
             Vector4 color = new Vector4(1,1,1, fAlpha );
             Color newColor = new Color( color );
@@ -621,8 +621,8 @@ namespace CaveIn
 		        for ( int j = 0; j < z; j++ ) 
 		        {
 					CaveTile t = CaveInGame.GameData.CaveData.GetTile( i, j );
-					tileRect.X = minimapX + ( i * kMiniMapSize );
-					tileRect.Y = minimapY + ( j * kMiniMapSize );
+					tileRect.X = minimapX + ( i * tileSize );
+					tileRect.Y = minimapY + ( j * tileSize );
 
               switch (t.flags & CaveTiles.TypeMask)
               {
@@ -663,16 +663,16 @@ namespace CaveIn
 
 		        // World units per tile are taken as 72. Entities outside the tile grid are skipped
 		        // so icons never draw past the map edge.
-		        float tileX = e.Transform.Position.X / 72.0f;
-		        float tileZ = e.Transform.Position.Z / 72.0f;
+		        float tileX = e.Transform.Position.X / CaveData.sizeTile;
+		        float tileZ = e.Transform.Position.Z / CaveData.sizeTile;
 
 		        if ( tileX < 0 || tileZ < 0 || tileX > CaveInGame.GameData.CaveData.CaveSizeX - 1 || tileZ > CaveInGame.GameData.CaveData.CaveSizeZ - 1 ) 
 		        {
 			        continue;
 		        }
 
-		        tileRect.X = minimapX + (int)( tileX * kMiniMapSize );
-		        tileRect.Y = minimapY + (int)( tileZ * kMiniMapSize );
+		        tileRect.X = minimapX + (int)( tileX * tileSize );
+		        tileRect.Y = minimapY + (int)( tileZ * tileSize );
 
 		        switch ( e.Desc.type ) 
                 {

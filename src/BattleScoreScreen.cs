@@ -448,8 +448,8 @@ namespace CaveIn
             viewport.X = 0;
             viewport.Y = 0;
             // Fixed 1280x720 back buffer; the layout below assumes that resolution.
-            viewport.Width = 1280;
-            viewport.Height = 720;
+            viewport.Width = CaveInGame.FixedDrawingWidth;
+            viewport.Height = CaveInGame.FixedDrawingHeight;
             device.Viewport = viewport;
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
@@ -472,7 +472,7 @@ namespace CaveIn
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             Font.Begin();
 
-            Font.Draw(FontStyle.CaveDefault64, 1280/2, SafeArea.Y, s_strMenu[0], FontFlags.Center);
+            Font.Draw(FontStyle.CaveDefault64, CaveInGame.FixedDrawingWidth / 2, SafeArea.Y, s_strMenu[0], FontFlags.Center);
 
             DrawResults();
 
@@ -519,13 +519,13 @@ namespace CaveIn
         private string GetScoreString(int iEntry)
         {
             // An out-of-range index returns an empty string instead of throwing.
-            if (iEntry < 0 || iEntry >= m_strEntrys.Length)
+            if (iEntry < 0 || iEntry >= m_strEntries.Length)
                 return "";
 
-            return m_strEntrys[iEntry];
+            return m_strEntries[iEntry];
         }
 
-        private string[] m_strEntrys = { "", "", "", "", "", "", "", "", "", "", "", "" };
+        private string[] m_strEntries = { "", "", "", "", "", "", "", "", "", "", "", "" };
 
         private void DrawResults()
         {
@@ -557,20 +557,20 @@ namespace CaveIn
                     strCount1 = string.Format("{0:D}", CaveInGame.GameData.Player2Wins);
                 }
 
-                FontStyle Font1 = FontStyle.CaveDefaultGrey32;
+                FontStyle rowFont = FontStyle.CaveDefaultGrey32;
                 // The winner's row blinks by switching font style in time with m_bFlasher.
                 if (CaveInGame.GameData.WinningPlayer == iRow && m_bFlasher)
-                    Font1 = FontStyle.CaveDefault;
+                    rowFont = FontStyle.CaveDefault;
                 int yoffset = SafeArea.Y + 96 + 50 * (iRow + 2);
 
-                Vector4 bColor = new Vector4(0.0f, 0.0f, 0.1f, 0.45f);
+                Vector4 vBkgColor = new Vector4(0.0f, 0.0f, 0.1f, 0.45f);
                 if (iRow == 0)
-                    bColor = new Vector4(0.1f, 0.0f, 0.0f, 0.45f);
-                Color bkgColor = new Color(bColor);
+                    vBkgColor = new Vector4(0.1f, 0.0f, 0.0f, 0.45f);
+                Color bkgColor = new Color(vBkgColor);
                 SpriteBatch.Draw(m_texBkg, new Rectangle(SafeArea.X, yoffset - 9, SafeArea.Width, 50), null, bkgColor);
-                Font.Draw(Font1, SafeArea.X + 50, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strPlayerT, vWhite.ToVector4(), FontFlags.Left);
-                Font.Draw(Font1, SafeArea.X + 350, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount1, vWhite.ToVector4(), FontFlags.Left);
-                Font.Draw(Font1, SafeArea.X + 650, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount2, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 50, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strPlayerT, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 350, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount1, vWhite.ToVector4(), FontFlags.Left);
+                Font.Draw(rowFont, SafeArea.X + 650, SafeArea.Y + 96 + 50 * (iRow + 2) - 4, strCount2, vWhite.ToVector4(), FontFlags.Left);
 
                 Rectangle iconRect = new Rectangle(SafeArea.X + 50 - (1 * 15) - 32, yoffset, 32, 32);
                 switch (iRow)

@@ -68,8 +68,8 @@ namespace CaveIn
         bool m_bHeader = true;
         const int fMenuStartY = 450;
         const int fMenuSpacing = 40;
-        const int iFirstCreditString = 199;
-        const float fCreditSpeed = 32.0f;
+        const int iFirstTextString = 199;
+        const float fLineSpacing = 32.0f;
 
 
 
@@ -78,10 +78,10 @@ namespace CaveIn
 
         void SnapPhoto()
         {
-            int x = (int)SafeArea.X + 5;
+            int x = SafeArea.X + 5;
             // The photo is 512x288 and placed 5 pixels in from the left of the safe area, with its
             // bottom 10 pixels above the safe area's bottom.
-            int y = ((int)SafeArea.Y + (int)SafeArea.Height) - 288 - 10;
+            int y = (SafeArea.Y + SafeArea.Height) - 288 - 10;
             Rectangle rc = new Rectangle(x, y, 512, 288);
             // Screenshots cycle Try01, Try02, Try03, then back to Try01.
             this.m_iPhoto++;
@@ -108,8 +108,8 @@ namespace CaveIn
         }
         
        
-        float m_fNextCredit = 0.0f;
-        int m_iCurrentCredit = 0;
+        float m_fNextLine = 0.0f;
+        int m_iCurrentLine = 0;
         bool m_bHitEnd = false;
 
         List<TextInfo> m_TextList = new List<TextInfo>();
@@ -164,23 +164,23 @@ namespace CaveIn
 
             if (!m_bHitEnd)
             {
-                m_fNextCredit -= fElapsedTime;
-                if (m_fNextCredit <= 0.0f)
+                m_fNextLine -= fElapsedTime;
+                if (m_fNextLine <= 0.0f)
                 {
-                    m_fNextCredit = 1.0f;
+                    m_fNextLine = 1.0f;
                     TextInfo TXI = new TextInfo();
-                    TXI.iString = m_iCurrentCredit + iFirstCreditString;
+                    TXI.iString = m_iCurrentLine + iFirstTextString;
                     // Each line sits 32 pixels below the previous one. For example, the fourth
                     // line (index 3) is drawn at SafeArea.Y + 96. One line is added per second, so
                     // the text grows downward and does not scroll.
-                    TXI.fY = (float)((float)SafeArea.Y + (m_iCurrentCredit * fCreditSpeed));
+                    TXI.fY = SafeArea.Y + (m_iCurrentLine * fLineSpacing);
                     TXI.fA = 0.0f;
-                    // Only the first credit line is a header. The flag is class state, so it stays
+                    // Only the first text line is a header. The flag is class state, so it stays
                     // false for the rest of the screen's life.
                     TXI.bHeader = m_bHeader;
                     m_bHeader = false;
-                    m_iCurrentCredit++;
-                    // The credit lines run from string 199 up to the first entry equal to "*****".
+                    m_iCurrentLine++;
+                    // The text lines run from string 199 up to the first entry equal to "*****".
                     // That sentinel is never drawn, and once it is reached no more lines are
                     // added. A table without the sentinel would make the index run past its end.
                     if (CaveInGame.StringTable[TXI.iString] == "*****")
@@ -308,8 +308,8 @@ namespace CaveIn
             Rectangle rw;
             rw.X = 0;
             rw.Y = 0;
-            rw.Width = 1280;
-            rw.Height = 720;
+            rw.Width = CaveInGame.FixedDrawingWidth;
+            rw.Height = CaveInGame.FixedDrawingHeight;
             device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
             // Draw the background image
@@ -358,9 +358,9 @@ namespace CaveIn
 
             Rectangle rc2 = new Rectangle();
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[9], ref rc2);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rc2);
             iControlX -= rc2.Width;
-            Font.Draw(FontStyle.Adventure16, iControlX, iControlY, CaveInGame.StringTable[9], FontFlags.Left);
+            Font.Draw(FontStyle.Adventure16, iControlX, iControlY, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 
             iControlX -= 48;
             Font.Draw(FontStyle.Icons, iControlX, iControlY, "B", FontFlags.Left);

@@ -41,7 +41,7 @@ namespace CaveIn
 
             CaveInGame.GameData.Paused = true;
 
-            // Only the options label (slot 2) and the restart prompt (slot 6) depend on the mode;
+            // Only the restart label (slot 2) and the restart prompt (slot 6) depend on the mode;
             // survival is checked first, so it wins if both checks hold.
             if (CaveInGame.GameData.IsSurvivalMode())
             {
@@ -206,7 +206,7 @@ namespace CaveIn
             Font.Begin();
 
             // A dark, partly transparent fill over 1280x720 dims the paused game behind the menu.
-            SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, 1280, 720), new Color(32, 32, 32, 180));
+            SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), new Color(32, 32, 32, 180));
 
             Font.Draw(FontStyle.CaveDefault64, 640, 150, s_strMenu[0], FontFlags.Center);
 
