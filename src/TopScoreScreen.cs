@@ -62,7 +62,7 @@ namespace CaveIn
             CaveInGame.StringTable[75], CaveInGame.StringTable[80], CaveInGame.StringTable[81],
         };
 
-        string[] m_strEntrys = new string[] { "", "", "", "", "", "", "", "", "", "", "", "" };
+        string[] m_strEntries = new string[] { "", "", "", "", "", "", "", "", "", "", "", "" };
 
         internal void InitShadowMaps()
         {
@@ -601,17 +601,17 @@ namespace CaveIn
                 // it is shown with "XX." instead of a rank number.
                 if (iIndex == 8)
                 {
-                    m_strEntrys[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else if (iIndex < 10)
                 {
                     // Ranks 1 to 9 get a leading space so they stay as wide as the two-digit
                     // ranks.
-                    m_strEntrys[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else
                 {
-                    m_strEntrys[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 iIndex++;
             }
@@ -627,7 +627,7 @@ namespace CaveIn
                 return "";
             }
 
-            return m_strEntrys[iEntry];
+            return m_strEntries[iEntry];
         }
 
         private void DrawResults()
