@@ -365,22 +365,22 @@ namespace CaveIn
             SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             device.RenderState.DepthBufferWriteEnable = false;
 
-            Rectangle src = new Rectangle();
-            src.Width = 120;
-            src.Height = 120;
-            src.X = 0;
-            src.Y = 0;
+            Rectangle rcParticle = new Rectangle();
+            rcParticle.Width = 120;
+            rcParticle.Height = 120;
+            rcParticle.X = 0;
+            rcParticle.Y = 0;
 
             for (int i = 0; i < m_Particles.Length; i++)
             {
                 if (m_Particles[i].a > 0)
                 {
-                    src.X = m_Particles[i].x;
-                    src.Y = (int)m_Particles[i].y;
+                    rcParticle.X = m_Particles[i].x;
+                    rcParticle.Y = (int)m_Particles[i].y;
 
                     // Alpha follows remaining lifetime, so a particle fades from opaque to clear
                     // over one second.
-                    SpriteBatch.Draw(m_texCrumble, src, null, new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(byte)(255 * m_Particles[i].a)));
+                    SpriteBatch.Draw(m_texCrumble, rcParticle, null, new Microsoft.Xna.Framework.Color(255, 255, 255, (int)(byte)(255 * m_Particles[i].a)));
                 }
             }
 
