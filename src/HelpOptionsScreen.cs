@@ -162,14 +162,14 @@ namespace CaveIn
 			
 			// The two rocks sit 15 pixels outside the centred text's width on either side of
 			// screen centre x = 640.
-			Rectangle		srcLeft =
+			Rectangle		rcLeft =
 							new Rectangle(
 								640 - r.Width / 2 - 15 - iOsc,
 								fMenuStartY + fMenuSpacing * m_iChoice + r.Height / 2 - iHalf,
 								iOsc,
 								iOsc);
 
-			Rectangle		srcRight = 			
+			Rectangle		rcRight = 			
 							new Rectangle(
 								640 + r.Width / 2 + 15,
 								fMenuStartY + fMenuSpacing * m_iChoice + r.Height / 2 - iHalf,
@@ -179,12 +179,12 @@ namespace CaveIn
 				
 				SpriteBatch.Draw(
 					m_texRock,
-					srcLeft,
+					rcLeft,
 					Color.White );
 
 				SpriteBatch.Draw(
 					m_texRock,
-					srcRight,
+					rcRight,
 					Color.White );
 			
 
