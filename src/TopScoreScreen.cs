@@ -599,7 +599,7 @@ namespace CaveIn
 
                 // Row index 8 is the ninth row and is only drawn when it holds the new entry, so
                 // it is shown with "XX." instead of a rank number.
-                if (iIndex == 8)
+                if (iIndex == HighScoreTable.MaxHighScores)
                 {
                     m_strEntries[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
@@ -640,7 +640,7 @@ namespace CaveIn
             int i = 0;
 
             // Calculate how Big the Name Box Should Be.
-            for (i = 0; i < 8; i++)
+            for (i = 0; i < k_iMaxScoresToShow; i++)
             {
                 Rectangle rect;
                 rect = new Rectangle();
@@ -650,11 +650,11 @@ namespace CaveIn
                 TextSize.Height = Math.Max(TextSize.Height, rect.Height);
             }
 
-            for (i = 0; i <= 8; i++)
+            for (i = 0; i <= HighScoreTable.MaxHighScores; i++)
             {
                 // The ninth row appears only when it is the new entry, which shows a score that
                 // did not make the top eight.
-                if (iBlinkEntry != 8 && i == 8)
+                if (iBlinkEntry != HighScoreTable.MaxHighScores && i == HighScoreTable.MaxHighScores)
                 {
                     continue;
                 }
