@@ -80,13 +80,6 @@ namespace CaveIn
                 // until End.
                 device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
 
-                // render center 512x512
-                Rectangle rc = new Rectangle();
-                rc.Width = 512;
-                rc.Height = 512;
-                rc.X = (CaveInGame.FixedDrawingWidth/2) - (rc.Width/2);
-                rc.Y = (CaveInGame.FixedDrawingHeight/2) - (rc.Height/2);
-
                 device.RenderState.DepthBufferWriteEnable = false;
                 
                 Color color = Color.White;
@@ -98,8 +91,7 @@ namespace CaveIn
                     color = new Color(vClr);
                 }
 
-                // The logo is stretched over the whole window, so the centered 512x512 rectangle
-                // is not used.
+                // The logo is stretched over the whole window.
                 SpriteBatch.Draw(m_texBkg, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), color);
 
             SpriteBatch.End();
