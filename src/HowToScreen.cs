@@ -135,7 +135,7 @@ namespace CaveIn
 
             graphicsDevice.RenderState.DepthBufferWriteEnable = false;
 
-            // Main Menu
+            // How-to-play image
             Microsoft.Xna.Framework.Rectangle rect = new Microsoft.Xna.Framework.Rectangle();
             rect.X      = kMargin;
             rect.Y      = kMargin;
