@@ -28,22 +28,22 @@ namespace CaveIn
 
 
     //--------------------------------------------------------------------------------
-    public MessageOverlay(Game game, Screen parent, string m) : base(game)
+    public MessageOverlay(Game game, Screen parent, string message) : base(game)
     {
       // The overlay attaches itself to the parent here, so constructing one is enough to show it.
       m_Parent = parent;
       m_Parent.SetOverlay(this);
-      m_message = m;
+      m_message = message;
       // With no owner given, the pad that is active at construction time owns the message.
       ownerPlayerIndex = GetActivePlayerIndex();
     }
 
     //--------------------------------------------------------------------------------
-    public MessageOverlay( Game game, Screen parent, string m, PlayerIndex Owner) : base(game)
+    public MessageOverlay( Game game, Screen parent, string message, PlayerIndex owner) : base(game)
     {
-      ownerPlayerIndex = Owner;
+      ownerPlayerIndex = owner;
       m_Parent = parent;
-      m_message = m;
+      m_message = message;
       m_Parent.SetOverlay(this);
     }
 
