@@ -39,7 +39,7 @@ namespace CaveIn
 		private const int kNumPanes = 8;
 
 		private Texture2D m_texCtrl	= null;
-		private Texture2D m_texBkg	= null;
+		private Texture2D m_texFrame	= null;
 
 		private string[] s_strMenu = 
 		{ 
@@ -76,7 +76,7 @@ namespace CaveIn
 		public override void OnEnterScreen(Screen prevScreen)
 		{
 			m_texCtrl = CaveInTextureSet.LoadTexture("UI\\Controller\\con_front_ortho2");
-			m_texBkg = CaveInTextureSet.LoadTexture("UI\\White");
+			m_texFrame = CaveInTextureSet.LoadTexture("UI\\White");
 			SnapPhoto();
 			base.OnEnterScreen(prevScreen);
 		}
@@ -198,7 +198,7 @@ namespace CaveIn
 		{
 			foreach (Photo photo in m_Photos)
 			{
-				SpriteBatch.Draw(m_texBkg, photo.m_RcFrame, null, Color.White);
+				SpriteBatch.Draw(m_texFrame, photo.m_RcFrame, null, Color.White);
 				SpriteBatch.Draw(photo.m_Tex, photo.m_Rc, null, Color.White);
 			}
 		}
