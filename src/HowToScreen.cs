@@ -55,7 +55,7 @@ namespace CaveIn
         /// <summary>
         /// Starts full, so the first pane shows for the whole period before the screen advances.
         /// </summary>
-        private float m_fTimer = kTimePerPane;
+        private float m_fPaneTimer = kTimePerPane;
 
         public HowToScreen(Microsoft.Xna.Framework.Game game)
             : base(game)
@@ -94,13 +94,13 @@ namespace CaveIn
             m_fParam += (float)Math.PI * 2 * fTime;
             while (m_fParam > ((float)Math.PI * 2)) { m_fParam -= (float)Math.PI * 2; }
 
-            m_fTimer -= fTime;
+            m_fPaneTimer -= fTime;
             // Only one pane advances per frame, even if a long frame overshoots by more than
             // kTimePerPane; the leftover time is dropped rather than carried.
-            if (m_fTimer <= 0.0f)
+            if (m_fPaneTimer <= 0.0f)
             {
                 ++m_iCurrentPane;
-                m_fTimer = kTimePerPane;
+                m_fPaneTimer = kTimePerPane;
 
                 // There are six panes, the 2x3 grid in DrawBlackOut, so they cycle 0 to 5. The
                 // caption lookup s_strMenu[2 + pane] depends on the same count.

@@ -59,7 +59,7 @@ namespace CaveIn
             CaveInGame.StringTable[50],
 		};
 		float m_fFlash = 0.0f;
-		float m_fTimer = 5.0f;
+		float m_fPaneTimer = 5.0f;
 		/// <summary>
 		/// Both counters start at -1 so the first SnapPhoto on entering the screen shows photo 1
 		/// and pane 0.
@@ -120,14 +120,14 @@ namespace CaveIn
 				return new HelpOptionsScreen(GameInstance);
 
 			if (MenuSelectPressed())
-				m_fTimer = 0;
+				m_fPaneTimer = 0;
 
-			m_fTimer -= fElapsed;
-			if (m_fTimer <= 0)
+			m_fPaneTimer -= fElapsed;
+			if (m_fPaneTimer <= 0)
 			{
 				m_fFlash = 1;
 				// The first pane waits 5 seconds, later panes 10.
-				m_fTimer = 10.0f;
+				m_fPaneTimer = 10.0f;
 				SnapPhoto();
 			}
 			if (m_fFlash > 0)
