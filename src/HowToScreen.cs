@@ -163,13 +163,13 @@ namespace CaveIn
             {
                 iControllerOffset = 170;
             }
-            Microsoft.Xna.Framework.Rectangle rect3 = new Microsoft.Xna.Framework.Rectangle();
+            Microsoft.Xna.Framework.Rectangle rectController = new Microsoft.Xna.Framework.Rectangle();
 
-            rect3.Width  = 512;
-            rect3.Height = 512;
-            rect3.X      = 384;
-            rect3.Y      = -30 + iControllerOffset;
-            SpriteBatch.Draw(m_texCtrl, rect3, null, Microsoft.Xna.Framework.Color.White);
+            rectController.Width  = 512;
+            rectController.Height = 512;
+            rectController.X      = 384;
+            rectController.Y      = -30 + iControllerOffset;
+            SpriteBatch.Draw(m_texCtrl, rectController, null, Microsoft.Xna.Framework.Color.White);
 
             // The label positions are fixed to the 512x512 controller image drawn at x=384, so
             // they must move together with it.
@@ -206,12 +206,12 @@ namespace CaveIn
             int xbtnRight = SafeArea.X + SafeArea.Width - 16;
             int xbtnBottom = SafeArea.Y + SafeArea.Height - 32;
 
-            Microsoft.Xna.Framework.Rectangle rect2 = new Microsoft.Xna.Framework.Rectangle();
+            Microsoft.Xna.Framework.Rectangle rectBack = new Microsoft.Xna.Framework.Rectangle();
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect2);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rectBack);
             // Right-aligns the Back text against the safe area, then puts the B icon 48 pixels to
             // its left.
-            xbtnRight -= rect2.Width;
+            xbtnRight -= rectBack.Width;
             Font.Draw(FontStyle.Adventure16, xbtnRight, xbtnBottom, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 
             xbtnRight -= 48;
