@@ -618,7 +618,8 @@ namespace CaveIn
         }
 
         /// <summary>
-        /// Indices outside 0 to 12 return an empty string instead of reading past the entries.
+        /// Indices outside 0 to 12 return an empty string. The array holds twelve entries (0 to
+        /// 11), so the guard lets 12 through; DrawResults asks only for rows 0 to 8.
         /// </summary>
         private string GetHighScoreString(int iEntry)
         {
