@@ -55,7 +55,7 @@ namespace CaveIn
         /// <summary>
         /// Starts full, so the first pane shows for the whole period before the screen advances.
         /// </summary>
-        private float m_fTimer = kTimePerPane;
+        private float m_fPaneTimer = kTimePerPane;
 
         public HowToScreen(Microsoft.Xna.Framework.Game game)
             : base(game)
@@ -94,13 +94,13 @@ namespace CaveIn
             m_fParam += (float)Math.PI * 2 * fTime;
             while (m_fParam > ((float)Math.PI * 2)) { m_fParam -= (float)Math.PI * 2; }
 
-            m_fTimer -= fTime;
+            m_fPaneTimer -= fTime;
             // Only one pane advances per frame, even if a long frame overshoots by more than
             // kTimePerPane; the leftover time is dropped rather than carried.
-            if (m_fTimer <= 0.0f)
+            if (m_fPaneTimer <= 0.0f)
             {
                 ++m_iCurrentPane;
-                m_fTimer = kTimePerPane;
+                m_fPaneTimer = kTimePerPane;
 
                 // There are six panes, the 2x3 grid in DrawBlackOut, so they cycle 0 to 5. The
                 // caption lookup s_strMenu[2 + pane] depends on the same count.
@@ -135,7 +135,7 @@ namespace CaveIn
 
             graphicsDevice.RenderState.DepthBufferWriteEnable = false;
 
-            // Main Menu
+            // How-to-play image
             Microsoft.Xna.Framework.Rectangle rect = new Microsoft.Xna.Framework.Rectangle();
             rect.X      = kMargin;
             rect.Y      = kMargin;
@@ -163,13 +163,13 @@ namespace CaveIn
             {
                 iControllerOffset = 170;
             }
-            Microsoft.Xna.Framework.Rectangle rect3 = new Microsoft.Xna.Framework.Rectangle();
+            Microsoft.Xna.Framework.Rectangle rectController = new Microsoft.Xna.Framework.Rectangle();
 
-            rect3.Width  = 512;
-            rect3.Height = 512;
-            rect3.X      = 384;
-            rect3.Y      = -30 + iControllerOffset;
-            SpriteBatch.Draw(m_texCtrl, rect3, null, Microsoft.Xna.Framework.Color.White);
+            rectController.Width  = 512;
+            rectController.Height = 512;
+            rectController.X      = 384;
+            rectController.Y      = -30 + iControllerOffset;
+            SpriteBatch.Draw(m_texCtrl, rectController, null, Microsoft.Xna.Framework.Color.White);
 
             // The label positions are fixed to the 512x512 controller image drawn at x=384, so
             // they must move together with it.
@@ -206,12 +206,12 @@ namespace CaveIn
             int xbtnRight = SafeArea.X + SafeArea.Width - 16;
             int xbtnBottom = SafeArea.Y + SafeArea.Height - 32;
 
-            Microsoft.Xna.Framework.Rectangle rect2 = new Microsoft.Xna.Framework.Rectangle();
+            Microsoft.Xna.Framework.Rectangle rectBack = new Microsoft.Xna.Framework.Rectangle();
 
-            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rect2);
+            Font.CalcTextRect(FontStyle.Adventure16, CaveInGame.StringTable[StringTable.MENU_BACK], ref rectBack);
             // Right-aligns the Back text against the safe area, then puts the B icon 48 pixels to
             // its left.
-            xbtnRight -= rect2.Width;
+            xbtnRight -= rectBack.Width;
             Font.Draw(FontStyle.Adventure16, xbtnRight, xbtnBottom, CaveInGame.StringTable[StringTable.MENU_BACK], FontFlags.Left);
 
             xbtnRight -= 48;

@@ -39,7 +39,7 @@ namespace CaveIn
 		private const int kNumPanes = 8;
 
 		private Texture2D m_texCtrl	= null;
-		private Texture2D m_texBkg	= null;
+		private Texture2D m_texFrame	= null;
 
 		private string[] s_strMenu = 
 		{ 
@@ -59,7 +59,7 @@ namespace CaveIn
             CaveInGame.StringTable[50],
 		};
 		float m_fFlash = 0.0f;
-		float m_fTimer = 5.0f;
+		float m_fPaneTimer = 5.0f;
 		/// <summary>
 		/// Both counters start at -1 so the first SnapPhoto on entering the screen shows photo 1
 		/// and pane 0.
@@ -76,7 +76,7 @@ namespace CaveIn
 		public override void OnEnterScreen(Screen prevScreen)
 		{
 			m_texCtrl = CaveInTextureSet.LoadTexture("UI\\Controller\\con_front_ortho2");
-			m_texBkg = CaveInTextureSet.LoadTexture("UI\\White");
+			m_texFrame = CaveInTextureSet.LoadTexture("UI\\White");
 			SnapPhoto();
 			base.OnEnterScreen(prevScreen);
 		}
@@ -120,14 +120,14 @@ namespace CaveIn
 				return new HelpOptionsScreen(GameInstance);
 
 			if (MenuSelectPressed())
-				m_fTimer = 0;
+				m_fPaneTimer = 0;
 
-			m_fTimer -= fElapsed;
-			if (m_fTimer <= 0)
+			m_fPaneTimer -= fElapsed;
+			if (m_fPaneTimer <= 0)
 			{
 				m_fFlash = 1;
 				// The first pane waits 5 seconds, later panes 10.
-				m_fTimer = 10.0f;
+				m_fPaneTimer = 10.0f;
 				SnapPhoto();
 			}
 			if (m_fFlash > 0)
@@ -198,7 +198,7 @@ namespace CaveIn
 		{
 			foreach (Photo photo in m_Photos)
 			{
-				SpriteBatch.Draw(m_texBkg, photo.m_RcFrame, null, Color.White);
+				SpriteBatch.Draw(m_texFrame, photo.m_RcFrame, null, Color.White);
 				SpriteBatch.Draw(photo.m_Tex, photo.m_Rc, null, Color.White);
 			}
 		}

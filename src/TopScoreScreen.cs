@@ -62,7 +62,7 @@ namespace CaveIn
             CaveInGame.StringTable[75], CaveInGame.StringTable[80], CaveInGame.StringTable[81],
         };
 
-        string[] m_strEntrys = new string[] { "", "", "", "", "", "", "", "", "", "", "", "" };
+        string[] m_strEntries = new string[] { "", "", "", "", "", "", "", "", "", "", "", "" };
 
         internal void InitShadowMaps()
         {
@@ -599,26 +599,27 @@ namespace CaveIn
 
                 // Row index 8 is the ninth row and is only drawn when it holds the new entry, so
                 // it is shown with "XX." instead of a rank number.
-                if (iIndex == 8)
+                if (iIndex == HighScoreTable.MaxHighScores)
                 {
-                    m_strEntrys[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format("XX. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else if (iIndex < 10)
                 {
                     // Ranks 1 to 9 get a leading space so they stay as wide as the two-digit
                     // ranks.
-                    m_strEntrys[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format(" {0:D}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 else
                 {
-                    m_strEntrys[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
+                    m_strEntries[iIndex] = string.Format("{0:D2}. {3:S8} {1:D9} - {2:S}", iIndex + 1, entry.Score, Utils.BuildTimeString(entry.PlayTime), name);
                 }
                 iIndex++;
             }
         }
 
         /// <summary>
-        /// Indices outside 0 to 12 return an empty string instead of reading past the entries.
+        /// Indices outside 0 to 12 return an empty string. The array holds twelve entries (0 to
+        /// 11), so the guard lets 12 through; DrawResults asks only for rows 0 to 8.
         /// </summary>
         private string GetHighScoreString(int iEntry)
         {
@@ -627,7 +628,7 @@ namespace CaveIn
                 return "";
             }
 
-            return m_strEntrys[iEntry];
+            return m_strEntries[iEntry];
         }
 
         private void DrawResults()
@@ -640,7 +641,7 @@ namespace CaveIn
             int i = 0;
 
             // Calculate how Big the Name Box Should Be.
-            for (i = 0; i < 8; i++)
+            for (i = 0; i < k_iMaxScoresToShow; i++)
             {
                 Rectangle rect;
                 rect = new Rectangle();
@@ -650,11 +651,11 @@ namespace CaveIn
                 TextSize.Height = Math.Max(TextSize.Height, rect.Height);
             }
 
-            for (i = 0; i <= 8; i++)
+            for (i = 0; i <= HighScoreTable.MaxHighScores; i++)
             {
                 // The ninth row appears only when it is the new entry, which shows a score that
                 // did not make the top eight.
-                if (iBlinkEntry != 8 && i == 8)
+                if (iBlinkEntry != HighScoreTable.MaxHighScores && i == HighScoreTable.MaxHighScores)
                 {
                     continue;
                 }
