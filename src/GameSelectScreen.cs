@@ -159,7 +159,7 @@ namespace CaveIn
             else if (MenuFunction1Pressed())
             {
                 // X deletes an occupied slot after confirmation; on an empty slot in trial mode it
-                // opens character selection in purchase mode instead, and otherwise does nothing.
+                // opens character selection with the tutorials skipped, and otherwise does nothing.
                 if (m_saveData[m_iChoice] != null)
                 {
                     // The last argument is the event name raised when the dialog closes, which
