@@ -273,7 +273,7 @@ namespace CaveIn
             Font.Begin();
 
             Rectangle rectImage = new Rectangle();
-            rectImage.X = 1280/2-400;
+            rectImage.X = CaveInGame.FixedDrawingWidth/2-400;
             rectImage.Y = 160;
             rectImage.Width = 400;
             rectImage.Height = 400;
@@ -281,7 +281,7 @@ namespace CaveIn
 
             Font.Draw( 
                 FontStyle.CaveDefault,
-                1280/2,
+                CaveInGame.FixedDrawingWidth/2,
                 100,
                 s_strMenu[0],
                 FontFlags.Center );
@@ -296,7 +296,7 @@ namespace CaveIn
                 {
                     Font.Draw( 
                         FontStyle.CaveDefaultGrey24,
-                        (1280/2)*ipad+200,
+                        (CaveInGame.FixedDrawingWidth/2)*ipad+200,
                         160,
                         s_strMenu[ipad+1],
                         FontFlags.Left );
@@ -306,7 +306,7 @@ namespace CaveIn
                         // For example, slot 0 is at y=200 and slot 8 is at y=520.
                         Font.Draw( 
                             FontStyle.Icons,
-                            (1280/2)*ipad+250,
+                            (CaveInGame.FixedDrawingWidth/2)*ipad+250,
                             160 + 40 * (iControl+1),
                             s_strCntrl[iControl],
                             FontFlags.Left );
@@ -319,7 +319,7 @@ namespace CaveIn
                             {
                                 Font.Draw( 
                                     FontStyle.CaveDefaultSm,
-                                    (1280 / 2) * ipad + 300,
+                                    (CaveInGame.FixedDrawingWidth / 2) * ipad + 300,
                                     160 + 40 * (iControl + 1),
                                     "????", FontFlags.Left );
                             }
@@ -327,7 +327,7 @@ namespace CaveIn
                             {
                                 Font.Draw( 
                                     FontStyle.CaveDefaultGrey24,
-                                    (1280/2)*ipad+300,
+                                    (CaveInGame.FixedDrawingWidth/2)*ipad+300,
                                     160 + 40 * (iControl+1),
                                     GetKeyString( m_PadSet.m_Cntrl[ipad].m_Keys[iControl] ),
                                     FontFlags.Left );
@@ -337,7 +337,7 @@ namespace CaveIn
                         {
                             Font.Draw( 
                                 FontStyle.CaveDefaultGrey24,
-                                (1280/2)*ipad+300,
+                                (CaveInGame.FixedDrawingWidth/2)*ipad+300,
                                 160 + 40 * (iControl+1),
                                 GetKeyString( m_PadSet.m_Cntrl[ipad].m_Keys[iControl] ),
                                 FontFlags.Left );
@@ -347,7 +347,7 @@ namespace CaveIn
                             int iRockSize = (int)(Math.Cos(m_fParam)*8.0+36.0);
                             iRockSize = 36;
                             Rectangle rect = new Rectangle(
-                                (1280/2)*ipad+200,
+                                (CaveInGame.FixedDrawingWidth/2)*ipad+200,
                                 160+40*(iControl+1),
                                 iRockSize,
                                 iRockSize );
@@ -360,7 +360,7 @@ namespace CaveIn
             // The footer is laid out right to left from x=1216. The width of each label is
             // measured first so that its right edge lines up, with a 48-pixel step for each icon
             // and gap.
-            int x = 1280-64;
+            int x = CaveInGame.FixedDrawingWidth-64;
 
             Rectangle rectBounds = new Rectangle();
             // rectBounds is reused for the second measurement below, so only the width from the
@@ -373,14 +373,14 @@ namespace CaveIn
             Font.Draw( 
                 FontStyle.Adventure16,
                 x,
-                720-64+8,
+                CaveInGame.FixedDrawingHeight-64+8,
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_BACK],
                 FontFlags.Left );
             x -= 48;
             Font.Draw( 
                 FontStyle.Icons,
                 x, 
-                720-64,
+                CaveInGame.FixedDrawingHeight-64,
                 "B",
                 FontFlags.Left );
             x -= 48;
@@ -392,14 +392,14 @@ namespace CaveIn
             Font.Draw( 
                 FontStyle.Adventure16,
                 x,
-                720-64+8,
+                CaveInGame.FixedDrawingHeight-64+8,
                 CaveInGame.StringTable[(int)StringTableIndex.CONTROL_DEFAULTS],
                 FontFlags.Left );
             x -= 48;
             Font.Draw( 
                 FontStyle.Icons,
                 x,
-                720-64,
+                CaveInGame.FixedDrawingHeight-64,
                 "X",
                 FontFlags.Left );
 
