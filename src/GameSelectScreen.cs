@@ -294,7 +294,7 @@ namespace CaveIn
                 }
             }
            
-            r.Y = 720 - 120;
+            r.Y = CaveInGame.FixedDrawingHeight - 120;
             r.Height = 120;
 
             SpriteBatch.Draw(m_texBlack, r, null, Color.White);

@@ -220,8 +220,8 @@ namespace CaveIn
             vp.X = 0;
             vp.Y = 0;
             // Forces the 1280x720 back buffer size that all the 2D layout coordinates assume.
-            vp.Width = 1280;
-            vp.Height = 720;
+            vp.Width = CaveInGame.FixedDrawingWidth;
+            vp.Height = CaveInGame.FixedDrawingHeight;
             device.Viewport = vp;
 
             // clear back buffer and depth buffer
@@ -242,7 +242,7 @@ namespace CaveIn
             // background
             float alpha = System.Math.Max(System.Math.Min(1, m_fBkgAlpha), 0) * 0.5f + 0.5f;
             Vector4 vColor = new Vector4(1.0f, 1.0f, 1.0f, alpha);
-            SpriteBatch.Draw(m_texBkg2, new Rectangle(0, 0, 1280, 720), new Color(vColor));
+            SpriteBatch.Draw(m_texBkg2, new Rectangle(0, 0, CaveInGame.FixedDrawingWidth, CaveInGame.FixedDrawingHeight), new Color(vColor));
 
             DrawResults();
 

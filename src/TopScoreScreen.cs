@@ -510,8 +510,8 @@ namespace CaveIn
 
             viewport.X = 0;
             viewport.Y = 0;
-            viewport.Width = 1280;
-            viewport.Height = 720;
+            viewport.Width = CaveInGame.FixedDrawingWidth;
+            viewport.Height = CaveInGame.FixedDrawingHeight;
 
             graphics.Viewport = viewport;
 
